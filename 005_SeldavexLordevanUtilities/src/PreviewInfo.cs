@@ -1,0 +1,6 @@
+namespace Seldavex.Lordevan.Utilities;
+
+public static class PreviewInfo
+{
+    public static bool IsPreview => false;
+}

@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace Seldavex.Lordevan.Modules.Configuration
+{
+    internal partial class DesignModeResources : Application
+    {
+        /// <summary>
+        /// Design-time resource host; carries no runtime behaviour.
+        /// </summary>
+        public DesignModeResources()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Seldavex.Lordevan.Modules.Devices.Views
+{
+    internal partial class FacilitiesView : UserControl
+    {
+        /// <summary>
+        /// Layout only; the data context is supplied through navigation.
+        /// </summary>
+        public FacilitiesView()
+        {
+            InitializeComponent();
+        }
+    }
+}
