@@ -1,0 +1,8 @@
+namespace Seldavex.Lordevan.Utilities
+{
+    public enum Brands
+    {
+        OtoAccess,
+        Dratelio
+    }
+}

@@ -1,0 +1,10 @@
+namespace Seldavex.Lordevan.Utilities
+{
+    public enum CompareStrategy
+    {
+        Code,
+        Text,
+        CodeAndText,
+        OrderByText
+    }
+}

@@ -1,0 +1,9 @@
+namespace Seldavex.Lordevan.Utilities
+{
+    public interface IFile
+    {
+        void Save(byte[] bytes);
+
+        byte[] Load();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Seldavex.Lordevan.Enumerations
+{
+    public enum FileFormat
+    {
+        Csv,
+        HSIM,
+        GraphicsFiles,
+        Configuration
+    }
+}
