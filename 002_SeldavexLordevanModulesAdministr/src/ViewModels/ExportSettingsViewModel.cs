@@ -157,7 +157,7 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
                 };
                 // Every configuration is reported with Yes or No, not just the selected ones.
                 results.AddRange(ConfigurationItems.Select(configurationItem => new Tuple<string, string>(string.Format("{0}", configurationItem.Configuration), configurationItem.IsSelected ? "Yes" : "No")));
-                Tracker.Instance.TrackEvent("EXPORT", "Configuration", string.Empty, customEventDetails: results);
+                Tracker.Instance.TrackEvent("EXPORT", "Configuration", string.Empty, properties: results);
             }
             RequestClose.Invoke();
         }

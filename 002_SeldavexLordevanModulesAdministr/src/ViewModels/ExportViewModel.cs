@@ -163,7 +163,7 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
                 {
                     await dialogPresenter.ShowUploadFileDialog(fileName);
                     // Tracked once the upload dialog closes, whatever the upload result was.
-                    Tracker.Instance.TrackEvent("FTPUPLOAD", "Manual", "Unknown", customEventDetails: new List<Tuple<string, string>>() { new Tuple<string, string>("Target", $"{uploadService.UploadTarget}"), new Tuple<string, string>("Trigger", "Manual") });
+                    Tracker.Instance.TrackEvent("FTPUPLOAD", "Manual", "Unknown", properties: new List<Tuple<string, string>>() { new Tuple<string, string>("Target", $"{uploadService.UploadTarget}"), new Tuple<string, string>("Trigger", "Manual") });
                 }
             }
         }

@@ -198,7 +198,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
             // Runs after every import, whether or not the file was deleted.
             PatientListService.AreAllSelected = false;
 
-            Tracker.Instance.TrackEvent("IMPORT", "Patients", $"{SelectedImportFormat}", additionalData:
+            Tracker.Instance.TrackEvent("IMPORT", "Patients", $"{SelectedImportFormat}", properties:
                 new List<Tuple<string, string>>
                 {
                     new Tuple<string, string>("FilePatients"    , $"{ImportService.PatientListService.PatientOverviews.Count}"),

@@ -273,7 +273,7 @@ namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
                     label: "Patients",
                     value: selectedOverviews.Count,
                     bypassCheck: false,
-                    metrics: new List<Tuple<string, string>> { Tuple.Create("DeviceName", DeviceService.Name), Tuple.Create("FirmwareVersion", DeviceService.FirmwareVersion) }
+                    properties: new List<Tuple<string, string>> { Tuple.Create("DeviceName", DeviceService.Name), Tuple.Create("FirmwareVersion", DeviceService.FirmwareVersion) }
                 );
 
                 this.ExportStatus = Strings.TransferPatientsToDevice_ProgressMessage_Transferring;
