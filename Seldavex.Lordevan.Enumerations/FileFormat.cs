@@ -5,6 +5,8 @@ namespace Seldavex.Lordevan.Enumerations
         Csv,
         HSIM,
         GraphicsFiles,
-        Configuration
+        Configuration,
+        Xml,
+        HiTrack
     }
 }

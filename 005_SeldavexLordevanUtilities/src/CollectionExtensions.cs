@@ -63,6 +63,14 @@ namespace Seldavex.Lordevan.Utilities
             }
         }
 
+        public static void AddRange<T>(this ObservableCollection<T> collection, IEnumerable<T> items)
+        {
+            foreach (var item in items)
+            {
+                collection.Add(item);
+            }
+        }
+
         public static void EnsureEmptyValue(this List<string> list)
         {
             if (!list.Contains(string.Empty))

@@ -32,9 +32,9 @@ namespace Seldavex.Lordevan.Utilities
 		{
 			// provjera postojanja fizičke datoteke (u slučaju da postoji, tu istu datoteku prepíšemo)
 
-			if (File.Exists(this.fileName))
+			if (System.IO.File.Exists(this.fileName))
 			{
-				File.Delete(this.fileName);
+				System.IO.File.Delete(this.fileName);
 			}
 
 
@@ -45,7 +45,7 @@ namespace Seldavex.Lordevan.Utilities
 
 			// ostvarivanje objekta tipa ZipOutputStream za trenutnu datoteku (this.fileName) i započinjanje snimanja datoteke
 
-			using (ZipOutputStream zipOutputStream = new ZipOutputStream(File.Create(this.fileName)))
+			using (ZipOutputStream zipOutputStream = new ZipOutputStream(System.IO.File.Create(this.fileName)))
 			{
 
 				// kompresija "visokog" nivoa (od 1 do 9)
