@@ -47,7 +47,7 @@ namespace Seldavex.Lordevan.Utilities {
                 }
             }
 
-            return result;
+            return compareStrategy == CompareStrategy.OrderByText ? result.OrderBy(item => item.Text).ToList() : result;
         }
 
         public List<T> GetItemsToRemove(T[] currentItems) {
@@ -84,6 +84,7 @@ namespace Seldavex.Lordevan.Utilities {
                 case CompareStrategy.Code:
                     return collection.Any(s => s.Code.Equals(item.Code, StringComparison.InvariantCultureIgnoreCase));
                 case CompareStrategy.Text:
+                case CompareStrategy.OrderByText:
                     return collection.Any(s => s.Text.Equals(item.Text, StringComparison.InvariantCultureIgnoreCase));
                 case CompareStrategy.CodeAndText:
                     return collection.Any(s =>

@@ -87,9 +87,10 @@ namespace Seldavex.Lordevan.Utilities
 		/// </param>
 		public void AddRange(IList<T> collection)
 		{
+			// The Add notification below subscribes the items.
 			foreach (var item in collection)
 			{
-				item.PropertyChanged += OnItemOnPropertyChanged;
+				Items.Add(item);
 			}
 
 			// One Add notification carries the whole list, so listeners are told once rather than
