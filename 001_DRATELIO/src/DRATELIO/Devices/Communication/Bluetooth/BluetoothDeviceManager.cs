@@ -12,13 +12,13 @@ namespace DRATELIO.Devices.Communication.Bluetooth
         #region Private Constructors
 
         /// <summary>
-        /// Each read runs discovery again, returning up to 255 remembered devices.
+        /// Each read asks for the paired devices again.
         /// </summary>
         private IEnumerable<BluetoothDeviceInfo> PairedDevicesList
         {
             get
             {
-                var pairedDevices = m_client?.DiscoverDevices(255, false, true, false, false);
+                var pairedDevices = m_client?.PairedDevices;
 
                 return pairedDevices ?? Enumerable.Empty<BluetoothDeviceInfo>();
             }
