@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.IO;
+using HostRuntime;
 
 namespace AtlasLicenseReader;
 

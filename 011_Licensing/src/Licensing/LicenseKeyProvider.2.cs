@@ -157,9 +157,9 @@ namespace Licensing
                         if (details.Tolerance - mismatches < 0)
                         {
                             // A key equal to GetMasterKey clears the count, unless that key equals
-                            // the DecryptString(370) value.
+                            // the GetString(370) value.
                             expected = GetMasterKey();
-                            if (details.Key == expected && expected != CryptoFactory.CryptoHelper.DecryptString(370))
+                            if (details.Key == expected && expected != CryptoFactory.CryptoHelper.GetString(370))
                             {
 								mismatches = 0;
 							}
@@ -203,7 +203,7 @@ namespace Licensing
             {
                 string primaryPath = LicenseKeyProvider.StorageLocations.RegistryPath;
                 string alternatePath = LicenseKeyProvider.StorageLocations.AlternateRegistryPath;
-                string keyName = keyPrefix + CryptoFactory.CryptoHelper.DecryptString(424);
+                string keyName = keyPrefix + CryptoFactory.CryptoHelper.GetString(424);
                 RegistryKey root = null;
                 root = Registry.CurrentUser;
                 RegistryKey licenseKey = null;
@@ -224,7 +224,7 @@ namespace Licensing
                 if (licenseKey != null)
                 {
                     var loaded = new LicenseRecord();
-                    loaded.Decrypt((string)licenseKey.GetValue(CryptoFactory.CryptoHelper.DecryptString(430)), KeyMaterial, InitVector);
+                    loaded.Decrypt((string)licenseKey.GetValue(CryptoFactory.CryptoHelper.GetString(430)), KeyMaterial, InitVector);
                     if (record == null)
                     {
                         record = loaded;
@@ -295,7 +295,7 @@ namespace Licensing
                     {
                         // Only ready drives whose format and type match the decrypted strings are
                         // searched. A drive that throws is skipped without stopping the loop.
-                        if (drive.IsReady && drive.DriveFormat == CryptoFactory.CryptoHelper.DecryptString(436) && drive.DriveType.ToString().ToUpper() == CryptoFactory.CryptoHelper.DecryptString(448))
+                        if (drive.IsReady && drive.DriveFormat == CryptoFactory.CryptoHelper.GetString(436) && drive.DriveType.ToString().ToUpper() == CryptoFactory.CryptoHelper.GetString(448))
                         {
                             LoadLicenseFromDrive(drive.Name, fileName, startLetter, ref record);
                         }
@@ -333,7 +333,7 @@ namespace Licensing
                     letterBytes[0] = letter;
                     // The letter is prefixed to the decrypted suffix to form a directory search
                     // pattern under rootPath.
-                    folders = Directory.GetDirectories(searchRoot, encoding.GetString(letterBytes) + CryptoFactory.CryptoHelper.DecryptString(462));
+                    folders = Directory.GetDirectories(searchRoot, encoding.GetString(letterBytes) + CryptoFactory.CryptoHelper.GetString(462));
                     // The first letter with any matching folder ends the search even if its file
                     // is missing or fails to decrypt. Only folders[0] is read.
                     if (folders != null && folders.Length > 0)
@@ -425,7 +425,7 @@ namespace Licensing
                 try
                 {
                     string companyPath = LicenseKeyProvider.StorageLocations.RegistryPath;
-                    string companyKeyName = CompanyName + CryptoFactory.CryptoHelper.DecryptString(424);
+                    string companyKeyName = CompanyName + CryptoFactory.CryptoHelper.GetString(424);
                     RegistryKey companyRoot = Registry.CurrentUser;
                     // OpenSubKey with false is read-only and is used only to test existence. The
                     // key is created if missing and then reopened writable below.
@@ -440,7 +440,7 @@ namespace Licensing
                     if (companyKey != null)
                     {
                         string companyData = record.Encrypt(KeyMaterial, InitVector);
-                        companyKey.SetValue(CryptoFactory.CryptoHelper.DecryptString(430), companyData);
+                        companyKey.SetValue(CryptoFactory.CryptoHelper.GetString(430), companyData);
                         companyKey.Close();
 					}
 				}
@@ -452,7 +452,7 @@ namespace Licensing
                 // Writes always go to the primary path, never the alternate path that
                 // ReadRegistryLicense falls back to.
                 string licensePath = LicenseKeyProvider.StorageLocations.RegistryPath;
-                string licenseKeyName = fileName + CryptoFactory.CryptoHelper.DecryptString(424);
+                string licenseKeyName = fileName + CryptoFactory.CryptoHelper.GetString(424);
                 RegistryKey licenseRoot = Registry.CurrentUser;
                 RegistryKey licenseKey = licenseRoot.OpenSubKey(licensePath + licenseKeyName, false);
                 if (licenseKey == null)
@@ -465,7 +465,7 @@ namespace Licensing
                 if (licenseKey != null)
                 {
                     string licenseData = record.Encrypt(KeyMaterial, InitVector);
-                    licenseKey.SetValue(CryptoFactory.CryptoHelper.DecryptString(430), licenseData);
+                    licenseKey.SetValue(CryptoFactory.CryptoHelper.GetString(430), licenseData);
                     licenseKey.Close();
 				}
 			}
@@ -500,7 +500,7 @@ namespace Licensing
                 {
                     try
                     {
-                        if (drive.IsReady && drive.DriveFormat == CryptoFactory.CryptoHelper.DecryptString(436) && drive.DriveType.ToString().ToUpper() == CryptoFactory.CryptoHelper.DecryptString(448))
+                        if (drive.IsReady && drive.DriveFormat == CryptoFactory.CryptoHelper.GetString(436) && drive.DriveType.ToString().ToUpper() == CryptoFactory.CryptoHelper.GetString(448))
                         {
                             SaveLicenseToDrive(drive.Name, fileName, encrypted, startLetter);
                         }
@@ -545,7 +545,7 @@ namespace Licensing
                     string[] folders;
                     byte[] letterBytes = new byte[1];
                     letterBytes[0] = letter;
-                    folders = Directory.GetDirectories(searchRoot, encoding.GetString(letterBytes) + CryptoFactory.CryptoHelper.DecryptString(462));
+                    folders = Directory.GetDirectories(searchRoot, encoding.GetString(letterBytes) + CryptoFactory.CryptoHelper.GetString(462));
                     if (folders != null && folders.Length > 0)
                     {
                         try

@@ -33,7 +33,7 @@ namespace Licensing
                         Length);
                         byte[] p = new byte[32];
                         byte[] q = new byte[16];
-                        SymmetricAlgorithm algorithm = CryptoFactory.CryptoHelper.CreateAlgorithm();
+                        SymmetricAlgorithm algorithm = CryptoFactory.CryptoHelper.CreateSymmetricAlgorithm();
                         algorithm.Mode = CipherMode.CBC;
                         ICryptoTransform r = algorithm.CreateDecryptor(p, q);
                         MemoryStream s = new MemoryStream();

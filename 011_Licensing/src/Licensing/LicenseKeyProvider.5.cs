@@ -32,12 +32,12 @@ namespace Licensing
         {
             internal static void HandleExpiry(LicenseKeyProvider.LicenseDetails details)
             {
-                if (details.IUdX2pv9Wn)
+                if (details.ShowBlockedMessage)
                 {
-                    string message = details.Pp6XIYnu6l;
-                    if (details.q1sXeqBGI1)
+                    string message = details.BlockedMessage;
+                    if (details.TerminateOnFailure)
                     {
-                        if (LicenseKeyProvider.Q2UCL8buiq)
+                        if (LicenseKeyProvider.RestartEnabled)
                         {
                             // This timer is armed before the window is disabled and the message is
                             // shown, so it is running no matter how long ShowMessage takes to
@@ -55,16 +55,16 @@ namespace Licensing
                         catch { }
                     }
 
-                    // The message appears only when IUdX2pv9Wn is set. The step below depends on
-                    // q1sXeqBGI1 alone and runs whether or not a message was shown.
+                    // The message appears only when ShowBlockedMessage is set. The step below depends on
+                    // TerminateOnFailure alone and runs whether or not a message was shown.
                     LicenseKeyProvider.ShowMessage(message);
                 }
 
-                if (details.q1sXeqBGI1)
+                if (details.TerminateOnFailure)
                 {
                     try
                     {
-                        LicenseKeyProvider.xdUoAdiour(LicenseKeyProvider.GetCurrentProcess(), 1);
+                        LicenseKeyProvider.TerminateProcess(LicenseKeyProvider.GetCurrentProcess(), 1);
                     }
                     catch { }
                 }
@@ -158,7 +158,7 @@ namespace Licensing
 
                         LicenseKeyProvider.HttpTransport transport = new LicenseKeyProvider.HttpTransport(serverUrl);
 
-                        byte[] response = transport.zJAXcPFL5W(request);
+                        byte[] response = transport.Send(request);
 
                         // Replies under 8 bytes or null are ignored without error. They just fail
                         // to refresh the silence timer.
@@ -166,7 +166,7 @@ namespace Licensing
                         {
                             byte[] decrypted = new byte[0];
 
-                            SymmetricAlgorithm algorithm = CryptoFactory.CryptoHelper.ac5N41JEl();
+                            SymmetricAlgorithm algorithm = CryptoFactory.CryptoHelper.CreateSymmetricAlgorithm();
 
                             algorithm.Mode = CipherMode.CBC;
 
@@ -558,7 +558,7 @@ namespace Licensing
                         System.Array.Copy((System.Array)clientId.ToByteArray(), 0, (System.Array)request, 17, clientId.ToByteArray().Length);
                         System.Array.Copy((System.Array)payload, 0, (System.Array)request, 33, payload.Length);
 
-                        byte[] response = channel.EIGwTGOrLkVIf0FnPhJw9iR(request);
+                        byte[] response = channel.Validate(request);
 
                         if (response != null && response.Length >= 8)
                         {
@@ -730,12 +730,12 @@ namespace Licensing
                         }
 
                         // The message and window disabling depend on nemXEdap5I. The step after
-                        // depends on q1sXeqBGI1 alone.
+                        // depends on TerminateOnFailure alone.
                         if (options.nemXEdap5I)
                         {
-                            if (options.q1sXeqBGI1)
+                            if (options.TerminateOnFailure)
                             {
-                                if (LicenseKeyProvider.Q2UCL8buiq)
+                                if (LicenseKeyProvider.RestartEnabled)
                                 {
                                     LicenseKeyProvider.ExpiryWatcher.RestartTimer = new System.Threading.Timer(new System.Threading.TimerCallback(new LicenseKeyProvider.ExpiryWatcher().OnRestartTimer), (object)null, LicenseKeyProvider.LicenseStatus, 30000);
                                 }
@@ -752,11 +752,11 @@ namespace Licensing
                             LicenseKeyProvider.ShowMessage(message);
                         }
 
-                        if (options.q1sXeqBGI1)
+                        if (options.TerminateOnFailure)
                         {
                             try
                             {
-                                LicenseKeyProvider.xdUoAdiour(LicenseKeyProvider.GetCurrentProcess(), 1);
+                                LicenseKeyProvider.TerminateProcess(LicenseKeyProvider.GetCurrentProcess(), 1);
                             }
                             catch { }
                         }
@@ -779,7 +779,7 @@ namespace Licensing
 
                 try
                 {
-                    LicenseKeyProvider.xdUoAdiour(LicenseKeyProvider.GetCurrentProcess(), 1);
+                    LicenseKeyProvider.TerminateProcess(LicenseKeyProvider.GetCurrentProcess(), 1);
                 }
                 catch { }
             }

@@ -23,10 +23,10 @@ namespace Licensing
         internal static string BuildTempFilePath(string e)
         {
             return string.Format(
-                CryptoFactory.CryptoHelper.DecryptString(140),
+                CryptoFactory.CryptoHelper.GetString(140),
                 (object)Path.GetTempPath(),
                 (object)(typeof(LicenseKeyProvider).Assembly.GetName().Name
-                    + CryptoFactory.CryptoHelper.DecryptString(166)
+                    + CryptoFactory.CryptoHelper.GetString(166)
                     + e)
             );
         }
@@ -39,7 +39,7 @@ namespace Licensing
             }
             byte[] array = Encoding.Default.GetBytes(e);
             byte[] array2 = CryptoFactory.CryptoHelper.Encrypt(array);
-            return BitConverter.ToString(array2).Replace(CryptoFactory.CryptoHelper.DecryptString(200), "");
+            return BitConverter.ToString(array2).Replace(CryptoFactory.CryptoHelper.GetString(200), "");
         }
 
         internal static string GetLicenseDirectory(LicenseContext e)
@@ -58,9 +58,9 @@ namespace Licensing
                 return text;
             }
             text = typeof(LicenseKeyProvider).Assembly.CodeBase;
-            if (text.StartsWith(CryptoFactory.CryptoHelper.DecryptString(206)))
+            if (text.StartsWith(CryptoFactory.CryptoHelper.GetString(206)))
             {
-                text = text.Replace(CryptoFactory.CryptoHelper.DecryptString(206), "");
+                text = text.Replace(CryptoFactory.CryptoHelper.GetString(206), "");
             }
             else
             {
@@ -96,7 +96,7 @@ namespace Licensing
         {
             if (e < 0)
             {
-                throw new Exception(CryptoFactory.CryptoHelper.DecryptString(226) + e + CryptoFactory.CryptoHelper.DecryptString(252));
+                throw new Exception(CryptoFactory.CryptoHelper.GetString(226) + e + CryptoFactory.CryptoHelper.GetString(252));
             }
             uint num = keyWord0 ^ (keyWord0 << 11);
             keyWord0 = keyWord1;
@@ -124,7 +124,7 @@ namespace Licensing
         {
             if (e > n)
             {
-                throw new Exception(CryptoFactory.CryptoHelper.DecryptString(304));
+                throw new Exception(CryptoFactory.CryptoHelper.GetString(304));
             }
             uint num = keyWord0 ^ (keyWord0 << 11);
             keyWord0 = keyWord1;
@@ -257,7 +257,7 @@ namespace Licensing
                 ulong fileSize = BitConverter.ToUInt64(array, 0);
                 byte[] array2 = Encoding.Unicode.GetBytes(BuildFingerprint(true, true, true, true, true, true, true));
                 string text = GetFingerprintOverride();
-                if (text != null && text.Length > 0 && text != CryptoFactory.CryptoHelper.DecryptString(370))
+                if (text != null && text.Length > 0 && text != CryptoFactory.CryptoHelper.GetString(370))
                 {
                     array2 = Encoding.Unicode.GetBytes(text);
                 }
@@ -290,7 +290,7 @@ namespace Licensing
                     return false;
                 }
                 byte[] src = new byte[0];
-                SymmetricAlgorithm symmetricAlgorithm = CryptoFactory.CryptoHelper.CreateAlgorithm();
+                SymmetricAlgorithm symmetricAlgorithm = CryptoFactory.CryptoHelper.CreateSymmetricAlgorithm();
                 symmetricAlgorithm.Mode = CipherMode.CBC;
                 ICryptoTransform transform = symmetricAlgorithm.CreateDecryptor(e, n);
                 MemoryStream memoryStream = new MemoryStream();
@@ -300,7 +300,7 @@ namespace Licensing
                 src = memoryStream.ToArray();
                 memoryStream.Close();
                 cryptoStream.Close();
-                if (q.VerifySignature(src))
+                if (LicenseDetails.ValidateLicense(src))
                 {
                     MemoryStream input = new MemoryStream(src);
                     BinaryReader binaryReader = new BinaryReader(input);
@@ -452,7 +452,7 @@ namespace Licensing
                 ulong fileSize = BitConverter.ToUInt64(array, 0);
                 byte[] array2 = Encoding.Unicode.GetBytes(BuildFingerprint(true, true, true, true, true, true, true));
                 string text = GetFingerprintOverride();
-                if (text != null && text.Length > 0 && text != CryptoFactory.CryptoHelper.DecryptString(370))
+                if (text != null && text.Length > 0 && text != CryptoFactory.CryptoHelper.GetString(370))
                 {
                     array2 = Encoding.Unicode.GetBytes(text);
                 }
@@ -518,9 +518,9 @@ namespace Licensing
                             session.Address = o.ServiceAddress;
                             session.TcpBinding = new NetTcpBinding(u);
                             session.TcpBinding.MaxConnections = 4500;
-                            session.Credential = v;
+                            session.credential = v;
                             RemoteSession.RegisterSession(session.SessionId, session);
-                            session.PollTimer = new System.Threading.Timer(session.OnPollTimer, null, num * 1000, num * 1000);
+                            session.PollTimer = new System.Threading.Timer(session.SendHeartbeat, null, num * 1000, num * 1000);
                             t = session.SessionId;
                             return true;
                         }
@@ -616,7 +616,7 @@ namespace Licensing
                 {
                     record = new LicenseRecord();
                 }
-                record.Identity = ActivationKey + CryptoFactory.CryptoHelper.DecryptString(424) + ProductId + CryptoFactory.CryptoHelper.DecryptString(424) + ProductVersion;
+                record.Identity = ActivationKey + CryptoFactory.CryptoHelper.GetString(424) + ProductId + CryptoFactory.CryptoHelper.GetString(424) + ProductVersion;
                 record.EncodedClientName = Convert.ToBase64String(Encoding.Unicode.GetBytes(ClientName));
                 SaveLicense(ref record, typeof(LicenseKeyProvider), false, text);
             }
@@ -658,11 +658,11 @@ namespace Licensing
 
         private static void CheckClockRollback(object e, System.Timers.ElapsedEventArgs n)
         {
-            if (Math.Abs(DateTime.Now.ToFileTimeUtc() - LastCheckTime.ToFileTimeUtc()) < 10000000)
+            if (Math.Abs(DateTime.Now.ToFileTimeUtc() - lastCheckTime.ToFileTimeUtc()) < 10000000)
             {
                 TerminateProcess(GetCurrentProcess(), 1);
             }
-            LastCheckTime = DateTime.Now;
+            lastCheckTime = DateTime.Now;
         }
     }
 }

@@ -11,6 +11,7 @@ using System.Text;
 using System.Resources;
 using System.Windows.Forms;
 using System.Web.Services.Protocols;
+using HostRuntime;
 
 namespace Licensing
 {
@@ -221,7 +222,7 @@ namespace Licensing
 			try
 			{
 				Monitor.Enter(obj = LicenseLock, ref lockTaken);
-				new LicenseKeyProvider().oNyo9cYaC0(null, Type.GetTypeFromHandle(ResourceLocator.ResourceStrings.e53w34m968awCm9P85taUZe(33554445)), (object)true, true, false, false, false, "", "", null, false, false, false);
+				new LicenseKeyProvider().oNyo9cYaC0(null, Type.GetTypeFromHandle(ResourceLocator.ResourceStrings.GetTypeHandle(33554445)), (object)true, true, false, false, false, "", "", null, false, false, false);
 				LicenseStateTracker.ll6L2XchpB();
 			}
 			finally
@@ -236,16 +237,16 @@ namespace Licensing
 		{
 			// The current license context is read at the time of the call, so the message reflects
 			// whichever context is active then.
-			string lhs = ODLokS3W4h(LicenseManager.CurrentContext);
+			string lhs = GetLicenseDirectory(LicenseManager.CurrentContext);
 			// The assembly's simple name is joined with a separator string and the caller's text,
 			// and that whole string fills the second format slot.
-			return string.Format(CryptoFactory.CryptoHelper.gLOGe1jTj(140), lhs, Type.GetTypeFromHandle(ResourceLocator.ResourceStrings.e53w34m968awCm9P85taUZe(33554438)).Assembly.GetName().Name + CryptoFactory.CryptoHelper.gLOGe1jTj(166) + e);
+			return string.Format(CryptoFactory.CryptoHelper.GetString(140), lhs, Type.GetTypeFromHandle(ResourceLocator.ResourceStrings.GetTypeHandle(33554438)).Assembly.GetName().Name + CryptoFactory.CryptoHelper.GetString(166) + e);
 		}
 		internal static string FormatAssemblyLicenseMessage(string e)
 		{
-			string lhs = ODLokS3W4h(LicenseManager.CurrentContext);
+			string lhs = GetLicenseDirectory(LicenseManager.CurrentContext);
 			// This builds the same argument as the error text, but with a different format string.
-			return string.Format(CryptoFactory.CryptoHelper.gLOGe1jTj(172), lhs, Type.GetTypeFromHandle(ResourceLocator.ResourceStrings.e53w34m968awCm9P85taUZe(33554438)).Assembly.GetName().Name + CryptoFactory.CryptoHelper.gLOGe1jTj(166) + e);
+			return string.Format(CryptoFactory.CryptoHelper.GetString(172), lhs, Type.GetTypeFromHandle(ResourceLocator.ResourceStrings.GetTypeHandle(33554438)).Assembly.GetName().Name + CryptoFactory.CryptoHelper.GetString(166) + e);
 		}
 	}
 }
