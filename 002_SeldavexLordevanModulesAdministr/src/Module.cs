@@ -1,6 +1,7 @@
 using Seldavex.Lordevan.Modules.Administration.Views;
 using Seldavex.Lordevan.Utilities;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using Prism.Modularity;
 
 namespace Seldavex.Lordevan.Modules.Administration

@@ -52,7 +52,9 @@ using IA.Atlas.Interface;
 using Seldavex.Lordevan.Translations;
 using DRATELIO.Common.Logging.Interface;
 using DRATELIO.Common.WpfPrinting;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
+using Unity.Lifetime;
 using IntroducedRiskFactorListService = Seldavex.Lordevan.Services.Configuration.IntroducedRiskFactorListService;
 using RiskFactorDefaultingListService = Seldavex.Lordevan.Services.Configuration.RiskFactorDefaultingListService;
 

@@ -4,7 +4,8 @@ namespace Seldavex.Lordevan.Modules.Patients
     using Seldavex.Lordevan.Utilities;
     using Seldavex.Lordevan.Modules.Patients.Services;
 
-    using Microsoft.Practices.Unity;
+    using Unity;
+    using Unity.Lifetime;
 
     using Prism.Modularity;
 

@@ -1,6 +1,7 @@
 using DRATELIO.Common.Tracking;
 using DRATELIO.Common.Tracking.Wpf;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using Seldavex.Lordevan.DataModel;
 using Seldavex.Lordevan.Utilities;
 using Seldavex.Lordevan.Modules.Devices.ErisProtocols;

@@ -1,5 +1,5 @@
 using Seldavex.Lordevan.Services.TestsPresenting;
-using Microsoft.Practices.Unity;
+using Unity;
 using Seldavex.Lordevan.Utilities;
 using Seldavex.Lordevan.Modules.Tests.Views;
 using Prism.Modularity;

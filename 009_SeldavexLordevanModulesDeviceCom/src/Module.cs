@@ -1,4 +1,5 @@
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using Prism.Modularity;
 using Prism.Regions;
 using Seldavex.Lordevan.Modules.DeviceCommunication.Views;

@@ -1,5 +1,6 @@
 using Seldavex.Lordevan.Utilities;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using Prism;
 using Prism.Modularity;
 using Prism.Regions;
