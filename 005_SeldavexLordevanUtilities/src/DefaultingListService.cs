@@ -18,7 +18,7 @@ namespace Seldavex.Lordevan.Utilities
             }
             catch (PersistentFailedException)
             {
-                OverWrite(defaultItems);
+                RestoreDefaults();
             }
         }
 
@@ -33,7 +33,7 @@ namespace Seldavex.Lordevan.Utilities
             }
             catch (PersistentFailedException)
             {
-                OverWrite(defaultItems);
+                RestoreDefaults();
             }
         }
 
@@ -47,7 +47,7 @@ namespace Seldavex.Lordevan.Utilities
         private void EnsureMigration(ListMigrationService<T> migrationService)
         {
             var list = Items.ToArray();
-            migrationService.GetItemsToAdd(list).ForEach(item => Items.Add(item));
+            migrationService.GetItemsToAdd(list).ForEach(item => Items.Add(new T { Code = item.Code, Text = item.Text }));
             migrationService.GetItemsToRemove(list).ForEach(item => Items.Remove(Items.FirstOrDefault(s => Equals(s.Code, item.Code) && Equals(s.Text, item.Text))));
             migrationService.ConfirmMigration();
         }
