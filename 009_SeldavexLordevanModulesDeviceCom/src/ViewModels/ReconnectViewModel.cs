@@ -7,7 +7,6 @@ using Seldavex.Lordevan.Utilities;
 using DRATELIO.Common.Tracking.Wpf;
 
 using Prism.Commands;
-using Prism.Events;
 using Prism.Regions;
 
 namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels

@@ -11,7 +11,6 @@ using log4net;
 using DRATELIO.Common.Tracking.Wpf;
 
 using Prism.Commands;
-using Prism.Events;
 using Prism.Regions;
 
 namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels

@@ -2,7 +2,6 @@ using Seldavex.Lordevan.Enumerations;
 using Seldavex.Lordevan.Services.Device;
 using Seldavex.Lordevan.Utilities;
 using Prism.Commands;
-using Prism.Events;
 using Prism.Mvvm;
 using Prism.Regions;
 
