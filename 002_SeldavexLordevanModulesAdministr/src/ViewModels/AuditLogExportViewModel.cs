@@ -118,7 +118,7 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
                             // staying the same between calls.
                             var logEntries = auditLogService.GetPatientLogs(includePatientChanges, includeTestChanges, patientId,
                                                                             testId, minDateTime, maxDateTime,
-                                                                            AuditLogSortProperty.Date, SortOrder.Ascending,
+                                                                            AuditLogSortProperty.CreatedDateTime, SortOrder.Ascending,
                                                                             page * 100,
                                                                             100);
                             foreach (var logEntry in logEntries)

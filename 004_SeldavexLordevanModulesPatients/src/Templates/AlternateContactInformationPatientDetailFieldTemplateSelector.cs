@@ -53,13 +53,13 @@ namespace Seldavex.Lordevan.Modules.Patients.Templates
                     return AlternateContactAddressLine2Template;
                 case PatientDetailFieldEnum.AlternateContactCity:
                     return AlternateContactCityTemplate;
-                case PatientDetailFieldEnum.AlternateContactZip:
+                case PatientDetailFieldEnum.AlternateContactZipPostalCode:
                     return AlternateContactZipTemplate;
-                case PatientDetailFieldEnum.AlternateContactState:
+                case PatientDetailFieldEnum.AlternateContactStateProvinceRegion:
                     // The state template is read from AlernateContactStateTemplate. Any XAML
                     // assigning it must use that exact name.
                     return AlernateContactStateTemplate;
-                case PatientDetailFieldEnum.AlternateContactPhone:
+                case PatientDetailFieldEnum.AlternateContactPhoneNumber:
                     return AlternateContactPhoneTemplate;
                 case PatientDetailFieldEnum.AlternateContactLanguage:
                     return AlternateContactLanguageTemplate;

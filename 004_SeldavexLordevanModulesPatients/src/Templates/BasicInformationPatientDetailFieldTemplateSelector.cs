@@ -50,9 +50,9 @@ namespace Seldavex.Lordevan.Modules.Patients.Templates
                     return PatientBirthDateTemplate;
                 case PatientDetailFieldEnum.Gender:
                     return PatientGenderTemplate;
-                case PatientDetailFieldEnum.ScreeningConsent:
+                case PatientDetailFieldEnum.HasScreeningConsent:
                     return PatientScreeningConsentTemplate;
-                case PatientDetailFieldEnum.TrackingConsent:
+                case PatientDetailFieldEnum.HasTrackingConsent:
                     return PatientTrackingConsentTemplate;
                 case PatientDetailFieldEnum.TrackingId:
                     return PatientTrackingIdTemplate;

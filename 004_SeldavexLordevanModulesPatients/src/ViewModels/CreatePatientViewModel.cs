@@ -592,11 +592,10 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
       {
         case PatientIdUpdateStatus.Ok:
           return true;
-        case PatientIdUpdateStatus.NotUnique:
+        case PatientIdUpdateStatus.Duplicate:
           PostValidationError(nameof(ValidatedPatientId), Strings.Configuration_EditScreenerErrorMessage_EnterUniqueId);
           break;
-        case PatientIdUpdateStatus.WriteFailed:
-          // WriteFailed is shown to the user as "ID too long".
+        case PatientIdUpdateStatus.PatientIdTooLong:
           PostValidationError(nameof(ValidatedPatientId), Strings.DeviceCommunication_MergeError_PatientIdTooLong);
           break;
       }
@@ -828,7 +827,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
 
       // DateTime.MinValue stands for "no date yet". ValidateBirthDate treats it like null.
       ValidatedBirthDate = patientDetailFieldListService
-        .GetDefaultValueStrategy(PatientDetailFieldEnum.BirthDateTime) == PatientDetailFieldDefaultValueFlags.Empty
+        .GetDefaultValueStrategy(PatientDetailFieldEnum.BirthDate) == PatientDetailFieldDefaultValueFlags.Empty
         ? DateTime.MinValue
         : TodaysDate;
 

@@ -183,12 +183,12 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
             PostValidationError("ValidatedPatientId");
             switch (await Task.Run(() => patientStore.ValidateNewPatientId(NewPatient, ValidatedPatientId)))
 			{
-			case PatientIdUpdateStatus.Success:
+			case Enumerations.PatientIdUpdateStatus.Ok:
 				return true;
-			case PatientIdUpdateStatus.AlreadyExists:
+			case Enumerations.PatientIdUpdateStatus.Duplicate:
                     PostValidationError("ValidatedPatientId", Strings.Configuration_EditScreenerErrorMessage_EnterUniqueId);
 				break;
-			case PatientIdUpdateStatus.TooLong:
+			case Enumerations.PatientIdUpdateStatus.PatientIdTooLong:
                     PostValidationError("ValidatedPatientId", Strings.DeviceCommunication_MergeError_PatientIdTooLong);
 				break;
 			}

@@ -387,7 +387,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
             var errorMessage = this.patientStore.ValidateNewPatientId(null, this.TargetId) switch
                                {
                                    PatientIdUpdateStatus.Duplicate => Strings.DeviceCommunication_MergeError_PatientIdIsNotUnique,
-                                   PatientIdUpdateStatus.PatientIdEmpty => Strings.DeviceCommunication_MergeError_PatientIdInvalid,
+                                   PatientIdUpdateStatus.Invalid => Strings.DeviceCommunication_MergeError_PatientIdInvalid,
                                    PatientIdUpdateStatus.PatientIdTooLong => Strings.DeviceCommunication_MergeError_PatientIdTooLong,
                                    _ => null
                                };

@@ -1068,10 +1068,10 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
 
             switch (status)
             {
-                case PatientIdUpdateStatus.ValidId:
+                case PatientIdUpdateStatus.Ok:
                     CanSaveChanges = true;
                     break;
-                case PatientIdUpdateStatus.NonUniqueId:
+                case PatientIdUpdateStatus.Duplicate:
                     PostValidationError(nameof(ValidatedPatientId), Strings.Configuration_EditScreenerErrorMessage_EnterUniqueId);
                     break;
                 case PatientIdUpdateStatus.PatientIdTooLong:

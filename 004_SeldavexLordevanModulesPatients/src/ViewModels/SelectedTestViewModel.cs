@@ -40,7 +40,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
                         // SelectedTest becomes null after Back, which clears TestDetails and sets
                         // IsDpoae to false.
                         TestDetails = service.SelectedTest?.ToTestDetails(testDataParserService);
-                        IsDpoae = service.SelectedTest?.Method == Enumerations.TestMethod.Dpoae;
+                        IsDpoae = service.SelectedTest?.Method == Enumerations.TestMethod.DPOAE;
                         // IsDpoae is a plain auto-property with no change notification, so it has
                         // to be announced here.
                         OnPropertyChanged(nameof(IsDpoae));

@@ -35,7 +35,7 @@ namespace Seldavex.Lordevan.Modules.Devices.ViewModels
                 // not be completed. Turning them back on leaves the flag cleared.
                 if (!value)
                 {
-                    patientFieldListService.SetIsMandatory(PatientFieldEnum.Ethnic, false, false);
+                    patientFieldListService.SetIsMandatory(PatientFieldEnum.Ethnicity, false, false);
                 }
                 OnPropertyChanged(nameof(AreEthnicitiesEnabled));
             }

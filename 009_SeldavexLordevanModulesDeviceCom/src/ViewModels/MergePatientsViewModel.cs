@@ -418,7 +418,7 @@ namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
                 case PatientIdUpdateStatus.Invalid:
                     PostValidationError(nameof(TargetId), Strings.DeviceCommunication_MergeError_PatientIdInvalid);
                     break;
-                case PatientIdUpdateStatus.Length:
+                case PatientIdUpdateStatus.PatientIdTooLong:
                     PostValidationError(nameof(TargetId), Strings.DeviceCommunication_MergeError_PatientIdTooLong);
                     break;
                 default:
@@ -443,14 +443,14 @@ namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
         private void UpdateMergeProperties()
         {
             // CurrentIteration is one-based, so page 1 reads index 0. With no stored patient, the
-            // existing side is reset to empty values, Gender.Unknown and DateTime.MinValue, rather
+            // existing side is reset to empty values, Gender.None and DateTime.MinValue, rather
             // than keeping the previous page's values.
             IPatientOverview patient = MergedDataCollection?[CurrentIteration - 1].ExistingPatientOverview;
             if (patient == null)
             {
                 LastNameMergeProperty.ExistingValue = null;
                 FirstNameMergeProperty.ExistingValue = null;
-                GenderMergeProperty.ExistingValue = Gender.Unknown;
+                GenderMergeProperty.ExistingValue = Gender.None;
                 BirthDateMergeProperty.ExistingValue = DateTime.MinValue;
                 TimeOfBirthMergeProperty.ExistingValue = null;
                 PhysicianMergeProperty.ExistingValue = null;
@@ -571,9 +571,9 @@ namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
             IsGenderVisible = DetermineVisibility(GenderMergeProperty, PatientFieldEnum.Sex);
             IsBirthDateVisible = DetermineVisibility(BirthDateMergeProperty, PatientFieldEnum.DateOfBirth);
             IsTimeOfBirthVisible = DetermineVisibility(TimeOfBirthMergeProperty, PatientFieldEnum.TimeOfBirth);
-            IsPhysicianVisible = DetermineVisibility(PhysicianMergeProperty, PatientFieldEnum.PedsPhysician);
+            IsPhysicianVisible = DetermineVisibility(PhysicianMergeProperty, PatientFieldEnum.PrimaryCareProvider);
             IsTrackingIdVisible = DetermineVisibility(TrackingIdMergeProperty, PatientFieldEnum.TrackingId);
-            IsNurseryTypeVisible = DetermineVisibility(NurseryTypeMergeProperty, PatientFieldEnum.Nursery);
+            IsNurseryTypeVisible = DetermineVisibility(NurseryTypeMergeProperty, PatientFieldEnum.NurseryType);
             IsInsuranceVisible = DetermineVisibility(InsuranceMergeProperty, PatientFieldEnum.Insurance);
             IsFirstNameOfMotherVisible = DetermineVisibility(FirstNameOfMotherMergeProperty, PatientFieldEnum.MothersFirstName);
             IsLastNameOfMotherVisible = DetermineVisibility(LastNameOfMotherMergeProperty, PatientFieldEnum.MothersLastName);

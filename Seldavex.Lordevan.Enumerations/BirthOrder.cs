@@ -1,0 +1,11 @@
+namespace Seldavex.Lordevan.Enumerations
+{
+    public enum BirthOrder
+    {
+        NotSet,
+        Single,
+        First,
+        Second,
+        Third
+    }
+}

@@ -1,0 +1,12 @@
+namespace Seldavex.Lordevan.Enumerations
+{
+    public enum DeviceCapability
+    {
+        Ethnicity,
+        Physicians,
+        NurseryTypes,
+        Insurances,
+        PatientFields,
+        AdditionalPatientFields
+    }
+}

@@ -1,0 +1,8 @@
+namespace Seldavex.Lordevan.Enumerations
+{
+    public enum HospitalStatus
+    {
+        Unknown,
+        Current
+    }
+}

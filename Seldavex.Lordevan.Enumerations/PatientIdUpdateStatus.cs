@@ -1,0 +1,10 @@
+namespace Seldavex.Lordevan.Enumerations
+{
+    public enum PatientIdUpdateStatus
+    {
+        Ok,
+        Duplicate,
+        Invalid,
+        PatientIdTooLong
+    }
+}

@@ -1,0 +1,11 @@
+namespace Seldavex.Lordevan.Enumerations
+{
+    public enum ReasonNotScreened
+    {
+        NotSet,
+        Refused,
+        Deceased,
+        Transferred,
+        Other
+    }
+}

@@ -1,0 +1,13 @@
+namespace Seldavex.Lordevan.Enumerations
+{
+    public enum Segment
+    {
+        Patients,
+        Tests,
+        UnassignedTests,
+        ImportPatients,
+        Configuration,
+        Devices,
+        Administration
+    }
+}

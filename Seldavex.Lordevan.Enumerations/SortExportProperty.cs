@@ -1,0 +1,9 @@
+namespace Seldavex.Lordevan.Enumerations
+{
+    public enum SortExportProperty
+    {
+        Date,
+        PatientId,
+        LastName
+    }
+}

@@ -1,0 +1,8 @@
+namespace Seldavex.Lordevan.Enumerations
+{
+    public enum SortOrder
+    {
+        Ascending,
+        Descending
+    }
+}

@@ -1,0 +1,10 @@
+namespace Seldavex.Lordevan.Enumerations
+{
+    public enum SortProperty
+    {
+        FirstName,
+        PatientId,
+        BirthDate,
+        UpdateDate
+    }
+}

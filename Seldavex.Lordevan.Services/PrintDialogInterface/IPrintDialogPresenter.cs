@@ -1,0 +1,10 @@
+namespace Seldavex.Lordevan.PrintDialogInterface
+{
+    /// <summary>
+    /// Opens the print dialog of the main program.
+    /// </summary>
+    public interface IPrintDialogPresenter
+    {
+        void ShowDialog();
+    }
+}
