@@ -47,9 +47,9 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
         public static readonly Dictionary<EncryptedFileHandling, string> EncryptedFileHandlings =
             new Dictionary<EncryptedFileHandling, string>
             {
-                { EncryptedFileHandling.DoNotTransfer, Strings.ConfigureUploadView_EncryptedFileHandling_NoEncryptedFiles },
-                { EncryptedFileHandling.TransferAll, Strings.ConfigureUploadView_EncryptedFileHandling_EncryptedAndRawFiles },
-                { EncryptedFileHandling.TransferEncrypted, Strings.ConfigureUploadView_EncryptedFileHandling_OnlyEncryptedFiles }
+                { EncryptedFileHandling.NotEncryptedFiles, Strings.ConfigureUploadView_EncryptedFileHandling_NoEncryptedFiles },
+                { EncryptedFileHandling.Both, Strings.ConfigureUploadView_EncryptedFileHandling_EncryptedAndRawFiles },
+                { EncryptedFileHandling.EncryptedFilesOnly, Strings.ConfigureUploadView_EncryptedFileHandling_OnlyEncryptedFiles }
             };
         /// <summary>
         /// Gives 14 digits from year to second, so names sort in time order.

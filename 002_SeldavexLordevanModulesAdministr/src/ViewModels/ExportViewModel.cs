@@ -187,7 +187,7 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
         public static UploadTarget[] UploadTargets { get; } =
 
         {
-            UploadTarget.AutoImport, UploadTarget.FTP
+            UploadTarget.WebDav, UploadTarget.FtpServer
         };
 
         public static UploadedFileAction[] Actions { get; } =

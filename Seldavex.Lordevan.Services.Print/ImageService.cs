@@ -1,0 +1,6 @@
+namespace Seldavex.Lordevan.Services.Print
+{
+    public class ImageService : IImageService
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Seldavex.Lordevan.Services.Updates
+{
+    public class InternetClient : IInternetClient
+    {
+    }
+}
