@@ -41,7 +41,7 @@ namespace IA.Atlas.Adapter
         string GetSetting(string key);
         void SetSetting(string key, string value);
 
-        void AddLogEntry(AtlasLogEntry entry);
+        void AddLogEntries(IEnumerable<AtlasLogEntry> entries);
         IList<AtlasLogEntry> GetLogEntries(string category);
         void DeleteLogEntries(IEnumerable<Guid> ids);
 
@@ -181,20 +181,20 @@ namespace IA.Atlas.Adapter
         }
 
         /// <summary>
-        /// Stamps the entry with a new id, the time and the signed-on user.
+        /// Stamps each entry with a new id, the application and the time.
         /// </summary>
-        public void AddLogEntry(AtlasLogEntry entry)
+        public void AddLogEntries(IEnumerable<AtlasLogEntry> entries)
         {
-            var user = CurrentUser;
             store.Write(d =>
             {
-                var added = entry.Copy();
-                added.Id = Guid.NewGuid();
-                added.ApplicationId = ApplicationId;
-                added.Created = DateTime.Now;
-                added.UserId = user?.Id ?? 0;
-                added.UserName = user?.Name;
-                d.LogEntries.Add(added);
+                foreach (var entry in entries)
+                {
+                    var added = entry.Copy();
+                    added.Id = Guid.NewGuid();
+                    added.ApplicationId = ApplicationId;
+                    added.Created = DateTime.Now;
+                    d.LogEntries.Add(added);
+                }
             });
         }
 

@@ -130,8 +130,6 @@ namespace IA.Atlas.Interface
         public string ApplicationId { get; set; }
         public string Category { get; set; }
         public DateTime Created { get; set; }
-        public int UserId { get; set; }
-        public string UserName { get; set; }
         public string Data { get; set; }
 
         public AtlasLogEntry Copy() => (AtlasLogEntry)MemberwiseClone();

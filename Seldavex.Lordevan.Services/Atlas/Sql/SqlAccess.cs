@@ -1,0 +1,13 @@
+namespace Seldavex.Lordevan.Atlas.Sql
+{
+    public interface ISqlAccess
+    {
+    }
+
+    /// <summary>
+    /// Registered by the Bootstrapper; nothing calls it yet.
+    /// </summary>
+    public class SqlAccess : ISqlAccess
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Seldavex.Lordevan.Services.Accounts
+{
+    public interface IAccountCreatorService
+    {
+        void CreateOrResetPermissions();
+    }
+}

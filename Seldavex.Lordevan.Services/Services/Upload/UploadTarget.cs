@@ -1,0 +1,8 @@
+namespace Seldavex.Lordevan.Services.Upload
+{
+    public enum UploadTarget
+    {
+        Ftp,
+        WebDav
+    }
+}
