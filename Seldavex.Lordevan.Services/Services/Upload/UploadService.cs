@@ -90,7 +90,7 @@ namespace Seldavex.Lordevan.Services.Upload
                 result = await client.UploadFileAsync(file, remoteFile);
             }
 
-            Log.Info($"Upload of {file} to {UploadTarget} {Address} as {remoteFile}: {(result.Success ? "done" : result.Exception.Message)}");
+            uploadLoggingService.Log(UploadTarget, remoteFile, result.Success, result.Exception?.Message);
             if (result.Success)
             {
                 ApplyAfterSuccessfulUploadAction(file);

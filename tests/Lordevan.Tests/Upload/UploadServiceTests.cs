@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using IA.Database.AtlasDatabase;
+using Seldavex.Lordevan.Atlas;
+using Seldavex.Lordevan.Enumerations;
+using Seldavex.Lordevan.Services.Upload;
+using Xunit;
+
+namespace Lordevan.Tests.Upload
+{
+    /// <summary>
+    /// The upload services as 003's Bootstrapper registers them: settings in the host platform's
+    /// encrypted settings, uploads logged in its database log.
+    /// </summary>
+    [Collection("Atlas store file")]
+    public class UploadServiceTests : IDisposable
+    {
+        private readonly string folder = Directory.CreateTempSubdirectory().FullName;
+
+        public UploadServiceTests()
+        {
+            Environment.SetEnvironmentVariable("ATLAS_DATA_FILE", Path.Combine(folder, "Atlas.xml"));
+            AtlasDatabase.Create("9d990f36-c0c1-4c82-bbf2-43013cf017e4");
+        }
+
+        public void Dispose() => Environment.SetEnvironmentVariable("ATLAS_DATA_FILE", null);
+
+        private static UploadLoggingService Log => new UploadLoggingService(new DbLog(AtlasDatabase.Adapter), AtlasDatabase.Adapter);
+
+        private static UploadServiceProvider CreateProvider() => new UploadServiceProvider(
+            new FtpUploadService(new EncryptedSettingsRepository<FtpUploadService.FtpData>(AtlasDatabase.Adapter, "FtpUploadSettings"), Log),
+            new WebDavUploadService(new EncryptedSettingsRepository<WebDavUploadService.WebDavData>(AtlasDatabase.Adapter, "WebDavUploadSettings"), Log));
+
+        private string NewExport()
+        {
+            var file = Path.Combine(folder, "export.xml");
+            File.WriteAllText(file, "<Tests />");
+            return file;
+        }
+
+        [Fact]
+        public async Task UploadIsNamedAsConfiguredLoggedAndTheFileDeletedAfterwards()
+        {
+            using (var server = new FtpTestServer())
+            {
+                var service = CreateProvider().Get();
+                service.Address = server.Address;
+                service.Username = "anonymous";
+                service.Password = "screening@example.org";
+                service.UploadPath = "exports/daily";
+                service.FileName = "tests";
+                service.AfterSuccessfulUploadAction = UploadedFileAction.DeleteFile;
+
+                var export = NewExport();
+                Assert.True((await service.UploadFileAsync(export)).Success);
+                Assert.Equal("<Tests />", File.ReadAllText(Path.Combine(server.Root, "exports", "daily", "tests.xml")));
+                Assert.False(File.Exists(export));
+
+                service.Username = "someone";
+                export = NewExport();
+                Assert.False((await service.UploadFileAsync(export)).Success);
+                Assert.True(File.Exists(export));
+
+                var logs = Log.GetUploadLogs(UploadTarget.FtpServer, 0, 10);
+                Assert.Equal(new[] { false, true }, logs.ConvertAll(entry => entry.IsSuccessful));
+                Assert.Equal("exports/daily/tests.xml", logs[1].FileName);
+                Assert.NotNull(logs[0].Message);
+                Assert.Equal(0, Log.GetUploadLogCount(UploadTarget.WebDav));
+            }
+        }
+
+        [Fact]
+        public void SettingsAndTheChosenTargetAreStored()
+        {
+            var provider = CreateProvider();
+            ((FtpUploadService)provider.Get()).UsePassiveMode = false;
+            provider.Target = UploadTarget.WebDav;
+            provider.Get().Address = "https://dav.example.org/exports";
+
+            provider = CreateProvider();
+            Assert.Equal(UploadTarget.WebDav, provider.Target);
+            Assert.Equal("https://dav.example.org/exports", provider.Get().Address);
+            provider.Target = UploadTarget.FtpServer;
+            Assert.False(((FtpUploadService)CreateProvider().Get()).UsePassiveMode);
+        }
+
+        [Fact]
+        public void ManualUploadNeedsTheSettingsTheFormatAndAnAcceptedEncryption()
+        {
+            var service = CreateProvider().Get();
+            service.SupportedExportFormats = new[] { FileFormat.HiTrack };
+            Assert.False(service.ValidateManualUploadConditions(FileFormat.HiTrack, false));
+
+            service.Address = "ftp.example.org";
+            service.Username = "screening";
+            service.Password = "secret";
+            Assert.True(service.ValidateManualUploadConditions(FileFormat.HiTrack, false));
+            Assert.False(service.ValidateManualUploadConditions(FileFormat.Xml, false));
+            Assert.False(service.ValidateManualUploadConditions(FileFormat.HiTrack, true));
+
+            service.EncryptedFileHandling = EncryptedFileHandling.EncryptedFilesOnly;
+            Assert.True(service.ValidateManualUploadConditions(FileFormat.HiTrack, true));
+            Assert.False(service.ValidateManualUploadConditions(FileFormat.HiTrack, false));
+
+            service.EncryptedFileHandling = EncryptedFileHandling.Both;
+            Assert.True(service.ValidateManualUploadConditions(FileFormat.HiTrack, true));
+            Assert.True(service.ValidateManualUploadConditions(FileFormat.HiTrack, false));
+        }
+    }
+}
