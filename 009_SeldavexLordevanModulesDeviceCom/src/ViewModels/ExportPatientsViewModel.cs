@@ -297,7 +297,7 @@ namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
                 this.Header = Strings.TransferPatientsToDevice_Error_Title;
                 this.Body = Strings.TransferPatientsToDevice_Error_DeviceIsFullMessage;
             }
-            catch (Devices.DeviceInterface.DeviceOperationFailedException ex)
+            catch (Seldavex.Lordevan.Devices.DeviceInterface.DeviceOperationFailedException ex)
             {
                 DRATELIO.Common.Tracking.Wpf.Tracker.Instance.TrackException(ex);
 

@@ -302,7 +302,7 @@ namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
 
                 return;
             }
-            catch (Devices.DeviceInterface.DeviceOperationFailedException ex)
+            catch (Seldavex.Lordevan.Devices.DeviceInterface.DeviceOperationFailedException ex)
             {
                 HandleException(ex);
 

@@ -10,6 +10,7 @@ using Seldavex.Lordevan.Translations.Properties;
 using Seldavex.Lordevan.Utilities;
 using Prism.Commands;
 using Prism.Regions;
+using PatientField = Seldavex.Eris.Hardware.PatientField;
 
 namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
 {

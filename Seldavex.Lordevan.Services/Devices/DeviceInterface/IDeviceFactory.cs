@@ -1,0 +1,18 @@
+using System.Threading.Tasks;
+using Seldavex.Lordevan.Enumerations;
+
+namespace Seldavex.Lordevan.Devices.DeviceInterface
+{
+    /// <summary>
+    /// Finds the attached devices of one family and hands out a connection to them.
+    /// </summary>
+    public interface IDeviceFactory
+    {
+        DeviceFamily Family { get; }
+
+        /// <summary>
+        /// Looks once for an attached device; completes with null when there is none.
+        /// </summary>
+        Task<IDevice> FindDeviceAsync();
+    }
+}
