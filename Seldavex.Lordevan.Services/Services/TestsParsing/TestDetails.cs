@@ -24,6 +24,13 @@ namespace Seldavex.Lordevan.Services.TestsParsing
         /// One row per measured frequency (DPOAE and TEOAE); empty for ABR.
         /// </summary>
         public List<FrequencyResult> Frequencies { get; set; } = new List<FrequencyResult>();
+
+        /// <summary>
+        /// For a test of both ears taken together, the details of each ear; null otherwise.
+        /// </summary>
+        public TestDetails Left { get; set; }
+
+        public TestDetails Right { get; set; }
     }
 
     public class TestDetailItem
