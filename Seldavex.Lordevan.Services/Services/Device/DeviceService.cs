@@ -18,7 +18,10 @@ namespace Seldavex.Lordevan.Services.Device
     /// </summary>
     public class DeviceService : BindableBase, IDeviceService
     {
-        private static readonly TimeSpan SearchTimeout = TimeSpan.FromSeconds(5);
+        /// <summary>
+        /// Longer than the 10 s the reconnect view waits, which then reads the state as it stands.
+        /// </summary>
+        private static readonly TimeSpan SearchTimeout = TimeSpan.FromSeconds(15);
         private static readonly TimeSpan SearchInterval = TimeSpan.FromMilliseconds(500);
 
         private readonly DeviceOptionsService deviceOptionsService;
