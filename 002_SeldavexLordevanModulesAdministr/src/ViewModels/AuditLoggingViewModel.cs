@@ -398,7 +398,7 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
             {
                 var deleteAnswer = await dialogPresenter.ShowGenericDialog(Strings.Common_Success, $"{Strings.AuditLoggingView_Export_DeleteExportedEntries}\n\n{Strings.General_Dialogs_Danger}", Strings.No, Strings.Yes);
                 // The buttons are No then Yes, so the secondary button means Yes.
-                if (deleteAnswer == GenericDialogResult.SecondaryButton)
+                if (deleteAnswer == GenericDialogResult.Ok)
                 {
                     await Task.Run(() => { auditLogService.DeleteLogEntries(exportedLogIds); });
                     deletedExportedEntries = true;

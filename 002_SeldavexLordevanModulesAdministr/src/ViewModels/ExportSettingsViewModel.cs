@@ -137,8 +137,9 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
 
             // Cancelling the save dialog gives an empty name, so nothing is exported or tracked,
             // but the dialog still closes.
+            var filterIndex = 0;
             var fileName = dialogPresenter.ShowSaveFileDialog(".hsim",
-                Strings.SegmentTypeConfiguration, fileFormatFilter, out _, false, true,
+                Strings.SegmentTypeConfiguration, fileFormatFilter, ref filterIndex, false, true,
                 Environment.GetFolderPath(Environment.SpecialFolder.Personal));
 
             if (!string.IsNullOrEmpty(fileName))

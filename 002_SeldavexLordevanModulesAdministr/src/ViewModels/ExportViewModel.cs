@@ -101,7 +101,8 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
             // encrypted or plain variant of the selected format.
             var filter = $".{FileFormatProvider.GetExtension(AutomaticExportService.SelectedExportFormat, AutomaticExportService.EncryptExportFile)}";
             var fileFormatFilter = FileFormatProvider.GetFileFormatFilter(AutomaticExportService.SelectedExportFormat, AutomaticExportService.EncryptExportFile);
-            var fileName = dialogPresenter.ShowSaveFileDialog(filter, initialFilename, fileFormatFilter, out _, initialDirectory: initialDirectory);
+            var filterIndex = 0;
+            var fileName = dialogPresenter.ShowSaveFileDialog(filter, initialFilename, fileFormatFilter, ref filterIndex, initialDirectory: initialDirectory);
 
             // Cancelling keeps the existing export file name.
             if (string.IsNullOrEmpty(fileName))
@@ -157,7 +158,8 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
                 // string stays a valid file dialog filter.
                 var filter = string.Join("|", supportedExportFormatFilters);
 
-                var fileName = dialogPresenter.ShowOpenFileDialog(filter, out _);
+                var filterIndex = 0;
+                var fileName = dialogPresenter.ShowOpenFileDialog(filter, ref filterIndex);
 
                 if (!string.IsNullOrEmpty(fileName))
                 {

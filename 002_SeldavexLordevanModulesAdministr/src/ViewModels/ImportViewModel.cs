@@ -108,7 +108,7 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels {
         private async Task ImportSelectedAsync() {
             var result = await dialogPresenter.ShowGenericDialog(GetConfirmMessage(), DialogType.YesNo);
 
-            if (result != GenericDialogResult.Yes) {
+            if (result != GenericDialogResult.Ok) {
                 return;
             }
 

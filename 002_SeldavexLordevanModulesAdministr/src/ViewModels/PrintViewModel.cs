@@ -36,8 +36,9 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
 		private void LoadImage()
 		{
 			// The second result of the dialog is not needed, so it is discarded.
+			var filterIndex = 0;
 			var imageFilePath = dialogPresenter.ShowOpenFileDialog(FileFormatProvider.GetFileFormatFilter(FileFormat.GraphicsFiles),
-				out _);
+				ref filterIndex);
 
 			// A null or empty path leaves the current logo as it is.
 			if (string.IsNullOrEmpty(imageFilePath))

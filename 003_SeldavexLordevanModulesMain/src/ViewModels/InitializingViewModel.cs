@@ -69,7 +69,7 @@ namespace Seldavex.Lordevan.Modules.Main.ViewModels
 					var result = await dialogPresenter.ShowGenericDialog(Strings.MigrationRequest_Header, Strings.MigrationRequest_Request, Strings.No, Strings.MigrationRequest_Migrate);
 					// Secondary is the Migrate button; the tool takes over and this instance exits
 					// before initialization.
-					if(result == GenericDialogResult.Secondary)
+					if(result == GenericDialogResult.Ok)
 					{
 						MigrationToolHelper.RunMigrationTool();
 						Environment.Exit(0);

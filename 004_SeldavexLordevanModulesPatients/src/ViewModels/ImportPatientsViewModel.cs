@@ -159,7 +159,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
 
             var deleteFile = false;
             var fileDeleted = false;
-            // Yes is the last button argument and comes back as ThirdButton. Any other result
+            // Yes is the last button argument and comes back as Ok. Any other result
             // keeps the file.
             var result = await dialogPresenter.ShowGenericDialog(
                 Strings.ImportPatients_ImportFinished,
@@ -169,7 +169,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
                 Strings.No,
                 Strings.Yes);
 
-            if (result == GenericDialogResult.ThirdButton)
+            if (result == GenericDialogResult.Ok)
             {
                 try
                 {

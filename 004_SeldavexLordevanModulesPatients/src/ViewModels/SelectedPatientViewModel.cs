@@ -1448,14 +1448,14 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
         }
 
         /// <summary>
-        /// The Cancel label is passed before the delete label. Only No aborts; any other result
-        /// deletes the selected patient.
+        /// The Cancel label is passed before the delete label. Cancel, or closing without a choice,
+        /// aborts; only the delete button deletes the selected patient.
         /// </summary>
         private async void DeletePatient()
         {
             var dialogResult = await dialogPresenter.ShowGenericDialog(Strings.Patients_DeleteWarning_Title, Strings.Patients_DeleteWarning_Message, Strings.Common_Cancel, Strings.Patients_DeleteWarning_DeleteButton);
 
-            if (dialogResult == GenericDialogResult.No) return;
+            if (dialogResult == GenericDialogResult.Cancelled) return;
 
             await PatientRecordService.DeleteSelectedPatientAsync();
         }

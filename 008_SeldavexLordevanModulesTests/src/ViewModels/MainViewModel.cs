@@ -199,7 +199,7 @@ namespace Seldavex.Lordevan.Modules.Tests.ViewModels
             if (TestListService.MatchingTestsCount > 500)
             {
                 if (await dialogPresenter.ShowGenericDialog(string.Format(Strings.ExportTests_TooManyTestsSelectedWarningDialog_Header, TestListService.MatchingTestsCount), string.Format(Strings.ExportTests_TooManyTestsSelectedWarningDialog_Body, 500), Strings.Common_Cancel, Strings.Dialog_Button_Ok) ==
-                    GenericDialogResult.Left)
+                    GenericDialogResult.Cancelled)
                 {
                     return;
                 }
@@ -208,7 +208,7 @@ namespace Seldavex.Lordevan.Modules.Tests.ViewModels
             var index = fileFormatProvider.GetExportFileFormatsFilterIndex(ManualExportService.Format);
             // index is passed by ref; the dialog returns the filter the user picked, which then
             // decides the format.
-            var filename = dialogPresenter.ShowSaveFileDialog(ManualExportService.Extension, ManualExportService.FileName, fileFormatProvider.GetExportFileFormatsFilter(ManualExportService.EncryptExportFile), ref index, directory: ManualExportService.Directory);
+            var filename = dialogPresenter.ShowSaveFileDialog(ManualExportService.Extension, ManualExportService.FileName, fileFormatProvider.GetExportFileFormatsFilter(ManualExportService.EncryptExportFile), ref index, initialDirectory: ManualExportService.Directory);
             // An empty or null name means the save dialog was cancelled.
             if (string.IsNullOrEmpty(filename))
             {
@@ -261,7 +261,7 @@ namespace Seldavex.Lordevan.Modules.Tests.ViewModels
                 new Tuple<string, string>("Encrypted", isEncrypted ? "Yes" : "No")                
             };
             // The left button means No; a decline is tracked and skips the upload.
-            if (await dialogPresenter.ShowGenericDialog(Strings.UploadFileDialog_Header, Strings.UploadFileDialog_Body, Strings.No, Strings.Yes) == GenericDialogResult.Left)
+            if (await dialogPresenter.ShowGenericDialog(Strings.UploadFileDialog_Header, Strings.UploadFileDialog_Body, Strings.No, Strings.Yes) == GenericDialogResult.Cancelled)
             {
                 DRATELIO.Common.Tracking.Wpf.Tracker.Instance.TrackEvent("FTPUPLOAD", "Manual", "User declined", null, false, trackingProperties);
                 return;

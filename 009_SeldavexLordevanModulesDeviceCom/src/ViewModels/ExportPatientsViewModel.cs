@@ -345,7 +345,7 @@ namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
                     // dialog with OK.
                     downloadUpgrade =
                         await this.dialogPresenter.ShowUpdateInformationDialog(firmwareUpdate) ==
-                        GenericDialogResult.OK;
+                        GenericDialogResult.Ok;
                 }
 
                 if (downloadUpgrade)
