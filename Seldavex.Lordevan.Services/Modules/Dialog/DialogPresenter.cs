@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using DRATELIO.Common.AutoUpdate.Common.Models;
@@ -20,6 +22,11 @@ namespace Seldavex.Lordevan.Modules.Dialog
 
         private readonly IUnityContainer container;
 
+        /// <summary>
+        /// The views shown, the last one on top.
+        /// </summary>
+        private readonly List<object> openViews = new List<object>();
+
         public DialogPresenter(IUnityContainer container)
         {
             this.container = container;
@@ -36,25 +43,25 @@ namespace Seldavex.Lordevan.Modules.Dialog
             var view = container.Resolve<object>(viewName);
             var viewModel = (view as FrameworkElement)?.DataContext;
             var context = new NavigationContext(null, new Uri(viewName, UriKind.Relative), parameters);
-            var previous = host.IsOpen ? host.DialogContent : null;
             var closed = new TaskCompletionSource<NavigationParameters>();
 
             if (viewModel is IDialogAware dialogAware)
             {
                 dialogAware.RequestClose = () => host.Dispatcher.Invoke(() =>
                 {
-                    if (host.DialogContent != view)
+                    if (!openViews.Remove(view))
                     {
                         return;
                     }
 
-                    host.DialogContent = previous;
-                    host.IsOpen = previous != null;
+                    host.DialogContent = openViews.LastOrDefault();
+                    host.IsOpen = openViews.Count > 0;
                     Navigate(view, viewModel, aware => aware.OnNavigatedFrom(context));
                     closed.TrySetResult(dialogAware.Result);
                 });
             }
 
+            openViews.Add(view);
             host.DialogContent = view;
             host.IsOpen = true;
             Navigate(view, viewModel, aware => aware.OnNavigatedTo(context));
