@@ -19,6 +19,7 @@ namespace Seldavex.Lordevan.Modules.Dialog
     public class DialogPresenter : IDialogPresenter
     {
         public const string GenericDialogView = "Seldavex.Lordevan.Modules.Dialog.GenericDialogView";
+        public const string UploadFileView = "Seldavex.Lordevan.Modules.Dialog.UploadFileView";
 
         private readonly IUnityContainer container;
 
@@ -101,6 +102,11 @@ namespace Seldavex.Lordevan.Modules.Dialog
         public Task<GenericDialogResult> ShowUpdateInformationDialog(UpdateRequestResult update)
         {
             return ShowGenericDialog(Strings.UpdateInformationDialog_Header, Strings.UpdateInformationDialog_Body, Strings.No, Strings.Yes);
+        }
+
+        public Task ShowUploadFileDialog(string file)
+        {
+            return ShowDialog(UploadFileView, new NavigationParameters { { "File", file } });
         }
 
         public string ShowOpenFileDialog(string filter, ref int filterIndex, string initialDirectory = null)

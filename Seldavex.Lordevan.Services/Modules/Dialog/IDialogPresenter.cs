@@ -23,6 +23,12 @@ namespace Seldavex.Lordevan.Modules.Dialog
         Task<GenericDialogResult> ShowUpdateInformationDialog(UpdateRequestResult update);
 
         /// <summary>
+        /// Uploads <paramref name="file"/> to the selected upload target and shows how it went;
+        /// completes when the user closes the dialog.
+        /// </summary>
+        Task ShowUploadFileDialog(string file);
+
+        /// <summary>
         /// The chosen file, or null when cancelled. <paramref name="filterIndex"/> is the 1-based
         /// index of the filter shown first (0 for the first) and comes back as the one chosen.
         /// </summary>

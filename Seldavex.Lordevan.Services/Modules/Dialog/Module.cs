@@ -22,6 +22,7 @@ namespace Seldavex.Lordevan.Modules.Dialog
         {
             container.RegisterType<IDialogPresenter, DialogPresenter>(new ContainerControlledLifetimeManager());
             container.RegisterView<GenericDialogView>(DialogPresenter.GenericDialogView);
+            container.RegisterView<UploadFileView>(DialogPresenter.UploadFileView);
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Seldavex.Lordevan.Services.Updates
         private readonly IPersistent<Data> persistent;
         private readonly IAutoUpdateService autoUpdateService;
         private readonly INotificationService notificationService;
-        private readonly Data data;
+        private Data data;
 
         public AutomaticUpdateService(IPersistent<Data> persistent, IAutoUpdateService autoUpdateService, INotificationService notificationService)
         {
@@ -47,17 +47,18 @@ namespace Seldavex.Lordevan.Services.Updates
 
         public async Task<bool> CheckNow()
         {
-            data.AvailableUpdate = await Task.Run(() => autoUpdateService.CheckForUpdate(ApplicationInfo.ProductName, ApplicationInfo.AssemblyVersion));
-            data.LastCheck = DateTime.Now;
+            var update = await Task.Run(() => autoUpdateService.CheckForUpdate(ApplicationInfo.ProductName, ApplicationInfo.AssemblyVersion));
+            var checkedData = new Data { LastCheck = DateTime.Now, AvailableUpdate = update };
             try
             {
-                persistent.Store(data);
+                persistent.Store(checkedData);
             }
             catch (PersistentFailedException e)
             {
                 Log.Error(e);
             }
 
+            data = checkedData;
             OnPropertyChanged(nameof(AvailableUpdate));
             return data.AvailableUpdate?.UpdateAvailable == true;
         }

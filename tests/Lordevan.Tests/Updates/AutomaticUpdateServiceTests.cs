@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using DRATELIO.Common.AutoUpdateService;
+using Seldavex.Lordevan.Modules.Dialog;
+using Seldavex.Lordevan.Services.Updates;
+using Seldavex.Lordevan.Utilities;
+using Xunit;
+
+namespace Lordevan.Tests.Updates
+{
+    public class AutomaticUpdateServiceTests
+    {
+        [Fact]
+        public async Task TheFirstCheckOfTheDayAndACheckByHandFindNoUpdate()
+        {
+            // As 003's Bootstrapper builds it, over its crypted update-info file.
+            var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "updateinfo.release.crypted");
+            var persistent = new JsonSerializer<AutomaticUpdateService.Data>(new CryptedFile(file));
+            var notifications = new NotificationService();
+            var service = new AutomaticUpdateService(persistent, new AutoUpdateService(), notifications);
+
+            for (var i = 0; service.AvailableUpdate == null && i < 500; i++)
+            {
+                await Task.Delay(10);
+            }
+
+            Assert.False(service.AvailableUpdate.UpdateAvailable);
+            Assert.Equal(DateTime.Today, persistent.Restore().LastCheck.Date);
+            Assert.False(await service.CheckNow());
+            Assert.Empty(notifications.Notifications);
+        }
+    }
+}
