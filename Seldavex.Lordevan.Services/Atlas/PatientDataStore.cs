@@ -37,6 +37,13 @@ namespace Seldavex.Lordevan.Atlas
         /// </summary>
         int AppendTests(int id, IList<Test> tests, bool isTransfer, bool skipExistingTests);
 
+        /// <summary>
+        /// Stores the changed test of its patient in place of the stored test with its Id.
+        /// </summary>
+        void UpdateTest(Test test);
+
+        void DeleteTest(Test test);
+
         void SetPinnedPatient(int id);
 
         /// <summary>
@@ -157,6 +164,22 @@ namespace Seldavex.Lordevan.Atlas
 
             PatientUpdated?.Invoke(this, new PatientUpdatedEventArgs(patientRecord));
             return added.Count;
+        }
+
+        public void UpdateTest(Test test)
+        {
+            var patientRecord = Read(test.PatientRecord.Id);
+            sessionRepository.Update(patientRecord.Id, test);
+            auditLogService.LogChanges(patientRecord.PatientId, test.Id, patientRecord.Tests.First(t => t.Id == test.Id), test, UpdatedLabel);
+            PatientUpdated?.Invoke(this, new PatientUpdatedEventArgs(patientRecord));
+        }
+
+        public void DeleteTest(Test test)
+        {
+            var patientRecord = Read(test.PatientRecord.Id);
+            sessionRepository.Delete(test.Id);
+            auditLogService.LogChanges(patientRecord.PatientId, test.Id, test, new Test(), DeletedLabel);
+            PatientUpdated?.Invoke(this, new PatientUpdatedEventArgs(patientRecord));
         }
 
         public void SetPinnedPatient(int id)

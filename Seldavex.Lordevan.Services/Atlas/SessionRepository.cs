@@ -18,6 +18,13 @@ namespace Seldavex.Lordevan.Atlas
         /// Stores a copy of the test for the patient and returns the new test's Id.
         /// </summary>
         int Add(int patientId, Test test);
+
+        /// <summary>
+        /// Stores the test in place of the stored test with its Id.
+        /// </summary>
+        void Update(int patientId, Test test);
+
+        void Delete(int testId);
     }
 
     /// <summary>
@@ -46,13 +53,30 @@ namespace Seldavex.Lordevan.Atlas
 
         public int Add(int patientId, Test test)
         {
-            return adapter.AddSession(new AtlasSession
+            return adapter.AddSession(ToSession(patientId, test));
+        }
+
+        public void Update(int patientId, Test test)
+        {
+            var session = ToSession(patientId, test);
+            session.Id = test.Id;
+            adapter.UpdateSession(session);
+        }
+
+        public void Delete(int testId)
+        {
+            adapter.DeleteSession(testId);
+        }
+
+        private static AtlasSession ToSession(int patientId, Test test)
+        {
+            return new AtlasSession
             {
                 PatientKey = patientId,
                 Guid = test.Guid,
                 Date = test.Date,
                 Data = XmlText.Serialize(Serializer, test)
-            });
+            };
         }
     }
 }
