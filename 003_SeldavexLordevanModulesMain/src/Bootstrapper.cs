@@ -283,6 +283,8 @@ namespace Seldavex.Lordevan.Modules.Main
 			Container.RegisterType<ISessionRepository, SessionRepository>(new ContainerControlledLifetimeManager());
 
 			Container.RegisterType<IPatientDataStore, PatientDataStore>(new ContainerControlledLifetimeManager());
+			// View models that take the concrete store get the same instance.
+			Container.RegisterType<PatientDataStore>(new InjectionFactory(container => container.Resolve<IPatientDataStore>()));
 			Container.RegisterType<ITestQuery, TestQuery>(new ContainerControlledLifetimeManager());
 			Container.RegisterType<ISqlAccess, SqlAccess>(new ContainerControlledLifetimeManager());
 			Container.RegisterType<IPatientQuery, PatientQuery>(new ContainerControlledLifetimeManager());
@@ -295,7 +297,7 @@ namespace Seldavex.Lordevan.Modules.Main
 
 			Container.RegisterType<PatientRecordService>(new ContainerControlledLifetimeManager());
 			
-			Container.RegisterType<IEditModeService, EditModeService>(new ContainerControlledLifetimeManager());
+			Container.RegisterInstance<IEditModeService>(EditModeService.Instance);
 
 			Container.RegisterType<ITestListService, TestListService>(new ContainerControlledLifetimeManager());
 
@@ -384,17 +386,17 @@ namespace Seldavex.Lordevan.Modules.Main
 			Container.RegisterType<ListService<Screener>>(new ContainerControlledLifetimeManager());
 			Container.RegisterType<ListService<Facility>>(new ContainerControlledLifetimeManager());
 			Container.RegisterType<ListService<Protocol>>(new ContainerControlledLifetimeManager());
-			Container.RegisterType<ListService<CodeTextBase>, IntroducedRiskFactorListService>(new ContainerControlledLifetimeManager(),
+			Container.RegisterType<IntroducedRiskFactorListService>(new ContainerControlledLifetimeManager(),
 				new InjectionFactory((container, type, arg3) =>
 					new IntroducedRiskFactorListService(container.Resolve<IPersistent<List<CodeTextBase>>>("IntroducedRiskFactors"))));
 			// Defaults are built from the risk factor text only. The visual/oral language list
 			// above keeps the key as Code, but here the key is dropped.
-			Container.RegisterType<ListService<RiskFactorDescription>, RiskFactorDefaultingListService>(new ContainerControlledLifetimeManager(),
+			Container.RegisterType<RiskFactorDefaultingListService>(new ContainerControlledLifetimeManager(),
 				new InjectionFactory((container, type, arg3) =>
 					new RiskFactorDefaultingListService(container.Resolve<IPersistent<List<RiskFactorDescription>>>(),
 						HiTrackRiskFactor.RiskFactors.Select(s => new RiskFactorDescription { Text = s.Value }).ToList(),
 						container.Resolve<IntroducedRiskFactorListService>())));
-			Container.RegisterType<ListService<EthnicityDescription>, DefaultingListService<EthnicityDescription>>(new ContainerControlledLifetimeManager(),
+			Container.RegisterType<ListService<EthnicityDescription>>(new ContainerControlledLifetimeManager(),
 				new InjectionFactory((container, type, arg3) =>
 					new DefaultingListService<EthnicityDescription>(container.Resolve<IPersistent<List<EthnicityDescription>>>(),
 						HiTrackEthnicity.Ethnicities.Values.Select(s => new EthnicityDescription { Text = s }).ToList())
@@ -410,55 +412,61 @@ namespace Seldavex.Lordevan.Modules.Main
 						HiTrackEducationLevel.ObsoleteEducationLevels.Values.Select(s => new EducationLevelDescription { Text = s }).ToList(),
 						CompareStrategy.OrderByText
 					)));
-			Container.RegisterType<ListService<EducationLevelDescription>, DefaultingListService<EducationLevelDescription>>(new ContainerControlledLifetimeManager(),
+			Container.RegisterType<ListService<EducationLevelDescription>>(new ContainerControlledLifetimeManager(),
 				new InjectionFactory((container, type, arg3) =>
 					new DefaultingListService<EducationLevelDescription>(
 						container.Resolve<IPersistent<List<EducationLevelDescription>>>(),
 						HiTrackEducationLevel.EducationLevels.Values.Select(s => new EducationLevelDescription { Text = s }).ToList(),
 						container.Resolve<ListMigrationService<EducationLevelDescription>>())));
-			Container.RegisterType<ListService<InsuranceDescription>, DefaultingListService<InsuranceDescription>>(new ContainerControlledLifetimeManager(),
+			Container.RegisterType<ListService<InsuranceDescription>>(new ContainerControlledLifetimeManager(),
 				new InjectionFactory((container, type, arg3) => new DefaultingListService<InsuranceDescription>(
 					container.Resolve<IPersistent<List<InsuranceDescription>>>(),
 					HiTrackInsurance.Insurances.Values.Select(s => new InsuranceDescription { Text = s }).ToList()
 				)));
-			Container.RegisterType<ListService<LanguageDescription>, DefaultingListService<LanguageDescription>>(new ContainerControlledLifetimeManager(),
+			Container.RegisterType<ListService<LanguageDescription>>(new ContainerControlledLifetimeManager(),
 				new InjectionFactory((container, type, arg3) => new DefaultingListService<LanguageDescription>(
 					container.Resolve<IPersistent<List<LanguageDescription>>>(),
 					HiTrackLanguage.Languages.Values.Select(s => new LanguageDescription { Text = s }).ToList()
 				)));
-			Container.RegisterType<ListService<NurseryTypeDescription>, DefaultingListService<NurseryTypeDescription>>(new ContainerControlledLifetimeManager(),
+			Container.RegisterType<ListService<NurseryTypeDescription>>(new ContainerControlledLifetimeManager(),
 				new InjectionFactory((container, type, arg3) => new DefaultingListService<NurseryTypeDescription>(
 					container.Resolve<IPersistent<List<NurseryTypeDescription>>>(),
 					HiTrackNurseryType.NurseryTypes.Values.Select(s => new NurseryTypeDescription { Text = s }).ToList()
 				)));
-			Container.RegisterType<ListService<RaceDescription>, DefaultingListService<RaceDescription>>(new ContainerControlledLifetimeManager(),
+			Container.RegisterType<ListService<RaceDescription>>(new ContainerControlledLifetimeManager(),
 				new InjectionFactory((container, type, arg3) => new DefaultingListService<RaceDescription>(
 					container.Resolve<IPersistent<List<RaceDescription>>>(),
 					HiTrackRace.Races.Values.Select(s => new RaceDescription { Text = s }).ToList()
 				)));
 			// Relationships is a sequence of tuples; the second item is used as the text.
-			Container.RegisterType<ListService<RelationshipDescription>, DefaultingListService<RelationshipDescription>>(new ContainerControlledLifetimeManager(),
+			Container.RegisterType<ListService<RelationshipDescription>>(new ContainerControlledLifetimeManager(),
 				new InjectionFactory((container, type, arg3) => new DefaultingListService<RelationshipDescription>(
 					container.Resolve<IPersistent<List<RelationshipDescription>>>(),
 					HiTrackRelationship.Relationships.Select(s => new RelationshipDescription { Text = s.Item2 }).ToList()
 				)));
 			// The physician defaults are queried once, when this singleton is first resolved.
 			// Physicians added after that are not part of the defaults until the next start.
-			Container.RegisterType<ListService<PhysicianDescription>, DefaultingListService<PhysicianDescription>>(new ContainerControlledLifetimeManager(),
+			Container.RegisterType<ListService<PhysicianDescription>>(new ContainerControlledLifetimeManager(),
 				new InjectionFactory((container, type, arg3) => new DefaultingListService<PhysicianDescription>(
 					container.Resolve<IPersistent<List<PhysicianDescription>>>(),
 					container.Resolve<IPatientDataStore>().QueryPhysicians().Select(s => new PhysicianDescription { Text = s }).ToList()
 				)));
-			Container.RegisterType<ListService<PatientField>, PatientFieldListService>(new ContainerControlledLifetimeManager(),
+			Container.RegisterType<PatientFieldListService>(new ContainerControlledLifetimeManager(),
 				new InjectionFactory((container, type, arg3) => new PatientFieldListService(
 					container.Resolve<IPersistent<List<PatientField>>>(),
 					container.Resolve<PatientFieldsService>()
 				)));
-			Container.RegisterType<ListService<PatientDetailField>, PatientDetailFieldListService>(new ContainerControlledLifetimeManager(),
+			Container.RegisterType<PatientDetailFieldListService>(new ContainerControlledLifetimeManager(),
 				new InjectionFactory((container, type, arg3) => new PatientDetailFieldListService(
 					container.Resolve<IPersistent<List<PatientDetailField>>>(),
 					container.Resolve<PatientFieldListService>()
 				)));
+			// Unity 5 takes no factory on a type mapping, so each list service above is registered as
+			// one type, and the other name it is resolved by leads to that same instance.
+			Container.RegisterType(typeof(DefaultingListService<>), new InjectionFactory((container, type, name) => container.Resolve(type.BaseType)));
+			Container.RegisterType<ListService<RiskFactorDescription>, RiskFactorDefaultingListService>();
+			Container.RegisterType<ListService<PatientField>, PatientFieldListService>();
+			Container.RegisterType<ListService<PatientDetailField>, PatientDetailFieldListService>();
 			// No lifetime manager, so every resolve creates a new list service.
 			Container.RegisterType<ListService<VisualOralLanguageDescription>>();
 
