@@ -200,13 +200,7 @@ namespace Seldavex.Lordevan.Services.Patients
 
         public DateTime? SetEditingPatientExpectedBirthDate(DateTime? expectedBirthDate)
         {
-            if (EditingPatientRecord != null)
-            {
-                EditingPatientRecord.AdditionalInformation.ExpectedBirthDate = expectedBirthDate?.Date;
-                return EditingPatientRecord.AdditionalInformation.ExpectedBirthDate;
-            }
-
-            return expectedBirthDate;
+            return EditingPatientRecord == null ? expectedBirthDate : EditingPatientRecord.AdditionalInformation.ExpectedBirthDate = expectedBirthDate?.Date;
         }
 
         /// <summary>
@@ -225,13 +219,7 @@ namespace Seldavex.Lordevan.Services.Patients
 
         public DateTime? SetEditingPatientMothersBirthDate(DateTime? mothersBirthDate)
         {
-            if (EditingPatientRecord != null)
-            {
-                EditingPatientRecord.AdditionalInformation.MothersBirthDate = mothersBirthDate?.Date;
-                return EditingPatientRecord.AdditionalInformation.MothersBirthDate;
-            }
-
-            return mothersBirthDate;
+            return EditingPatientRecord == null ? mothersBirthDate : EditingPatientRecord.AdditionalInformation.MothersBirthDate = mothersBirthDate?.Date;
         }
 
         private void EndEdit()
