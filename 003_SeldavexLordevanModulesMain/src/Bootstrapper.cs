@@ -231,7 +231,7 @@ namespace Seldavex.Lordevan.Modules.Main
 			Container.RegisterType<IPermissionsRepository, PermissionsRepository>(new ContainerControlledLifetimeManager());
 			Container.RegisterType<IAccountCreatorService, AccountCreatorService>(new ContainerControlledLifetimeManager());
 
-			Container.RegisterType<IDbLog, DbLog>(new ContainerControlledLifetimeManager(), new InjectionFactory(
+			Container.RegisterType<IDbLog>(new ContainerControlledLifetimeManager(), new InjectionFactory(
 				container => new DbLog(container.Resolve<IAtlasAdapter>())
 			));
 			Container.RegisterType<IDbLogService, DbLogService>(new ContainerControlledLifetimeManager());
@@ -250,7 +250,7 @@ namespace Seldavex.Lordevan.Modules.Main
 			// Built through a factory so the device service receives every named IDeviceFactory.
 			// ResolveAll runs on first resolve, so the three factory registrations above must keep
 			// their names.
-			Container.RegisterType<IDeviceService, DeviceService>(new ContainerControlledLifetimeManager(),
+			Container.RegisterType<IDeviceService>(new ContainerControlledLifetimeManager(),
 				new InjectionFactory(container => new DeviceService(
 					container.Resolve<DeviceOptionsService>(),
 					container.Resolve<PatientFieldListService>(),

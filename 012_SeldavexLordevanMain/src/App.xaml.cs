@@ -30,6 +30,9 @@ namespace Seldavex.Lordevan.Main
 
         protected override void OnStartup(StartupEventArgs e)
         {
+            // The log is set up from the log4net section of App.config.
+            log4net.Config.XmlConfigurator.Configure();
+
             CrashReporter.Init();
 
             //UI unhandled exceptions        
