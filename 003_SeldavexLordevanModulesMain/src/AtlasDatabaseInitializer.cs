@@ -19,10 +19,11 @@ namespace Seldavex.Lordevan.Modules.Main
     internal class AtlasDatabaseInitializer : IInitializable
     {
         readonly IEditModeService editModeService;
-        readonly IAccountCreatorService accountCreatorService;
+        readonly Func<IAccountCreatorService> accountCreatorService;
         static readonly ILog Log = LogManager.GetLogger("Seldavex.Lordevan.Modules.Main.AtlasDatabaseInitializer");
 
-        public AtlasDatabaseInitializer(IEditModeService editModeService, IAccountCreatorService accountCreatorService)
+        /// <param name="accountCreatorService">Built once the database is created, since its repository keeps the adapter it is given.</param>
+        public AtlasDatabaseInitializer(IEditModeService editModeService, Func<IAccountCreatorService> accountCreatorService)
         {
             this.editModeService = editModeService;
             this.accountCreatorService = accountCreatorService;
@@ -79,7 +80,7 @@ namespace Seldavex.Lordevan.Modules.Main
             }
 
             // This is reached only when an enabled user with a permission group is logged in.
-            accountCreatorService.CreateOrResetPermissions();
+            accountCreatorService().CreateOrResetPermissions();
 
             // Log database connection strings in preview builds
             if (PreviewInfo.IsPreview)

@@ -67,7 +67,7 @@ namespace Seldavex.Lordevan.Modules.Main.ViewModels
 				if(MigrationToolHelper.IsMigrationAvailable())
 				{
 					var result = await dialogPresenter.ShowGenericDialog(Strings.MigrationRequest_Header, Strings.MigrationRequest_Request, Strings.No, Strings.MigrationRequest_Migrate);
-					// Secondary is the Migrate button; the tool takes over and this instance exits
+					// Ok is the last button, Migrate; the tool takes over and this instance exits
 					// before initialization.
 					if(result == GenericDialogResult.Ok)
 					{

@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Threading.Tasks;
+using DRATELIO.Common.FeedbackReportingService;
+using IA.Database.AtlasDatabase;
+using Prism.Regions;
+using Seldavex.Lordevan.Atlas;
+using Seldavex.Lordevan.Enumerations;
+using Seldavex.Lordevan.Modules.Main;
+using Seldavex.Lordevan.Modules.Main.ViewModels;
+using Seldavex.Lordevan.Services.Accounts;
+using Seldavex.Lordevan.Services.EditMode;
+using Seldavex.Lordevan.Services.Initialization;
+using Seldavex.Lordevan.Translations.Properties;
+using Seldavex.Lordevan.Utilities;
+using Xunit;
+
+namespace Lordevan.Tests.Main
+{
+    /// <summary>
+    /// The main program's start (003) over the host platform stand-in, each test on its own store file.
+    /// </summary>
+    [Collection("Atlas store file")]
+    public class MainProgramTests : IDisposable
+    {
+        public MainProgramTests()
+        {
+            Environment.SetEnvironmentVariable("ATLAS_DATA_FILE", Path.Combine(Directory.CreateTempSubdirectory().FullName, "Atlas.xml"));
+        }
+
+        public void Dispose() => Environment.SetEnvironmentVariable("ATLAS_DATA_FILE", null);
+
+        [Fact]
+        public async Task TheStartConnectsTheSignedInUserAndCreatesThePermissionGroups()
+        {
+            var statuses = new Statuses();
+            var initializer = new Initializer(new IInitializable[]
+            {
+                new AtlasDatabaseInitializer(EditModeService.Instance, () => new AccountCreatorService(new PermissionsRepository(AtlasDatabase.Adapter)))
+            });
+
+            await initializer.Initialize(statuses);
+
+            Assert.Equal(new[] { Strings.AtlasDatabaseInitializer_Initialize_Connecting_to_OtoAccess }, statuses);
+            var users = AtlasDatabase.Adapter.GetPermissionGroups().Single(g => g.Name == PermissionsRepository.UsersGroup).Permissions.Single();
+            Assert.Equal((true, true, true, false), (users.Create, users.Read, users.Update, users.Delete));
+        }
+
+        [Fact]
+        public void TheSegmentSwitcherRefusesASegmentTheAccountMayNotOpenAndOpensOneItMay()
+        {
+            AtlasDatabase.Create("9d990f36-c0c1-4c82-bbf2-43013cf017e4");
+            var adapter = AtlasDatabase.Adapter;
+            new AccountCreatorService(new PermissionsRepository(adapter)).CreateOrResetPermissions();
+            var user = adapter.CurrentUser;
+            user.PermissionGroup = PermissionsRepository.UsersGroup;
+            adapter.UpdateUser(user);
+            var regionManager = new Navigations();
+
+            var switcher = new SegmentSwitcherService(regionManager, new AccountVerifierService(AtlasDatabase.Permissions));
+            switcher.Switch(Segment.Administration);
+            switcher.Switch(Segment.Devices);
+
+            Assert.DoesNotContain(Segment.Administration, switcher.AvailableSegments);
+            Assert.Equal(new[] { (RegionNames.SegmentRegion, Seldavex.Lordevan.Modules.Devices.Module.MainView) }, regionManager);
+        }
+
+        [Fact]
+        public async Task FeedbackIsSentWithARatingAndItsFailureIsHandedBack()
+        {
+            var service = new FailingFeedbackService();
+            var viewModel = new FeedbackViewModel(service);
+            var closed = false;
+            viewModel.RequestClose = () => closed = true;
+            Assert.False(viewModel.CanSend);
+
+            viewModel.Rating = 4;
+            viewModel.Comment = "Fine";
+            await viewModel.SendCommand.Execute();
+
+            Assert.Equal((4, "Fine", ApplicationInfo.ProductVersion), service.Sent);
+            Assert.True(closed);
+            Assert.Equal(false, viewModel.Result["Success"]);
+        }
+
+        [Fact]
+        public void TheMigrationIsOfferedOnlyWhenLegacyDataIsThere()
+        {
+            WindowStateType.Provide();
+            // The helper's path; on this system its backslash is part of the file name.
+            var tool = Path.Combine(AppContext.BaseDirectory, "Migration\\MigrationTool.exe");
+            var folder = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "HearSIM"));
+            var legacyFile = Path.Combine(folder.FullName, "Screeners.bin");
+            File.WriteAllText(tool, string.Empty);
+            try
+            {
+                Assert.False(MigrationToolHelper.IsMigrationAvailable());
+                File.WriteAllText(legacyFile, string.Empty);
+                Assert.True(MigrationToolHelper.IsMigrationAvailable());
+            }
+            finally
+            {
+                File.Delete(tool);
+                File.Delete(legacyFile);
+            }
+        }
+
+        private class Statuses : List<string>, IProgress<string>
+        {
+            public void Report(string value) => Add(value);
+        }
+
+        private class Navigations : List<(string Region, string View)>, IRegionManager
+        {
+            public void RequestNavigate(string regionName, string source) => Add((regionName, source));
+
+            public void RequestNavigate(string regionName, string source, Action<NavigationResult> navigationCallback) => Add((regionName, source));
+
+            public void RequestNavigate(string regionName, string source, NavigationParameters navigationParameters) => Add((regionName, source));
+
+            public void RequestNavigate(string regionName, string source, Action<NavigationResult> navigationCallback, NavigationParameters navigationParameters) => Add((regionName, source));
+        }
+
+        private class FailingFeedbackService : IFeedbackReportingService
+        {
+            public (int, string, string) Sent { get; private set; }
+
+            public Task<(bool success, Exception exception)> SendAsync(int rating, string comment, IDictionary<string, string> additionalProperties, string userId, string sessionId)
+            {
+                Sent = (rating, comment, additionalProperties["ProductVersion"]);
+                return Task.FromResult<(bool, Exception)>((false, new InvalidOperationException("No server")));
+            }
+        }
+
+        /// <summary>
+        /// 003's settings hold the window state, a WPF type that does not run here: the settings class
+        /// reads every setting's type, so an enum of that name stands in for WPF's.
+        /// </summary>
+        private static class WindowStateType
+        {
+            private static readonly Lazy<Assembly> PresentationFramework = new Lazy<Assembly>(() =>
+            {
+                var assembly = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("PresentationFramework"), AssemblyBuilderAccess.Run);
+                var windowState = assembly.DefineDynamicModule("PresentationFramework").DefineEnum("System.Windows.WindowState", TypeAttributes.Public, typeof(int));
+                windowState.DefineLiteral("Normal", 0);
+                windowState.CreateType();
+                AppDomain.CurrentDomain.AssemblyResolve += (_, args) => args.Name.StartsWith("PresentationFramework,") ? assembly : null;
+                return assembly;
+            });
+
+            public static void Provide() => _ = PresentationFramework.Value;
+        }
+    }
+}
