@@ -55,6 +55,7 @@ using DRATELIO.Common.WpfPrinting;
 using Unity;
 using Unity.Injection;
 using Unity.Lifetime;
+using ImportService = Seldavex.Lordevan.Services.Patients.Import.ImportService;
 using IntroducedRiskFactorListService = Seldavex.Lordevan.Services.Configuration.IntroducedRiskFactorListService;
 using RiskFactorDefaultingListService = Seldavex.Lordevan.Services.Configuration.RiskFactorDefaultingListService;
 
