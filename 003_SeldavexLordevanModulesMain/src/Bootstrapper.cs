@@ -285,7 +285,7 @@ namespace Seldavex.Lordevan.Modules.Main
 
 			Container.RegisterType<IPatientDataStore, PatientDataStore>(new ContainerControlledLifetimeManager());
 			// View models that take the concrete store get the same instance.
-			Container.RegisterType<PatientDataStore>(new InjectionFactory(container => container.Resolve<IPatientDataStore>()));
+			Container.RegisterType<PatientDataStore>(new ContainerControlledLifetimeManager());
 			Container.RegisterType<ITestQuery, TestQuery>(new ContainerControlledLifetimeManager());
 			Container.RegisterType<ISqlAccess, SqlAccess>(new ContainerControlledLifetimeManager());
 			Container.RegisterType<IPatientQuery, PatientQuery>(new ContainerControlledLifetimeManager());

@@ -16,7 +16,6 @@ using Seldavex.Lordevan.Services.Accounts;
 using Seldavex.Lordevan.Services.EditMode;
 using Seldavex.Lordevan.Services.Initialization;
 using Seldavex.Lordevan.Translations.Properties;
-using Seldavex.Lordevan.Utilities;
 using Xunit;
 
 namespace Lordevan.Tests.Main
@@ -82,7 +81,7 @@ namespace Lordevan.Tests.Main
             viewModel.Comment = "Fine";
             await viewModel.SendCommand.Execute();
 
-            Assert.Equal((4, "Fine", ApplicationInfo.ProductVersion), service.Sent);
+            Assert.Equal((4, "Fine", Seldavex.Lordevan.Utilities.ApplicationInfo.ProductVersion), service.Sent);
             Assert.True(closed);
             Assert.Equal(false, viewModel.Result["Success"]);
         }
@@ -91,9 +90,9 @@ namespace Lordevan.Tests.Main
         public void TheMigrationIsOfferedOnlyWhenLegacyDataIsThere()
         {
             WindowStateType.Provide();
-            // The helper's path; on this system its backslash is part of the file name.
+            // The helper's paths; on this system their backslashes are part of the names.
             var tool = Path.Combine(AppContext.BaseDirectory, "Migration\\MigrationTool.exe");
-            var folder = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "HearSIM"));
+            var folder = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "HearSIM\\"));
             var legacyFile = Path.Combine(folder.FullName, "Screeners.bin");
             File.WriteAllText(tool, string.Empty);
             try
