@@ -10,25 +10,25 @@ namespace Seldavex.Lordevan.Services.Import
 {
     /// <summary>
     /// A settings file (.hsim) as XML: the device options, the patient fields, the patient detail
-    /// fields and the configuration lists, each one only if it was exported. A list property is
+    /// fields and the configuration lists, each one only if it was exported (arrays, which stay null when absent). A list property is
     /// named after its <see cref="Enumerations.Configuration"/>.
     /// </summary>
     public class ConfigurationFile
     {
         public DeviceOptions DeviceOptions { get; set; }
-        public List<PatientField> PatientFields { get; set; }
-        public List<PatientDetailField> PatientDetailFields { get; set; }
-        public List<Screener> Screeners { get; set; }
-        public List<Facility> Facility { get; set; }
-        public List<PhysicianDescription> Physician { get; set; }
-        public List<RiskFactorDescription> RiskFactors { get; set; }
-        public List<EthnicityDescription> Ethnicity { get; set; }
-        public List<LanguageDescription> Language { get; set; }
-        public List<InsuranceDescription> Insurance { get; set; }
-        public List<RaceDescription> Race { get; set; }
-        public List<NurseryTypeDescription> NurseryType { get; set; }
-        public List<EducationLevelDescription> EducationLevel { get; set; }
-        public List<RelationshipDescription> Relationship { get; set; }
+        public PatientField[] PatientFields { get; set; }
+        public PatientDetailField[] PatientDetailFields { get; set; }
+        public Screener[] Screeners { get; set; }
+        public Facility[] Facility { get; set; }
+        public PhysicianDescription[] Physician { get; set; }
+        public RiskFactorDescription[] RiskFactors { get; set; }
+        public EthnicityDescription[] Ethnicity { get; set; }
+        public LanguageDescription[] Language { get; set; }
+        public InsuranceDescription[] Insurance { get; set; }
+        public RaceDescription[] Race { get; set; }
+        public NurseryTypeDescription[] NurseryType { get; set; }
+        public EducationLevelDescription[] EducationLevel { get; set; }
+        public RelationshipDescription[] Relationship { get; set; }
 
         public static ConfigurationFile Load(string fileName) => new XmlSerializer<ConfigurationFile>(new File(fileName, new FileAccess())).Restore();
 
@@ -84,8 +84,8 @@ namespace Seldavex.Lordevan.Services.Import
             var file = new ConfigurationFile
             {
                 DeviceOptions = deviceSettings ? deviceOptionsService.DeviceOptions : null,
-                PatientFields = patientFieldList ? patientFields.Items.ToList() : null,
-                PatientDetailFields = patientDetailFieldList ? patientDetailFields.Items.ToList() : null
+                PatientFields = patientFieldList ? patientFields.Items.ToArray() : null,
+                PatientDetailFields = patientDetailFieldList ? patientDetailFields.Items.ToArray() : null
             };
             foreach (var configuration in configurations)
             {
@@ -148,13 +148,13 @@ namespace Seldavex.Lordevan.Services.Import
             entries.Add(entry);
         }
 
-        private static int Replace<T>(ListService<T> listService, List<T> items) where T : INotifyPropertyChanged
+        private static int Replace<T>(ListService<T> listService, T[] items) where T : INotifyPropertyChanged
         {
-            listService.OverWrite(items);
-            return items.Count;
+            listService.OverWrite(items.ToList());
+            return items.Length;
         }
 
         private static Tuple<Func<object>, Func<object, int>> Entry<T>(ListService<T> listService) where T : INotifyPropertyChanged
-            => Tuple.Create<Func<object>, Func<object, int>>(() => listService.Items.ToList(), list => Replace(listService, (List<T>)list));
+            => Tuple.Create<Func<object>, Func<object, int>>(() => listService.Items.ToArray(), list => Replace(listService, (T[])list));
     }
 }
