@@ -154,7 +154,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
             // tracking reports how many were selected when the import ran.
             var selectedPatientCount  = PatientListService.NumberOfSelectedOverviews;
 
-            ImportSummary summary = await ImportService.ImportSelectedAsync(MergeConflictCallback, MergeStrategy.Automatic);
+            ImportSummary summary = await ImportService.ImportSelectedAsync(MergeConflictCallback, MergeStrategy.ExistingPatientWins);
             IsLoading = false;
 
             var deleteFile = false;
@@ -210,7 +210,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
 
         /// <summary>
         /// Passed to ImportSelectedAsync to settle merge conflicts through the merge dialog. If the
-        /// dialog returns no MergeDialogResult under its key, the result falls back to KeepBoth.
+        /// dialog returns no MergeDialogResult under its key, the result falls back to Cancel.
         /// </summary>
         private async Task<MergeConflictResolutionData> MergeConflictCallback(
             IPatientOverview          patientOverview,
@@ -232,7 +232,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
             var resolution = result[MergeDialogResult.Key] as MergeDialogResult;
 
             var resolutionData =
-                resolution?.MergeConflictResolutionData ?? new MergeConflictResolutionData { Resolution = ConflictResolution.KeepBoth};
+                resolution?.MergeConflictResolutionData ?? new MergeConflictResolutionData { Resolution = ConflictResolution.Cancel};
 
             return resolutionData;
         }

@@ -241,9 +241,9 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
             }
 
             return this.CreateNewIsChecked
-                   || (this.LastNameMergeProperty.Source != MergeSource.None && this.FirstNameMergeProperty.Source != MergeSource.None
-                                                                             && this.GenderMergeProperty.Source != MergeSource.None && this.BirthDateMergeProperty.Source != MergeSource.None
-                                                                             && this.TimeOfBirthMergeProperty.Source != MergeSource.None);
+                   || (this.LastNameMergeProperty.Source != MergeSource.Unknown && this.FirstNameMergeProperty.Source != MergeSource.Unknown
+                                                                             && this.GenderMergeProperty.Source != MergeSource.Unknown && this.BirthDateMergeProperty.Source != MergeSource.Unknown
+                                                                             && this.TimeOfBirthMergeProperty.Source != MergeSource.Unknown);
         }
 
         private void Merge()
@@ -282,13 +282,13 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
                     Gender = this.GenderMergeProperty.Source,
                     BirthDate = this.BirthDateMergeProperty.Source,
                     TimeOfBirth = this.TimeOfBirthMergeProperty.Source,
-                    Physician = MergeSource.Old,
-                    TrackingId = MergeSource.Old,
-                    NurseryType = MergeSource.Old,
-                    Insurance = MergeSource.Old,
-                    FirstNameOfMother = MergeSource.Old,
-                    LastNameOfMother = MergeSource.Old,
-                    BirthFacility = MergeSource.Old,
+                    Physician = MergeSource.Existing,
+                    TrackingId = MergeSource.Existing,
+                    NurseryType = MergeSource.Existing,
+                    Insurance = MergeSource.Existing,
+                    FirstNameOfMother = MergeSource.Existing,
+                    LastNameOfMother = MergeSource.Existing,
+                    BirthFacility = MergeSource.Existing,
                     TargetPatientId = this.TargetId
                 };
             }
@@ -368,11 +368,11 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
             this.BirthDateMergeProperty.Source = this.BirthDateMergeProperty.NewValue.DetermineSource(this.BirthDateMergeProperty.ExistingValue);
             this.TimeOfBirthMergeProperty.Source = this.TimeOfBirthMergeProperty.NewValue.DetermineSource(this.TimeOfBirthMergeProperty.ExistingValue);
 
-            this.LastNameMergeProperty.IsEnabled = this.LastNameMergeProperty.Source == MergeSource.None;
-            this.FirstNameMergeProperty.IsEnabled = this.FirstNameMergeProperty.Source == MergeSource.None;
-            this.GenderMergeProperty.IsEnabled = this.GenderMergeProperty.Source == MergeSource.None;
-            this.BirthDateMergeProperty.IsEnabled = this.BirthDateMergeProperty.Source == MergeSource.None;
-            this.TimeOfBirthMergeProperty.IsEnabled = this.TimeOfBirthMergeProperty.Source == MergeSource.None;
+            this.LastNameMergeProperty.IsEnabled = this.LastNameMergeProperty.Source == MergeSource.Unknown;
+            this.FirstNameMergeProperty.IsEnabled = this.FirstNameMergeProperty.Source == MergeSource.Unknown;
+            this.GenderMergeProperty.IsEnabled = this.GenderMergeProperty.Source == MergeSource.Unknown;
+            this.BirthDateMergeProperty.IsEnabled = this.BirthDateMergeProperty.Source == MergeSource.Unknown;
+            this.TimeOfBirthMergeProperty.IsEnabled = this.TimeOfBirthMergeProperty.Source == MergeSource.Unknown;
         }
 
         private void ValidatePatientId()

@@ -227,27 +227,27 @@ namespace MigrationTool.Services
             if (mergedProperties.AreAnyUnresolved())
             {
                 // Use merge defaults if some unresolved.
-                if (mergedProperties.BirthDate == MergeSource.Unresolved)
+                if (mergedProperties.BirthDate == MergeSource.Unknown)
                 {
                     mergedProperties.BirthDate = MergeSource.Existing;
                 }
 
-                if (mergedProperties.TimeOfBirth == MergeSource.Unresolved)
+                if (mergedProperties.TimeOfBirth == MergeSource.Unknown)
                 {
                     mergedProperties.TimeOfBirth = MergeSource.Existing;
                 }
 
-                if (mergedProperties.FirstName == MergeSource.Unresolved)
+                if (mergedProperties.FirstName == MergeSource.Unknown)
                 {
                     mergedProperties.FirstName = MergeSource.Existing;
                 }
 
-                if (mergedProperties.LastName == MergeSource.Unresolved)
+                if (mergedProperties.LastName == MergeSource.Unknown)
                 {
                     mergedProperties.LastName = MergeSource.Existing;
                 }
 
-                if (mergedProperties.Gender == MergeSource.Unresolved)
+                if (mergedProperties.Gender == MergeSource.Unknown)
                 {
                     mergedProperties.Gender = MergeSource.Existing;
                 }
