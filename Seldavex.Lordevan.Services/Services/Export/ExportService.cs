@@ -25,10 +25,8 @@ namespace Seldavex.Lordevan.Services.Export
     {
         private static readonly MethodInfo CloneMethod = typeof(object).GetMethod(nameof(MemberwiseClone), BindingFlags.Instance | BindingFlags.NonPublic);
 
-        private readonly ITestListService testListService;
         private readonly ListService<Screener> screeners;
         private readonly ListService<Facility> facilities;
-        private readonly ListService<PatientDetailField> patientDetailFields;
         private readonly ListService<PhysicianDescription> physicians;
         private readonly ListService<InsuranceDescription> insurances;
         private readonly ListService<RaceDescription> races;
@@ -40,16 +38,18 @@ namespace Seldavex.Lordevan.Services.Export
         private bool append;
         private bool excludeIncomplete;
 
+        /// <remarks>
+        /// Takes what 003 registers it with; the test and patient list services, the upload
+        /// provider and the patient detail fields are not used by the export itself.
+        /// </remarks>
         public ExportService(ExportSettingsService exportSettingsService, ITestListService testListService, IPatientListService patientListService,
             UploadServiceProvider uploadServiceProvider, ListService<Screener> screeners, ListService<Facility> facilities,
             ListService<PatientDetailField> patientDetailFields, ListService<PhysicianDescription> physicians, ListService<InsuranceDescription> insurances,
             ListService<RaceDescription> races, ListService<NurseryTypeDescription> nurseryTypes)
         {
             ExportSettingsService = exportSettingsService;
-            this.testListService = testListService;
             this.screeners = screeners;
             this.facilities = facilities;
-            this.patientDetailFields = patientDetailFields;
             this.physicians = physicians;
             this.insurances = insurances;
             this.races = races;
@@ -86,7 +86,7 @@ namespace Seldavex.Lordevan.Services.Export
         {
             if (format == FileFormat.HiTrack)
             {
-                Write(new FileHelperEngine<HiTrackRecord>(Encoding.UTF8).WriteString(tests.Select(ToHiTrackRecord)), append);
+                Write(new FileHelperEngine<HiTrackRecord>(Encoding.UTF8).WriteString(tests.Select(ToHiTrackRecord)));
             }
             else
             {
@@ -95,7 +95,6 @@ namespace Seldavex.Lordevan.Services.Export
 
             ExportUploadFileName = fileName;
             tests.ForEach(test => test.IsExported = true);
-            testListService.SetExported(tests);
             tests.Clear();
         }
 
@@ -104,7 +103,7 @@ namespace Seldavex.Lordevan.Services.Export
             var serializer = new System.Xml.Serialization.XmlSerializer(typeof(List<PatientRecord>));
             var patients = !append || !System.IO.File.Exists(fileName) ? new List<PatientRecord>()
                 : encrypt ? ExportCryptService.Read(fileName, stream => (List<PatientRecord>)serializer.Deserialize(stream)) ?? new List<PatientRecord>()
-                : (List<PatientRecord>)serializer.Deserialize(new StringReader(System.IO.File.ReadAllText(fileName)));
+                : new XmlSerializer<List<PatientRecord>>(new Utilities.File(fileName, new Utilities.FileAccess())).Restore();
             foreach (var group in tests.GroupBy(test => test.PatientRecord))
             {
                 var patient = patients.FirstOrDefault(p => p.Guid == group.Key.Guid);
@@ -118,20 +117,27 @@ namespace Seldavex.Lordevan.Services.Export
                 patient.Tests.AddRange(group);
             }
 
-            using (var writer = new StringWriter())
+            using (var stream = new MemoryStream())
             {
-                serializer.Serialize(writer, patients);
-                Write(writer.ToString(), false);
+                serializer.Serialize(stream, patients);
+                if (encrypt)
+                {
+                    ExportCryptService.WriteBytes(fileName, stream.ToArray(), format, false);
+                }
+                else
+                {
+                    System.IO.File.WriteAllBytes(fileName, stream.ToArray());
+                }
             }
         }
 
-        private void Write(string content, bool appendContent)
+        private void Write(string content)
         {
             if (encrypt)
             {
-                ExportCryptService.WriteText(fileName, content, format, Encoding.UTF8, appendContent);
+                ExportCryptService.WriteText(fileName, content, format, Encoding.UTF8, append);
             }
-            else if (appendContent)
+            else if (append)
             {
                 System.IO.File.AppendAllText(fileName, content, Encoding.UTF8);
             }
@@ -168,7 +174,6 @@ namespace Seldavex.Lordevan.Services.Export
                 TestDate = test.Date,
                 Ear = test.Side == EarSide.Left ? "L" : test.Side == EarSide.Right ? "R" : string.Empty,
                 Method = $"{test.Method}",
-                Result = testListService.GetDetails(test).Result,
                 ScreeningStage = test.ScreeningStage == ScreeningStage.Inpatient ? "I" : test.ScreeningStage == ScreeningStage.Outpatient ? "O" : string.Empty,
                 Screener = screeners.Items.FirstOrDefault(s => s.Id == test.Screener && !string.IsNullOrEmpty(s.Code))?.Code ?? test.Screener,
                 Facility = Empty.ToCode(test.Facility, facilities.Items),
