@@ -25,6 +25,7 @@ namespace Seldavex.Lordevan.Services.Export
     {
         private static readonly MethodInfo CloneMethod = typeof(object).GetMethod(nameof(MemberwiseClone), BindingFlags.Instance | BindingFlags.NonPublic);
 
+        private readonly ITestListService testListService;
         private readonly ListService<Screener> screeners;
         private readonly ListService<Facility> facilities;
         private readonly ListService<PhysicianDescription> physicians;
@@ -39,7 +40,7 @@ namespace Seldavex.Lordevan.Services.Export
         private bool excludeIncomplete;
 
         /// <remarks>
-        /// Takes what 003 registers it with; the test and patient list services, the upload
+        /// Takes what 003 registers it with; the patient list service, the upload
         /// provider and the patient detail fields are not used by the export itself.
         /// </remarks>
         public ExportService(ExportSettingsService exportSettingsService, ITestListService testListService, IPatientListService patientListService,
@@ -48,6 +49,7 @@ namespace Seldavex.Lordevan.Services.Export
             ListService<RaceDescription> races, ListService<NurseryTypeDescription> nurseryTypes)
         {
             ExportSettingsService = exportSettingsService;
+            this.testListService = testListService;
             this.screeners = screeners;
             this.facilities = facilities;
             this.physicians = physicians;
@@ -94,7 +96,9 @@ namespace Seldavex.Lordevan.Services.Export
             }
 
             ExportUploadFileName = fileName;
+            // Tests not stored yet (Id 0, from a device import) are stored after their export.
             tests.ForEach(test => test.IsExported = true);
+            testListService.MarkAsExported(tests.Where(test => test.Id != 0));
             tests.Clear();
         }
 
@@ -177,7 +181,8 @@ namespace Seldavex.Lordevan.Services.Export
                 ScreeningStage = test.ScreeningStage == ScreeningStage.Inpatient ? "I" : test.ScreeningStage == ScreeningStage.Outpatient ? "O" : string.Empty,
                 Screener = screeners.Items.FirstOrDefault(s => s.Id == test.Screener && !string.IsNullOrEmpty(s.Code))?.Code ?? test.Screener,
                 Facility = Empty.ToCode(test.Facility, facilities.Items),
-                DeviceSerialNumber = test.DeviceSerialNumber
+                DeviceSerialNumber = test.DeviceSerialNumber,
+                Result = testListService.GetTestDetails(test).Result
             };
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Seldavex.Lordevan.DataModel;
 using Seldavex.Lordevan.Enumerations;
+using Seldavex.Lordevan.Services.TestsParsing;
 
 namespace Seldavex.Lordevan.Services.TestsPresenting
 {
@@ -31,5 +32,12 @@ namespace Seldavex.Lordevan.Services.TestsPresenting
         IEnumerable<Test> GetTests(int page);
 
         int GetTotalTestCount();
+
+        /// <summary>
+        /// Marks the tests as exported and stores that.
+        /// </summary>
+        void MarkAsExported(IEnumerable<Test> tests);
+
+        TestDetails GetTestDetails(Test test);
     }
 }

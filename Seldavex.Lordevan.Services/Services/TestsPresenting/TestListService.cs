@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Prism.Mvvm;
+using Seldavex.Lordevan.Atlas;
 using Seldavex.Lordevan.Atlas.Sql;
 using Seldavex.Lordevan.DataModel;
 using Seldavex.Lordevan.Enumerations;
+using Seldavex.Lordevan.Services.TestsParsing;
 
 namespace Seldavex.Lordevan.Services.TestsPresenting
 {
@@ -17,13 +19,17 @@ namespace Seldavex.Lordevan.Services.TestsPresenting
         public const int PageSize = 50;
 
         private readonly ITestQuery testQuery;
+        private readonly IPatientDataStore patientDataStore;
+        private readonly TestDataParserService testDataParserService;
 
         private List<Test> matchingTests = new List<Test>();
         private IReadOnlyList<Test> tests = new List<Test>();
 
-        public TestListService(ITestQuery testQuery)
+        public TestListService(ITestQuery testQuery, IPatientDataStore patientDataStore, TestDataParserService testDataParserService)
         {
             this.testQuery = testQuery;
+            this.patientDataStore = patientDataStore;
+            this.testDataParserService = testDataParserService;
         }
 
         public IReadOnlyList<Test> Tests
@@ -77,5 +83,16 @@ namespace Seldavex.Lordevan.Services.TestsPresenting
         {
             return testQuery.Query().Count;
         }
+
+        public void MarkAsExported(IEnumerable<Test> tests)
+        {
+            foreach (var test in tests)
+            {
+                test.IsExported = true;
+                patientDataStore.UpdateTest(test);
+            }
+        }
+
+        public TestDetails GetTestDetails(Test test) => testDataParserService.Parse(test);
     }
 }

@@ -8,6 +8,9 @@ using Seldavex.Lordevan.Enumerations;
 using Seldavex.Lordevan.Services.Export;
 using Seldavex.Lordevan.Services.Export.HiTrack;
 using Seldavex.Lordevan.Services.Import;
+using Seldavex.Lordevan.Services.TestsParsing;
+using Seldavex.Lordevan.Services.TestsPresenting;
+using Seldavex.Lordevan.Devices.DeviceInterface;
 using Seldavex.Lordevan.Utilities;
 using Xunit;
 
@@ -20,10 +23,10 @@ namespace Lordevan.Tests.Export
 
         public ExportTests()
         {
-            // As 003's Bootstrapper registers the service; the test and patient list services and
-            // the upload provider play no part in writing the file.
+            // As 003's Bootstrapper registers the service; the patient list service and the upload
+            // provider play no part in writing the file, and tests not stored yet are not marked in the store.
             exportService = new ExportService(new ExportSettingsService(new StaticValueProvider<ExportSettingsService.Data>(new ExportSettingsService.Data { AreIncompleteTestsExcluded = true })),
-                null, null, null, List(new Screener { Id = "Anna", Code = "S7" }), List(new Facility { Code = "N1", Text = "North" }), List<PatientDetailField>(),
+                new TestListService(null, null, new TestDataParserService(new IDataParser[0])), null, null, List(new Screener { Id = "Anna", Code = "S7" }), List(new Facility { Code = "N1", Text = "North" }), List<PatientDetailField>(),
                 List<PhysicianDescription>(), List<InsuranceDescription>(), List<RaceDescription>(), List<NurseryTypeDescription>());
         }
 

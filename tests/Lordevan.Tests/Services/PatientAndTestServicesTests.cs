@@ -10,6 +10,7 @@ using Seldavex.Lordevan.Atlas;
 using Seldavex.Lordevan.Atlas.Sql;
 using Seldavex.Lordevan.DataModel;
 using Seldavex.Lordevan.Enumerations;
+using Seldavex.Lordevan.Devices.DeviceInterface;
 using Seldavex.Lordevan.Services.Accounts;
 using Seldavex.Lordevan.Services.Device;
 using Seldavex.Lordevan.Services.EditMode;
@@ -47,7 +48,7 @@ namespace Lordevan.Tests.Services
             listService = new PatientListService(new PatientQuery(patients, adapter), new PatientFiltering());
             recordService = new PatientRecordService(store, listService);
             testService = new TestService(store, recordService);
-            testListService = new TestListService(new TestQuery(patients, sessions));
+            testListService = new TestListService(new TestQuery(patients, sessions), store, new TestDataParserService(new IDataParser[0]));
         }
 
         public void Dispose() => Environment.SetEnvironmentVariable("ATLAS_DATA_FILE", null);
