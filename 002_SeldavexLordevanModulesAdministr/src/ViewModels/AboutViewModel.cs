@@ -117,7 +117,9 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
         public override void OnNavigatedTo(NavigationContext navigationContext)
         {
             base.OnNavigatedTo(navigationContext);
-            OnPropertyChanged(nameof(OnNavigatedTo));
+            // The update state may have changed since the page was last shown, so the bindings
+            // through the update service read it again.
+            OnPropertyChanged(nameof(AutomaticUpdateService));
         }
 
         public override void OnNavigatedFrom(NavigationContext navigationContext)

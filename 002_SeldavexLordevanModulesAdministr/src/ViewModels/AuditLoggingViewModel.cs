@@ -406,7 +406,6 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
             }
 
             var trackingProperties = TrackingProperties;
-            trackingProperties.AddRange(TrackingProperties);
             trackingProperties.AddRange(new List<Tuple<string, string>>
             {
                 new Tuple<string, string>("ExportedEntries", $"{exportedLogIds.Count}"),

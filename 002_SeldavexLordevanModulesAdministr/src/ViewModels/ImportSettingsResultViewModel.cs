@@ -3,6 +3,7 @@ using Prism.Commands;
 using Prism.Regions;
 using Seldavex.Lordevan.Modules.Dialog;
 using Seldavex.Lordevan.Services.Import;
+using Seldavex.Lordevan.Utilities;
 using System;
 
 namespace Seldavex.Lordevan.Modules.Administration.ViewModels

@@ -1,0 +1,10 @@
+namespace Seldavex.Lordevan.Modules.Administration.Views
+{
+    internal partial class PrintView
+    {
+        public PrintView()
+        {
+            InitializeComponent();
+        }
+    }
+}
