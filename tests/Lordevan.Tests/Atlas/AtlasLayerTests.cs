@@ -169,13 +169,13 @@ namespace Lordevan.Tests.Atlas
         {
             // As 003's Bootstrapper registers it.
             var uploads = new UploadLoggingService(new DbLog(adapter), adapter);
-            uploads.Log(UploadTarget.Ftp, "a.xml", true, null);
+            uploads.Log(UploadTarget.FtpServer, "a.xml", true, null);
             uploads.Log(UploadTarget.WebDav, "b.xml", false, "refused");
-            uploads.Log(UploadTarget.Ftp, "c.xml", true, null);
+            uploads.Log(UploadTarget.FtpServer, "c.xml", true, null);
 
-            Assert.Equal(2, uploads.GetUploadLogCount(UploadTarget.Ftp));
-            Assert.Equal(new[] { "c.xml" }, uploads.GetUploadLogs(UploadTarget.Ftp, 0, 1).Select(e => e.FileName));
-            Assert.Equal(new[] { "a.xml" }, uploads.GetUploadLogs(UploadTarget.Ftp, 1, 1).Select(e => e.FileName));
+            Assert.Equal(2, uploads.GetUploadLogCount(UploadTarget.FtpServer));
+            Assert.Equal(new[] { "c.xml" }, uploads.GetUploadLogs(UploadTarget.FtpServer, 0, 1).Select(e => e.FileName));
+            Assert.Equal(new[] { "a.xml" }, uploads.GetUploadLogs(UploadTarget.FtpServer, 1, 1).Select(e => e.FileName));
         }
 
         [Fact]
