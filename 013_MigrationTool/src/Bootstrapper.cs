@@ -106,10 +106,11 @@ namespace MigrationTool
             Container.RegisterType<UserChoice>(new ContainerControlledLifetimeManager());
 			
             // One adapter instance backs every SettingsRepository, DbLog and AuditLogService
-            // below.
+            // below. It is the main program's application, so the migrated settings are the ones
+            // it reads.
             Container.RegisterType<IA.Atlas.Adapter.IAtlasAdapter, IA.Atlas.Adapter.AtlasAdapter>(
                 new ContainerControlledLifetimeManager(),
-                new InjectionConstructor("YOUR-ATLAS-APPLICATION-ID"));
+                new InjectionConstructor("9d990f36-c0c1-4c82-bbf2-43013cf017e4"));
 
             Container.RegisterType<IAtlasDatabaseService, AtlasDatabaseService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IPermissionsRepository, PermissionsRepository>(new ContainerControlledLifetimeManager());

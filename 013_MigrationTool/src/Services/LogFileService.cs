@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using Seldavex.Lordevan.Utilities.Wrappers;
 using log4net.Appender;
 using log4net.Config;
 using log4net.Repository;

@@ -1,0 +1,2 @@
+// The log (read back by LogFileService) is set up from the log4net section of App.config.
+[assembly: log4net.Config.XmlConfigurator]

@@ -1,0 +1,9 @@
+namespace MigrationTool.Services
+{
+    public interface ILogFileService
+    {
+        bool DoesLogFileExist();
+
+        void OpenLogFile();
+    }
+}
