@@ -16,6 +16,9 @@ namespace MigrationTool
         
         protected override void OnStartup(StartupEventArgs e)
         {
+            // The log (read back by LogFileService) is set up from the log4net section of App.config.
+            log4net.Config.XmlConfigurator.Configure();
+
             // Hooked before the checks below so that failures during startup are also logged and
             // shown.
             Current.DispatcherUnhandledException += (sender, args) => OnUnhandledException(args.Exception);

@@ -9,6 +9,7 @@ using Seldavex.Lordevan.Services.Initialization;
 using Seldavex.Lordevan.Utilities;
 using log4net;
 using Microsoft.VisualBasic.FileIO;
+using File = System.IO.File;
 
 namespace MigrationTool.Services
 {
