@@ -16,7 +16,7 @@ namespace Seldavex.Lordevan.Modules.Devices.ErisProtocols
     {
         public static Protocol Load(string filename)
         {
-            var rawBytes = File.ReadAllBytes(filename);
+            var rawBytes = System.IO.File.ReadAllBytes(filename);
             var bytes = rawBytes.ProtocolBytes();
             var hash = rawBytes.HashBytes();
             // The signature is checked before any parsing, so a file that fails the check is never

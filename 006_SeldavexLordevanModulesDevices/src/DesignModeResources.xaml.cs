@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace Seldavex.Lordevan.Modules.Configuration
+namespace Seldavex.Lordevan.Modules.Devices
 {
     internal partial class DesignModeResources : Application
     {
