@@ -66,7 +66,7 @@ namespace Lordevan.Tests.Devices006
         {
             var path = Path.GetTempFileName();
             System.IO.File.WriteAllBytes(path, file);
-            var dialogs = new TestDialogPresenter { FileToOpen = path };
+            var dialogs = new TestDialogPresenter { File = path };
             var viewModel = WithoutConstructor<ProtocolsViewModel>(("protocolListService", protocols), ("dialogPresenter", dialogs), ("protocolDirectory", new ProtocolDirectory()));
             Call(viewModel, "ImportProtocol");
             return dialogs.Text;

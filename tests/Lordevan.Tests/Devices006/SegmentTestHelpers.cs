@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using System.Threading;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -38,15 +40,60 @@ namespace Lordevan.Tests
             viewModel.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(viewModel, arguments);
     }
 
+    /// <summary>
+    /// Runs the continuations of the work it starts on the calling thread, one after another, as
+    /// the program's UI thread does.
+    /// </summary>
+    internal sealed class UiThread : SynchronizationContext
+    {
+        private readonly BlockingCollection<(SendOrPostCallback Callback, object State)> queue = new BlockingCollection<(SendOrPostCallback, object)>();
+
+        /// <summary>
+        /// What is posted after the work ended is dropped.
+        /// </summary>
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            try
+            {
+                queue.Add((d, state));
+            }
+            catch (InvalidOperationException)
+            {
+            }
+        }
+
+        public static void Run(Func<Task> work)
+        {
+            var previous = Current;
+            var context = new UiThread();
+            SetSynchronizationContext(context);
+            try
+            {
+                var task = work();
+                task.ContinueWith(_ => context.queue.CompleteAdding(), TaskScheduler.Default);
+                foreach (var (callback, state) in context.queue.GetConsumingEnumerable())
+                {
+                    callback(state);
+                }
+
+                task.GetAwaiter().GetResult();
+            }
+            finally
+            {
+                SetSynchronizationContext(previous);
+            }
+        }
+    }
+
     internal class TestDialogPresenter : IDialogPresenter
     {
-        public string FileToOpen { get; set; }
+        public string File { get; set; }
 
         public string Text { get; private set; }
 
         public GenericDialogResult Answer { get; set; } = GenericDialogResult.Ok;
 
-        public string ShowOpenFileDialog(string filter, ref int filterIndex, string initialDirectory = null) => FileToOpen;
+        public string ShowOpenFileDialog(string filter, ref int filterIndex, string initialDirectory = null) => File;
 
         public Task<GenericDialogResult> ShowGenericDialog(string title, string text, string firstButton, string secondButton)
         {
@@ -59,12 +106,14 @@ namespace Lordevan.Tests
         public Task<NavigationParameters> ShowDialog(string viewName, NavigationParameters parameters = null) => Dialog(viewName, parameters);
 
         public string ShowSaveFileDialog(string defaultExtension, string fileName, string filter, ref int filterIndex,
-            bool createPrompt = false, bool overwritePrompt = true, string initialDirectory = null) => FileToOpen;
+            bool createPrompt = false, bool overwritePrompt = true, string initialDirectory = null) => File;
 
         public Task<GenericDialogResult> ShowGenericDialog(string message, DialogType dialogType) => throw new NotSupportedException();
 
         public Task<GenericDialogResult> ShowUpdateInformationDialog(UpdateRequestResult update) => throw new NotSupportedException();
 
         public string ShowOpenDirectoryDialog() => throw new NotSupportedException();
+
+        public Task ShowUploadFileDialog(string file) => throw new NotSupportedException();
     }
 }
