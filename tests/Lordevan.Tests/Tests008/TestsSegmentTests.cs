@@ -4,7 +4,11 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using IA.Database.AtlasDatabase;
 using Prism.Regions;
+using Seldavex.Lordevan.Atlas;
+using Seldavex.Lordevan.Devices.DeviceInterface;
+using Seldavex.Lordevan.Services.TestsParsing;
 using Seldavex.Lordevan.Atlas.Sql;
 using Seldavex.Lordevan.DataModel;
 using Seldavex.Lordevan.Enumerations;
@@ -19,7 +23,7 @@ using static Lordevan.Tests.SegmentTestHelpers;
 
 namespace Lordevan.Tests.Tests008
 {
-    public class TestsSegmentTests
+    public class TestsSegmentTests : Import.StoreTests
     {
         private static readonly DateTime Day = new DateTime(2024, 5, 6);
 
@@ -48,7 +52,7 @@ namespace Lordevan.Tests.Tests008
             query.Tests.AddRange(Enumerable.Range(1, 60).Select(id => Test(id, Day.AddHours(id % 20))));
             query.Tests.AddRange(new[] { Test(61, Day.AddDays(-1)), Test(62, Day.AddDays(1)), Test(63, Day, incomplete: true), Test(64, Day, exported: true) });
             var parameters = Persistent<TestSearchParameters>();
-            var viewModel = Main(new TestListService(query), parameters, new TestDialogPresenter());
+            var viewModel = Main(new TestListService(query, Store, null), parameters, new TestDialogPresenter());
             viewModel.FromDate = viewModel.ToDate = Day;
             viewModel.SortProperty = SortExportProperty.PatientId;
             viewModel.AreIncompletesExcluded = viewModel.AreExportedExcluded = true;
@@ -65,9 +69,9 @@ namespace Lordevan.Tests.Tests008
         [Fact]
         public void ExportShowsItsProgressAndStopsAfterThePageInHand() => UiThread.Run(async () =>
         {
-            var query = new StoredTests();
-            query.Tests.AddRange(Enumerable.Range(1, 120).Select(id => Test(id, Day)));
-            var tests = new TestListService(query);
+            Store.Create(Patient("P1", "Doe", "Ann", Enumerable.Range(1, 120).Select(_ => new Test { Date = Day, RawData = new byte[1] }).ToArray()), false);
+            var query = new TestQuery(new PatientRepository(AtlasDatabase.Adapter), new SessionRepository(AtlasDatabase.Adapter));
+            var tests = new TestListService(query, Store, new TestDataParserService(new IDataParser[0]));
             var exportService = new ExportService(new ExportSettingsService(Persistent<ExportSettingsService.Data>()), tests, null, null,
                 null, null, null, null, null, null, null);
             var progress = new List<int>();
@@ -94,7 +98,7 @@ namespace Lordevan.Tests.Tests008
             await viewModel.ExportCommand.Execute();
 
             Assert.Equal(Enumerable.Range(1, 40), progress);
-            Assert.Equal(50, query.Tests.Count(t => t.IsExported));
+            Assert.Equal(50, query.Query().Count(t => t.IsExported));
             Assert.True(System.IO.File.Exists(dialogs.File));
         });
     }
