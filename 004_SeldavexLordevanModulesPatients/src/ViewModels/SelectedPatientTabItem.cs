@@ -5,6 +5,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
     /// </summary>
     internal enum SelectedPatientTabItem
     {
+        None,
         TestResults,
         PatientDetails,
         ContactInformation

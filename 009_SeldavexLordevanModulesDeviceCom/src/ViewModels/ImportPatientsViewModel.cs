@@ -13,6 +13,7 @@ namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
     using Seldavex.Lordevan.Services.Print;
     using Seldavex.Lordevan.DataModel;
     using Seldavex.Lordevan.Modules.Dialog;
+    using Seldavex.Lordevan.Modules.Patients.ViewModels;
     using Seldavex.Lordevan.Translations.Properties;
     using Seldavex.Lordevan.Utilities;
     using log4net;

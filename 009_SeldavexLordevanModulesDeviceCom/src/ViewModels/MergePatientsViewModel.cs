@@ -9,6 +9,7 @@ using Seldavex.Lordevan.Atlas;
 using Seldavex.Lordevan.DataModel;
 using Seldavex.Lordevan.Enumerations;
 using Seldavex.Lordevan.Modules.Dialog;
+using Seldavex.Lordevan.Modules.Patients.ViewModels;
 using Seldavex.Lordevan.Services.Accounts;
 using Seldavex.Lordevan.Services.Device;
 using Seldavex.Lordevan.Services.Patients.Import;

@@ -2,12 +2,12 @@ using System.Collections.Generic;
 using Seldavex.Lordevan.DataModel;
 using Seldavex.Lordevan.Services.Patients.Import;
 
-namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
+namespace Seldavex.Lordevan.Modules.Patients.ViewModels
 {
     /// <summary>
     /// Passed to the merge dialog under Key through its navigation parameters.
     /// </summary>
-    internal class MergeDialogParameters
+    public class MergeDialogParameters
     {
         public static string Key => nameof(MergeDialogParameters);
 

@@ -1,11 +1,11 @@
 using Seldavex.Lordevan.Services.Patients.Import;
 
-namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
+namespace Seldavex.Lordevan.Modules.Patients.ViewModels
 {
     /// <summary>
-    /// Read back from the merge dialog's result under Key; a missing entry is treated as Cancel.
+    /// Read back from the merge dialog's result under Key; each caller picks the answer for a missing entry.
     /// </summary>
-    internal class MergeDialogResult
+    public class MergeDialogResult
     {
         public static string Key => nameof(MergeDialogResult);
 
