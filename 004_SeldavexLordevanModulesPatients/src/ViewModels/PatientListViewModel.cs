@@ -35,6 +35,58 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
         private readonly object lockObject = new object();
         private bool isBusy;
 
+        public PatientListViewModel(
+            IPatientListService patientListService,
+            PatientRecordService patientRecordService,
+            IAccountVerifierService accountVerifierService,
+            TortugaIntegrationService tortugaIntegrationService,
+            IPatientDataStore patientStore,
+            IDialogPresenter dialogPresenter,
+            IPrintDialogPresenter printDialogPresenter,
+            ReportService reportService,
+            IPinningService pinningService)
+        {
+            this.patientStore = patientStore;
+            this.dialogPresenter = dialogPresenter;
+            this.printDialogPresenter = printDialogPresenter;
+            this.reportService = reportService;
+            this.pinningService = pinningService;
+
+            PatientListService = patientListService;
+            PatientRecordService = patientRecordService;
+            AccountVerifierService = accountVerifierService;
+            TortugaIntegrationService = tortugaIntegrationService;
+
+            LoadMoreCommand = DelegateCommand.FromAsyncHandler(LoadMoreAsync);
+            RefreshCommand = new DelegateCommand(async () => { await patientListService.RefreshAsync(); });
+            ClearSearchCommand = new DelegateCommand(() => { patientListService.Filtering.SearchText = string.Empty; });
+            SortByNameCommand = new DelegateCommand(() => { patientListService.Filtering.SortProperty = SortProperty.FirstName; });
+            SortByIdCommand = new DelegateCommand(() => { patientListService.Filtering.SortProperty = SortProperty.PatientId; });
+            SortByBirthDateCommand = new DelegateCommand(() => { patientListService.Filtering.SortProperty = SortProperty.BirthDate; });
+            SortByUpdateDateCommand = new DelegateCommand(() => { patientListService.Filtering.SortProperty = SortProperty.UpdateDate; });
+            CreateCommand = new DelegateCommand(Create, () => !OperationInProgress && AccountVerifierService.CanCreatePatient);
+            StartMeasurementCommand = new DelegateCommand<IPatientOverview>(StartMeasurement);
+            QuickPrintReportCommand = new DelegateCommand<int?>(QuickPrintReport);
+            SetPinnedPatientCommand = new DelegateCommand<int?>(SetPinnedPatient);
+
+            // The commands on the ticked patients run only while at least one is ticked.
+            PinSelectedCommand = new DelegateCommand(PinSelected, () => PatientListService.AreAnySelected);
+            UnpinSelectedCommand = new DelegateCommand(UnpinSelected, () => PatientListService.AreAnySelected);
+            PrintSelectedListCommand = new DelegateCommand(PrintSelectedList, () => PatientListService.AreAnySelected);
+            PrintSelectedReportsCommand = new DelegateCommand(PrintSelectedReports, () => PatientListService.AreAnySelected);
+
+            selectionObserver = new PropertyObserver<IPatientListService>(patientListService)
+                .RegisterHandler(service => service.AreAnySelected, service =>
+                {
+                    PinSelectedCommand.RaiseCanExecuteChanged();
+                    UnpinSelectedCommand.RaiseCanExecuteChanged();
+                    PrintSelectedListCommand.RaiseCanExecuteChanged();
+                    PrintSelectedReportsCommand.RaiseCanExecuteChanged();
+                });
+            processingObserver = new PropertyObserver<IPatientListService>(patientListService)
+                .RegisterHandler(service => service.IsProcessing, service => IsBusy = service.IsProcessing);
+        }
+
         protected override string ViewName => ViewNames.PatientListView;
 
         public bool IsBusy

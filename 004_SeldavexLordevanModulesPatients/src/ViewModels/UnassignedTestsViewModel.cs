@@ -12,6 +12,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
     using Seldavex.Lordevan.Atlas;
     using Seldavex.Lordevan.DataModel;
     using Seldavex.Lordevan.Modules.Dialog;
+    using Seldavex.Lordevan.PrintDialogInterface;
     using Seldavex.Lordevan.Services.Accounts;
     using Seldavex.Lordevan.Services.Patients;
     using Seldavex.Lordevan.Services.TestsParsing;
@@ -48,7 +49,9 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
             PatientRecordService patientRecordService,
             IAccountVerifierService accountVerifierService,
             IDialogPresenter dialogPresenter,
-            TestDataParserService testDataParserService)
+            TestDataParserService testDataParserService,
+            IPrintDialogPresenter printDialogPresenter,
+            ReportService reportService)
         {
             this.unassignedTestsDataStore = unassignedTestsDataStore;
             this.patientDataStore = patientDataStore;
@@ -76,6 +79,25 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
 
             RemoveSelectedTestsCommand = new DelegateCommand(async () => { await DeleteTests(); }, () => AccountVerifierService.CanDeleteTests);
             CreateCommand = new DelegateCommand(Create, () => AccountVerifierService.CanCreatePatient);
+
+            // Both act on the patient chosen as the target, as in the patient list.
+            QuickPrintReportCommand = new DelegateCommand(() =>
+            {
+                if (patientRecordService.SelectedOverview == null)
+                {
+                    return;
+                }
+
+                reportService.PrintReports(new[] { patientDataStore.Read(patientRecordService.SelectedOverview.Id) }, true, false);
+                printDialogPresenter.ShowDialog();
+            });
+            SetPinnedPatientCommand = new DelegateCommand(() =>
+            {
+                if (patientRecordService.SelectedOverview != null)
+                {
+                    patientDataStore.SetPinnedPatient(patientRecordService.SelectedOverview.Id);
+                }
+            });
 
             // Any change in the store reloads the whole list and drops the current selection.
             unassignedTestsDataStore.DataChanged += async (sender, args) => await RefreshTests();
