@@ -58,8 +58,10 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
             TortugaIntegrationService = tortugaIntegrationService;
 
             LoadMoreCommand = DelegateCommand.FromAsyncHandler(LoadMoreAsync);
-            RefreshCommand = new DelegateCommand(async () => { await patientListService.RefreshAsync(); });
-            ClearSearchCommand = new DelegateCommand(() => { patientListService.Filtering.SearchText = string.Empty; });
+            // Refresh reads the loaded pages again and keeps the ticks; clearing starts over from the
+            // first page with nothing ticked.
+            RefreshCommand = new DelegateCommand(async () => { await patientListService.UpdatePatientsAsync(); });
+            ClearSearchCommand = new DelegateCommand(async () => { await patientListService.RefreshAsync(); });
             SortByNameCommand = new DelegateCommand(() => { patientListService.Filtering.SortProperty = SortProperty.FirstName; });
             SortByIdCommand = new DelegateCommand(() => { patientListService.Filtering.SortProperty = SortProperty.PatientId; });
             SortByBirthDateCommand = new DelegateCommand(() => { patientListService.Filtering.SortProperty = SortProperty.BirthDate; });
@@ -83,8 +85,6 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
                     PrintSelectedListCommand.RaiseCanExecuteChanged();
                     PrintSelectedReportsCommand.RaiseCanExecuteChanged();
                 });
-            processingObserver = new PropertyObserver<IPatientListService>(patientListService)
-                .RegisterHandler(service => service.IsProcessing, service => IsBusy = service.IsProcessing);
         }
 
         protected override string ViewName => ViewNames.PatientListView;
