@@ -10,6 +10,7 @@ using Seldavex.Lordevan.Modules.Dialog;
 using Seldavex.Lordevan.Services.Import;
 using Seldavex.Lordevan.Services.Patients;
 using Seldavex.Lordevan.Services.Patients.Import;
+using ImportService = Seldavex.Lordevan.Services.Import.ImportService;
 using Seldavex.Lordevan.Translations.Properties;
 using Seldavex.Lordevan.Utilities;
 using log4net;
@@ -176,7 +177,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
                     // Set before the delete so tracking records the user's choice even when
                     // deletion fails. fileDeleted is set only after File.Delete returns.
                     deleteFile = true;
-                    File.Delete(ImportFileName);
+                    System.IO.File.Delete(ImportFileName);
 
                     ImportFileName = string.Empty;
                     OnPropertyChanged(nameof(ImportFileName));

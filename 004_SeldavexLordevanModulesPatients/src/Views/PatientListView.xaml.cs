@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Seldavex.Lordevan.Modules.Patients.ViewModels;
-using Seldavex.Lordevan.Services.Patients.Service;
 
 namespace Seldavex.Lordevan.Modules.Patients.Views
 {
