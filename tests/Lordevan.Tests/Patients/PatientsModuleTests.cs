@@ -332,6 +332,8 @@ namespace Lordevan.Tests.Patients
 
             public string ShowOpenDirectoryDialog() => File;
 
+            public Task ShowUploadFileDialog(string file) => Task.CompletedTask;
+
             void IPrintDialogPresenter.ShowDialog()
             {
             }
