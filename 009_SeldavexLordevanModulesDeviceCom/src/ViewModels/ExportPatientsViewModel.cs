@@ -44,6 +44,28 @@ namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
         private readonly IPatientDataStore patientStore;
         private readonly IAutomaticUpdateService automaticUpdateService;
         private readonly IDialogPresenter dialogPresenter;
+        private readonly PropertyObserver<IPatientListService> patientListObserver;
+
+        public ExportPatientsViewModel(IDeviceService deviceService, IPatientListService patientListService,
+            DeviceViewNavigationService navigationService, IPatientDataStore patientStore,
+            IAutomaticUpdateService automaticUpdateService, IDialogPresenter dialogPresenter)
+        {
+            this.DeviceService = deviceService;
+            this.PatientListService = patientListService;
+            this.navigationService = navigationService;
+            this.patientStore = patientStore;
+            this.automaticUpdateService = automaticUpdateService;
+            this.dialogPresenter = dialogPresenter;
+
+            this.ExpandCommand = new DelegateCommand(this.Expand);
+            this.ExportCommand = DelegateCommand.FromAsyncHandler(this.Export);
+            this.CollapseCommand = new DelegateCommand(this.Collapse);
+            this.SoftDisconnectCommand = DelegateCommand.FromAsyncHandler(this.PrepareDeviceForUpgrade);
+
+            // The device bounces while patients are selected to be sent to it.
+            this.patientListObserver = new PropertyObserver<IPatientListService>(patientListService)
+                .RegisterHandler(service => service.AreAnySelected, service => this.OnPropertyChanged(nameof(this.IsBouncing)));
+        }
 
         protected override string ViewName => ViewNames.ExportPatientsView;
 

@@ -234,7 +234,7 @@ namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
                     Blocks = FlowDocumentConverters.ToImportSummaryFlowDocument(this.results),
                     Footer = FlowDocumentConverters.Footer,
                 },
-            }, false);
+            });
 
             this.printDialogPresenter.ShowDialog();
         }
