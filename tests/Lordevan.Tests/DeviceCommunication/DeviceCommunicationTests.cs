@@ -1,0 +1,410 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Serialization;
+using DRATELIO.Common.AutoUpdate.Common.Models;
+using DRATELIO.Common.AutoUpdateService;
+using IA.Database.AtlasDatabase;
+using Lordevan.Tests.Import;
+using Prism.Regions;
+using Seldavex.Eris.Hardware;
+using Seldavex.Lordevan.Atlas;
+using Seldavex.Lordevan.Atlas.Sql;
+using Seldavex.Lordevan.DataModel;
+using Seldavex.Lordevan.Devices.DeviceInterface;
+using Seldavex.Lordevan.Enumerations;
+using Seldavex.Lordevan.Modules.DeviceCommunication;
+using Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels;
+using Seldavex.Lordevan.Modules.Dialog;
+using Seldavex.Lordevan.Services.Accounts;
+using Seldavex.Lordevan.Services.Device;
+using Seldavex.Lordevan.Services.Export;
+using Seldavex.Lordevan.Services.Patients;
+using Seldavex.Lordevan.Services.Patients.Import;
+using Seldavex.Lordevan.Services.Unassigned;
+using Seldavex.Lordevan.Services.Updates;
+using Seldavex.Lordevan.Translations.Properties;
+using Seldavex.Lordevan.Utilities;
+using SimulatedDevice;
+using Xunit;
+using PatientField = Seldavex.Lordevan.DataModel.PatientField;
+
+namespace Lordevan.Tests.DeviceCommunication
+{
+    /// <summary>
+    /// The device panel's view models over the simulated device and the patient store, built as
+    /// 003's Bootstrapper and 009's Module register them. The device is handed out by a factory of
+    /// its own rather than by the settings file, which the device service tests change meanwhile.
+    /// </summary>
+    public class DeviceCommunicationTests : StoreTests
+    {
+        private readonly Regions regions = new Regions();
+        private readonly Dialogs dialogs = new Dialogs();
+        private readonly DeviceOptionsService optionsService = new DeviceOptionsService(new StaticValueProvider<DeviceOptions>(new DeviceOptions()));
+        private readonly PatientFieldListService fieldListService;
+        private readonly PatientListService listService;
+
+        public DeviceCommunicationTests()
+        {
+            // Every field visible, as the program starts.
+            fieldListService = new PatientFieldListService(new StaticValueProvider<List<PatientField>>(new List<PatientField>()), new PatientFieldsService(
+                new XmlSerializer<PatientFields>(new Seldavex.Lordevan.Utilities.File(Path.Combine(Folder, "PatientFields.xml"), new Seldavex.Lordevan.Utilities.FileAccess()))));
+            listService = new PatientListService(new PatientQuery(new PatientRepository(AtlasDatabase.Adapter), AtlasDatabase.Adapter), new PatientFiltering());
+        }
+
+        private string StateFile => Path.Combine(Folder, "SimulatedDevice.Eris.xml");
+
+        private static ListService<T> List<T>(params T[] items) where T : INotifyPropertyChanged
+            => new ListService<T>(new StaticValueProvider<List<T>>(items.ToList()));
+
+        private static NavigationContext Context(NavigationParameters parameters = null) => new NavigationContext(null, null, parameters);
+
+        private DeviceService Attach(DeviceState state)
+        {
+            using (var stream = System.IO.File.Create(StateFile))
+            {
+                new XmlSerializer(typeof(DeviceState)).Serialize(stream, state);
+            }
+
+            return new DeviceService(optionsService, fieldListService, new IDeviceFactory[] { new AttachedDevice(StateFile) });
+        }
+
+        private async Task<DeviceService> ConnectAsync(DeviceState state)
+        {
+            var service = Attach(state);
+            await service.SearchAndConnectAsync();
+            await service.GetHardwareInfo();
+            await service.DownloadPatientsAsync(false);
+            await service.DownloadUnassignedTestsAsync(false);
+            return service;
+        }
+
+        private DeviceState ReadDevice()
+        {
+            using (var stream = System.IO.File.OpenRead(StateFile))
+            {
+                return (DeviceState)new XmlSerializer(typeof(DeviceState)).Deserialize(stream);
+            }
+        }
+
+        /// <summary>
+        /// The module's singleton, on a region manager that records where it navigates.
+        /// </summary>
+        private DeviceViewNavigationService Navigation(IDeviceService service)
+        {
+            var local = new LocalRegionManager();
+            typeof(LocalRegionManager).GetField("<RegionManager>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(local, regions);
+            return new DeviceViewNavigationService(service, local);
+        }
+
+        private ExportPatientsViewModel ExportViewModel(IDeviceService service) =>
+            new ExportPatientsViewModel(service, listService, Navigation(service), Store,
+                new AutomaticUpdateService(new StaticValueProvider<AutomaticUpdateService.Data>(new AutomaticUpdateService.Data { LastCheck = DateTime.Now }), new AutoUpdateService(), new NotificationService()), dialogs);
+
+        [Fact]
+        public async Task ConnectingLandsOnTheImportViewWhenTheDeviceHoldsData()
+        {
+            var state = DeviceState.New(DeviceFamily.Eris);
+            state.Patients.Add(Patient("P1", "Doe", "Jane"));
+            var service = Attach(state);
+            var viewModel = new SearchAndConnectViewModel(service, Navigation(service));
+
+            viewModel.OnNavigatedTo(Context());
+
+            Assert.Equal(ViewNames.ImportPatientsView, await regions.NextAsync());
+            Assert.True(viewModel.IsConnected);
+            Assert.False(viewModel.IsError);
+            Assert.Equal(1, service.PatientsAwaitingImportCount);
+        }
+
+        [Fact]
+        public async Task ADeviceWithoutANameIsReportedAsUnsupported()
+        {
+            var state = DeviceState.New(DeviceFamily.Eris);
+            state.HardwareInfo.Name = "";
+            var service = Attach(state);
+            var viewModel = new SearchAndConnectViewModel(service, Navigation(service));
+
+            var queried = new TaskCompletionSource<bool>();
+            viewModel.PropertyChanged += (sender, args) =>
+            {
+                if (args.PropertyName == nameof(viewModel.IsQuerying) && !viewModel.IsQuerying)
+                {
+                    queried.TrySetResult(true);
+                }
+            };
+
+            viewModel.OnNavigatedTo(Context());
+            await queried.Task.WaitAsync(TimeSpan.FromSeconds(20));
+
+            Assert.True(viewModel.IsError);
+            Assert.Equal(Strings.UnsupportedDevice_Error_Header, viewModel.Header);
+            Assert.Empty(regions.Views);
+            viewModel.ExpandCommand.Execute();
+            Assert.True(viewModel.IsExpanded);
+        }
+
+        [Fact]
+        public async Task NavigationFollowsTheDeviceState()
+        {
+            var state = DeviceState.New(DeviceFamily.Eris);
+            state.UnassignedTests.Add(new Test());
+            var service = Attach(state);
+            var navigation = Navigation(service);
+
+            navigation.RefreshDeviceView();
+            await service.SearchAndConnectAsync();
+            navigation.RefreshDeviceView();
+            await service.DownloadPatientsAsync(false);
+            await service.DownloadUnassignedTestsAsync(false);
+            navigation.RefreshDeviceView();
+            await service.MarkAsTransferredAsync(new PatientRecord[0], await service.DownloadUnassignedTestsAsync(true));
+            navigation.RefreshDeviceView();
+            service.IsUpdateEnabled = true;
+            await service.SoftDisconnectAsync();
+            navigation.RefreshDeviceView();
+
+            Assert.Equal(new[]
+            {
+                ViewNames.SearchAndConnectView, ViewNames.SearchAndConnectView, ViewNames.ImportPatientsView, ViewNames.ExportPatientsView,
+                ViewNames.UpdateConfigurationView, ViewNames.ReconnectView
+            }, regions.Views);
+        }
+
+        [Fact]
+        public async Task ImportSettlesAMergeConflictAndATestMissingItsScreener()
+        {
+            Store.Create(Patient("P1", "Doe", "Jane"), false);
+            var state = DeviceState.New(DeviceFamily.Eris);
+            state.Patients.Add(Patient("P1", "Doe", "Janet", Test(2)));
+            var unscreened = Patient("P2", "Roe", "Ann");
+            unscreened.AdditionalInformation.ReasonNotScreened = ReasonNotScreened.Refused;
+            state.Patients.Add(unscreened);
+            state.UnassignedTests.Add(Test(3));
+            var service = await ConnectAsync(state);
+            dialogs.Answers[ViewNames.MergePatientsView] = parameters =>
+            {
+                // The user keeps the device's first name.
+                var mergedData = ((MergeDialogParameters)parameters[MergeDialogParameters.Key]).AutoMergedDataCollection.Single();
+                Assert.Equal(MergeSource.Unknown, mergedData.MergedProperties.FirstName);
+                mergedData.MergedProperties.FirstName = MergeSource.New;
+                return new NavigationParameters
+                {
+                    { MergeDialogResult.Key, new MergeDialogResult { MergeConflictResolutionData = new MergeConflictResolutionData { Resolution = ConflictResolution.Merge, MergedData = mergedData } } }
+                };
+            };
+            dialogs.Answers[ViewNames.MissingDataView] = parameters =>
+            {
+                var records = new PatientRecordService(Store, listService);
+                var tests = new Seldavex.Lordevan.Services.TestsPresenting.TestService(Store, records);
+                var dialog = new MissingDataViewModel(new Seldavex.Lordevan.Modules.Patients.ViewModels.ScreenerListViewModel(tests, records, List(new Screener { Id = "Anna" })),
+                    new Seldavex.Lordevan.Modules.Patients.ViewModels.FacilityListViewModel(records, tests, List(new Facility { Text = "North" })));
+                var closed = false;
+                dialog.RequestClose = () => closed = true;
+                dialog.OnNavigatedTo(Context(parameters));
+                Assert.False(dialog.ResolveCommand.CanExecute());
+                dialog.SelectedScreener = "Anna";
+                dialog.SelectedFacility = "North";
+                dialog.ResolveCommand.Execute();
+                Assert.True(closed);
+                return dialog.Result;
+            };
+            var exportService = new ExportService(new ExportSettingsService(new StaticValueProvider<ExportSettingsService.Data>(new ExportSettingsService.Data())), null, null, null,
+                List<Screener>(), List<Facility>(), List<PatientDetailField>(), List<PhysicianDescription>(), List<InsuranceDescription>(), List<RaceDescription>(), List<NurseryTypeDescription>());
+            var automaticExport = new AutomaticExportService(new StaticValueProvider<AutomaticExportService.Data>(new AutomaticExportService.Data()), exportService, Folder)
+            {
+                ExportFilename = Path.Combine(Folder, "automatic.xml")
+            };
+            var importService = new ImportService(service, Store, new UnassignedTestsDataStore(Path.Combine(Folder, "Unassigned.db")), automaticExport);
+            var viewModel = new ImportPatientsViewModel(service, Navigation(service), importService, dialogs, null, null, null, new AccountVerifierService(AtlasDatabase.Permissions), null);
+            viewModel.OnNavigatedTo(Context());
+
+            viewModel.ExpandCommand.Execute();
+            await viewModel.ImportCommand.Execute();
+
+            Assert.Equal(Strings.Transfer_Success_Title, viewModel.Header);
+            Assert.Equal(new[]
+            {
+                string.Format(Strings.TransferTestsToPC_Result_NoOfAddedPatients, 1), string.Format(Strings.TransferTestsToPC_Result_NoOfMergedPatients, 1),
+                string.Format(Strings.TransferTestsToPC_Result_NoOfAddedUnassignedTests, 1), ""
+            }, viewModel.Body.Split(Environment.NewLine));
+            Assert.True(viewModel.IsImportComplete && viewModel.IsSummaryAvailable);
+            Assert.Equal("Janet", Stored("P1").FirstName);
+            Assert.Single(Stored("P1").Tests);
+            Assert.Equal(new[] { "Anna", "North" }, new[] { Stored("P2").AdditionalInformation.ReasonNotScreenedScreener, Stored("P2").AdditionalInformation.ReasonNotScreenedFacility });
+            Assert.True(System.IO.File.Exists(automaticExport.ExportFilename));
+            Assert.Equal((0, 0), (service.PatientsAwaitingImportCount, service.UnassignedTestsAwaitingImportCount));
+
+            viewModel.DoneCommand.Execute();
+            Assert.Equal(ViewNames.ExportPatientsView, regions.Views.Last());
+        }
+
+        [Fact]
+        public async Task ExportSendsTheSelectedPatientsUntilTheDeviceIsFull()
+        {
+            foreach (var patient in new[] { Patient("P1", "Doe", "Ada"), Patient("P2", "Roe", "Bea"), Patient("P3", "Poe", "Cy") })
+            {
+                Store.Create(patient, false);
+            }
+
+            var state = DeviceState.New(DeviceFamily.Eris);
+            state.Capacity = 2;
+            var service = await ConnectAsync(state);
+            await listService.RefreshAsync();
+            var viewModel = ExportViewModel(service);
+            var bounced = 0;
+            viewModel.PropertyChanged += (sender, args) => bounced += args.PropertyName == nameof(viewModel.IsBouncing) ? 1 : 0;
+            Select("P1", "P2");
+
+            viewModel.ExpandCommand.Execute();
+            Assert.Equal(string.Format(Strings.TransferPatientsToDevice_Intro_Message, 2), viewModel.Body);
+            await viewModel.ExportCommand.Execute();
+
+            Assert.True(viewModel.IsBouncing && bounced > 0);
+            Assert.Equal(Strings.Transfer_Success_Title, viewModel.Header);
+            Assert.Equal(string.Format(Strings.TransferPatientsToDevice_Success_Message, 2), viewModel.Body);
+            Assert.Equal(new[] { "P1", "P2" }, ReadDevice().Patients.Select(patient => patient.PatientId).OrderBy(id => id));
+
+            Select("P3");
+            await viewModel.ExportCommand.Execute();
+
+            Assert.Equal(Strings.TransferPatientsToDevice_Error_DeviceIsFullMessage, viewModel.Body);
+            Assert.False(viewModel.IsUnlocked);
+        }
+
+        private void Select(params string[] patientIds)
+        {
+            foreach (var overview in listService.PatientOverviews)
+            {
+                overview.IsSelected = patientIds.Contains(overview.PatientId);
+            }
+        }
+
+        [Fact]
+        public async Task UpdateSendsTheSettingsAndSwitchesOffFieldsWithoutEntries()
+        {
+            var state = DeviceState.New(DeviceFamily.Eris);
+            state.Configuration.VisibleFields.Add(Seldavex.Eris.Hardware.PatientField.Physician);
+            var service = await ConnectAsync(state);
+            optionsService.DeviceOptions.LoginEnabled = true;
+            var viewModel = new UpdateConfigurationViewModel(service, List(new Screener { Id = "Anna", IsActive = true }, new Screener { Id = "Bob" }), Navigation(service),
+                List(new Facility { Text = "North" }), List<RiskFactorDescription>(), List<EthnicityDescription>(), List<Protocol>(), List<PhysicianDescription>(),
+                List<NurseryTypeDescription>(), List<InsuranceDescription>(), dialogs);
+            viewModel.OnNavigatedTo(Context());
+
+            viewModel.ExpandCommand.Execute();
+            await viewModel.UpdateCommand.Execute();
+
+            var device = ReadDevice();
+            Assert.Equal("Anna", Assert.Single(device.Screeners).Id);
+            Assert.Equal(new[] { "North" }, device.Lists.Single(list => list.List == DeviceList.BirthFacilities).Entries);
+            Assert.Contains(Option.ScreenerDialog, device.Configuration.EnabledOptions);
+            Assert.DoesNotContain(Seldavex.Eris.Hardware.PatientField.Physician, device.Configuration.VisibleFields);
+            Assert.Contains(Strings.UpdateConfiguration_PhysicianDisabled_Body, dialogs.Shown);
+            Assert.True(viewModel.IsUpdateComplete);
+            Assert.False(viewModel.IsExpanded);
+
+            // The device restarts for its new options, so the panel looks for it again.
+            Assert.Equal(ViewNames.SearchAndConnectView, await regions.NextAsync());
+            Assert.False(service.IsConnected);
+        }
+
+        [Fact]
+        public async Task ASoftDisconnectedDeviceIsReconnected()
+        {
+            var service = await ConnectAsync(DeviceState.New(DeviceFamily.Eris));
+            var exportViewModel = ExportViewModel(service);
+            exportViewModel.OnNavigatedTo(Context());
+
+            await exportViewModel.SoftDisconnectCommand.Execute();
+
+            Assert.True(service.IsSoftDisconnected);
+            Assert.Equal(ViewNames.ReconnectView, regions.Views.Last());
+
+            var viewModel = new ReconnectViewModel(service, Navigation(service));
+            viewModel.OnNavigatedTo(Context());
+            await viewModel.ReconnectCommand.Execute();
+
+            Assert.True(viewModel.IsConnected);
+            Assert.False(service.IsSoftDisconnected);
+            Assert.Equal(ViewNames.SearchAndConnectView, regions.Views.Last());
+        }
+
+        /// <summary>
+        /// The simulated device attached to this test.
+        /// </summary>
+        private class AttachedDevice : IDeviceFactory
+        {
+            private readonly string stateFile;
+
+            public AttachedDevice(string stateFile) => this.stateFile = stateFile;
+
+            public DeviceFamily Family => DeviceFamily.Eris;
+
+            public Task<IDevice> FindDeviceAsync() => Task.FromResult<IDevice>(new Device(Family, stateFile));
+        }
+
+        /// <summary>
+        /// The device panel's own region, recording the views it is sent to.
+        /// </summary>
+        private class Regions : IRegionManager
+        {
+            private readonly SemaphoreSlim navigated = new SemaphoreSlim(0);
+
+            public List<string> Views { get; } = new List<string>();
+
+            public async Task<string> NextAsync()
+            {
+                Assert.True(await navigated.WaitAsync(TimeSpan.FromSeconds(20)));
+                return Views.Last();
+            }
+
+            public void RequestNavigate(string regionName, string source)
+            {
+                Assert.Equal(RegionNames.ShellContent, regionName);
+                Views.Add(source);
+                navigated.Release();
+            }
+
+            public void RequestNavigate(string regionName, string source, Action<NavigationResult> navigationCallback) => RequestNavigate(regionName, source);
+
+            public void RequestNavigate(string regionName, string source, NavigationParameters navigationParameters) => RequestNavigate(regionName, source);
+
+            public void RequestNavigate(string regionName, string source, Action<NavigationResult> navigationCallback, NavigationParameters navigationParameters) => RequestNavigate(regionName, source);
+        }
+
+        /// <summary>
+        /// The user at the dialogs: each dialog view is answered as the test says; generic dialogs
+        /// are read and confirmed.
+        /// </summary>
+        private class Dialogs : IDialogPresenter
+        {
+            public Dictionary<string, Func<NavigationParameters, NavigationParameters>> Answers { get; } = new Dictionary<string, Func<NavigationParameters, NavigationParameters>>();
+
+            public List<string> Shown { get; } = new List<string>();
+
+            public Task<NavigationParameters> ShowDialog(string viewName, NavigationParameters parameters = null) => Task.FromResult(Answers[viewName](parameters));
+
+            public Task<GenericDialogResult> ShowGenericDialog(string title, string text, string firstButton, string secondButton)
+            {
+                Shown.Add(text);
+                return Task.FromResult(GenericDialogResult.Ok);
+            }
+
+            public Task<GenericDialogResult> ShowGenericDialog(string message, DialogType dialogType) => throw new NotSupportedException();
+
+            public Task<GenericDialogResult> ShowUpdateInformationDialog(UpdateRequestResult update) => throw new NotSupportedException();
+
+            public string ShowOpenFileDialog(string filter, ref int filterIndex, string initialDirectory = null) => throw new NotSupportedException();
+
+            public string ShowSaveFileDialog(string defaultExtension, string fileName, string filter, ref int filterIndex, bool createPrompt = false, bool overwritePrompt = true, string initialDirectory = null)
+                => throw new NotSupportedException();
+
+            public string ShowOpenDirectoryDialog() => throw new NotSupportedException();
+        }
+    }
+}
