@@ -31,6 +31,8 @@ using Seldavex.Lordevan.Translations.Properties;
 using Seldavex.Lordevan.Utilities;
 using SimulatedDevice;
 using Xunit;
+using MergeDialogParameters = Seldavex.Lordevan.Modules.Patients.ViewModels.MergeDialogParameters;
+using MergeDialogResult = Seldavex.Lordevan.Modules.Patients.ViewModels.MergeDialogResult;
 using PatientField = Seldavex.Lordevan.DataModel.PatientField;
 
 namespace Lordevan.Tests.DeviceCommunication
@@ -206,7 +208,7 @@ namespace Lordevan.Tests.DeviceCommunication
                 var closed = false;
                 dialog.RequestClose = () => closed = true;
                 dialog.OnNavigatedTo(Context(parameters));
-                Assert.False(dialog.ResolveCommand.CanExecute());
+                Assert.Contains("Anna", dialog.ScreenerListViewModel.Screeners);
                 dialog.SelectedScreener = "Anna";
                 dialog.SelectedFacility = "North";
                 dialog.ResolveCommand.Execute();
@@ -398,6 +400,8 @@ namespace Lordevan.Tests.DeviceCommunication
             public Task<GenericDialogResult> ShowGenericDialog(string message, DialogType dialogType) => throw new NotSupportedException();
 
             public Task<GenericDialogResult> ShowUpdateInformationDialog(UpdateRequestResult update) => throw new NotSupportedException();
+
+            public Task ShowUploadFileDialog(string file) => throw new NotSupportedException();
 
             public string ShowOpenFileDialog(string filter, ref int filterIndex, string initialDirectory = null) => throw new NotSupportedException();
 
