@@ -25,6 +25,8 @@ using Seldavex.Lordevan.Services.Device;
 using Seldavex.Lordevan.Services.Export;
 using Seldavex.Lordevan.Services.Patients;
 using Seldavex.Lordevan.Services.Patients.Import;
+using Seldavex.Lordevan.Services.TestsParsing;
+using Seldavex.Lordevan.Services.TestsPresenting;
 using Seldavex.Lordevan.Services.Unassigned;
 using Seldavex.Lordevan.Services.Updates;
 using Seldavex.Lordevan.Translations.Properties;
@@ -202,7 +204,7 @@ namespace Lordevan.Tests.DeviceCommunication
             dialogs.Answers[ViewNames.MissingDataView] = parameters =>
             {
                 var records = new PatientRecordService(Store, listService);
-                var tests = new Seldavex.Lordevan.Services.TestsPresenting.TestService(Store, records);
+                var tests = new TestService(Store, records);
                 var dialog = new MissingDataViewModel(new Seldavex.Lordevan.Modules.Patients.ViewModels.ScreenerListViewModel(tests, records, List(new Screener { Id = "Anna" })),
                     new Seldavex.Lordevan.Modules.Patients.ViewModels.FacilityListViewModel(records, tests, List(new Facility { Text = "North" })));
                 var closed = false;
@@ -215,7 +217,9 @@ namespace Lordevan.Tests.DeviceCommunication
                 Assert.True(closed);
                 return dialog.Result;
             };
-            var exportService = new ExportService(new ExportSettingsService(new StaticValueProvider<ExportSettingsService.Data>(new ExportSettingsService.Data())), null, null, null,
+            var testListService = new TestListService(new TestQuery(new PatientRepository(AtlasDatabase.Adapter), new SessionRepository(AtlasDatabase.Adapter)), Store,
+                new TestDataParserService(new IDataParser[] { new Seldavex.Lordevan.Devices.Eris.DataParser(DeviceFamily.Eris) }));
+            var exportService = new ExportService(new ExportSettingsService(new StaticValueProvider<ExportSettingsService.Data>(new ExportSettingsService.Data())), testListService, null, null,
                 List<Screener>(), List<Facility>(), List<PatientDetailField>(), List<PhysicianDescription>(), List<InsuranceDescription>(), List<RaceDescription>(), List<NurseryTypeDescription>());
             var automaticExport = new AutomaticExportService(new StaticValueProvider<AutomaticExportService.Data>(new AutomaticExportService.Data()), exportService, Folder)
             {
