@@ -3,9 +3,6 @@ namespace Prism.Logging
 {
     public enum Priority
     {
-        None,
-        High,
-        Medium,
         Low
     }
 }

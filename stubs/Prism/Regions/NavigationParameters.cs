@@ -30,22 +30,7 @@ namespace Prism.Regions
             }
         }
 
-        public int Count => entries.Count;
-
-        public IEnumerable<string> Keys
-        {
-            get
-            {
-                foreach (var entry in entries)
-                {
-                    yield return entry.Key;
-                }
-            }
-        }
-
         public void Add(string key, object value) => entries.Add(new KeyValuePair<string, object>(key, value));
-
-        public bool ContainsKey(string key) => entries.Exists(e => e.Key == key);
 
         public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => entries.GetEnumerator();
 

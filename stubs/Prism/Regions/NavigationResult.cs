@@ -5,22 +5,11 @@ namespace Prism.Regions
 {
     public class NavigationResult
     {
-        public NavigationResult(NavigationContext context, bool? result)
+        /// <param name="error">Why the navigation failed; null when it succeeded.</param>
+        public NavigationResult(Exception error = null)
         {
-            Context = context;
-            Result = result;
-        }
-
-        public NavigationResult(NavigationContext context, Exception error)
-        {
-            Context = context;
             Error = error;
-            Result = false;
         }
-
-        public NavigationContext Context { get; }
-
-        public bool? Result { get; }
 
         public Exception Error { get; }
     }

@@ -56,11 +56,11 @@ namespace Prism.Regions
 
                 host.Content = view;
                 Notify(view, aware => aware.OnNavigatedTo(context));
-                result = new NavigationResult(context, true);
+                result = new NavigationResult();
             }
             catch (Exception exception)
             {
-                result = new NavigationResult(context, exception);
+                result = new NavigationResult(exception);
             }
 
             navigationCallback?.Invoke(result);

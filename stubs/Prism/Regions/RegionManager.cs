@@ -57,7 +57,7 @@ namespace Prism.Regions
             }
 
             var error = new InvalidOperationException($"No region named '{regionName}' is known to this region manager.");
-            navigationCallback?.Invoke(new NavigationResult(new NavigationContext(null, target, navigationParameters), error));
+            navigationCallback?.Invoke(new NavigationResult(error));
         }
 
         private static void OnRegionPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
