@@ -6,9 +6,5 @@ namespace Microsoft.Data.Services.Client
 {
     public class DataServiceQueryException : InvalidOperationException
     {
-        public DataServiceQueryException(string message, Exception innerException)
-            : base(message, innerException)
-        {
-        }
     }
 }
