@@ -16,10 +16,7 @@ namespace Seldavex.Lordevan.Services.Export.HiTrack
         public string Ear;
         /// <summary>TEOAE, DPOAE or ABR.</summary>
         public string Method;
-        /// <summary>
-        /// The outcome as the device reports it, e.g. PASS or REFER; left empty, since the export
-        /// service is not given the test details.
-        /// </summary>
+        /// <summary>The outcome as the device reports it, e.g. PASS or REFER.</summary>
         public string Result;
         /// <summary>I (inpatient), O (outpatient) or empty.</summary>
         public string ScreeningStage;
