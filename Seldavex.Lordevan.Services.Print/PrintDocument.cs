@@ -27,21 +27,15 @@ namespace Seldavex.Lordevan.Services.Print
             set => SetProperty(ref title, value);
         }
 
-        public IReadOnlyList<Content> Contents
-        {
-            get => contents;
-            private set => SetProperty(ref contents, value);
-        }
-
         public void SetContent(IEnumerable<Content> contents)
         {
-            Contents = contents.ToList();
+            this.contents = contents.ToList();
         }
 
         /// <summary>
         /// Lays the contents out on pages of the given size (in device-independent pixels).
         /// </summary>
-        public DocumentPaginator CreatePaginator(Size pageSize) => new Paginator(Contents, pageSize);
+        public DocumentPaginator CreatePaginator(Size pageSize) => new Paginator(contents, pageSize);
 
         /// <summary>
         /// Opens the system print dialog and prints on the printer chosen there.
