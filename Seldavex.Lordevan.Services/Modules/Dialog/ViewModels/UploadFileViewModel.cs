@@ -33,10 +33,7 @@ namespace Seldavex.Lordevan.Modules.Dialog.ViewModels
 
         public DelegateCommand CloseCommand { get; }
 
-        /// <summary>
-        /// "Success": whether the file was uploaded.
-        /// </summary>
-        public NavigationParameters Result { get; private set; }
+        public NavigationParameters Result => null;
 
         public Action RequestClose { get; set; }
 
@@ -54,7 +51,6 @@ namespace Seldavex.Lordevan.Modules.Dialog.ViewModels
             IsUploading = false;
             IsSuccessful = result.Success;
             ErrorMessage = result.Exception?.Message;
-            Result = new NavigationParameters { { "Success", result.Success } };
             OnPropertyChanged(string.Empty);
             CloseCommand.RaiseCanExecuteChanged();
         }
