@@ -87,11 +87,6 @@ namespace Seldavex.Lordevan.Atlas
             return new AtlasPatient
             {
                 Id = patientRecord.Id,
-                Guid = patientRecord.Guid,
-                PatientId = patientRecord.PatientId,
-                FirstName = patientRecord.FirstName,
-                LastName = patientRecord.LastName,
-                BirthDate = patientRecord.BirthDate,
                 Data = XmlText.Serialize(Serializer, patientRecord)
             };
         }

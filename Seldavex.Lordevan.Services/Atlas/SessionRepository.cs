@@ -73,8 +73,6 @@ namespace Seldavex.Lordevan.Atlas
             return new AtlasSession
             {
                 PatientKey = patientId,
-                Guid = test.Guid,
-                Date = test.Date,
                 Data = XmlText.Serialize(Serializer, test)
             };
         }

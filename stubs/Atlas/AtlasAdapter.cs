@@ -101,7 +101,7 @@ namespace IA.Atlas.Adapter
             {
                 var added = patient.Copy<AtlasPatient>();
                 added.Id = d.NextId();
-                added.Created = added.Updated = DateTime.Now;
+                added.Updated = DateTime.Now;
                 d.Patients.Add(added);
                 return added.Id;
             });
@@ -112,8 +112,8 @@ namespace IA.Atlas.Adapter
             store.Write(d =>
             {
                 var updated = patient.Copy<AtlasPatient>();
-                updated.Created = Replace(d.Patients, updated).Created;
                 updated.Updated = DateTime.Now;
+                Replace(d.Patients, updated);
             });
         }
 
@@ -145,7 +145,7 @@ namespace IA.Atlas.Adapter
 
                 var added = session.Copy<AtlasSession>();
                 added.Id = d.NextId();
-                added.Created = added.Updated = DateTime.Now;
+                added.Updated = DateTime.Now;
                 d.Sessions.Add(added);
                 return added.Id;
             });
@@ -156,8 +156,8 @@ namespace IA.Atlas.Adapter
             store.Write(d =>
             {
                 var updated = session.Copy<AtlasSession>();
-                updated.Created = Replace(d.Sessions, updated).Created;
                 updated.Updated = DateTime.Now;
+                Replace(d.Sessions, updated);
             });
         }
 
@@ -181,7 +181,7 @@ namespace IA.Atlas.Adapter
         }
 
         /// <summary>
-        /// Stamps each entry with a new id, the application and the time.
+        /// Stamps each entry with a new id and the time.
         /// </summary>
         public void AddLogEntries(IEnumerable<AtlasLogEntry> entries)
         {
@@ -191,7 +191,6 @@ namespace IA.Atlas.Adapter
                 {
                     var added = entry.Copy();
                     added.Id = Guid.NewGuid();
-                    added.ApplicationId = ApplicationId;
                     added.Created = DateTime.Now;
                     d.LogEntries.Add(added);
                 }
@@ -250,9 +249,9 @@ namespace IA.Atlas.Adapter
             data.Settings.FirstOrDefault(s => s.ApplicationId == ApplicationId && s.Key == key);
 
         /// <summary>
-        /// Puts the record in place of the stored one with its id and returns the old one.
+        /// Puts the record in place of the stored one with its id.
         /// </summary>
-        private static T Replace<T>(List<T> records, T record) where T : AtlasRecord
+        private static void Replace<T>(List<T> records, T record) where T : AtlasRecord
         {
             var index = records.FindIndex(r => r.Id == record.Id);
             if (index < 0)
@@ -260,9 +259,7 @@ namespace IA.Atlas.Adapter
                 throw new KeyNotFoundException($"No {typeof(T).Name} with id {record.Id}.");
             }
 
-            var old = records[index];
             records[index] = record;
-            return old;
         }
 
         private class AtlasService : IAtlasService, IAtlasServiceSettings

@@ -53,12 +53,6 @@ namespace IA.Atlas.Interface
 
     public class AtlasPatient : AtlasRecord
     {
-        public Guid Guid { get; set; }
-        public string PatientId { get; set; }
-        public string FirstName { get; set; }
-        public string LastName { get; set; }
-        public DateTime? BirthDate { get; set; }
-        public DateTime Created { get; set; }
         public DateTime Updated { get; set; }
 
         /// <summary>
@@ -76,9 +70,6 @@ namespace IA.Atlas.Interface
         /// Id of the patient the session belongs to.
         /// </summary>
         public int PatientKey { get; set; }
-        public Guid Guid { get; set; }
-        public DateTime Date { get; set; }
-        public DateTime Created { get; set; }
         public DateTime Updated { get; set; }
         public string Data { get; set; }
     }
@@ -127,7 +118,6 @@ namespace IA.Atlas.Interface
     public class AtlasLogEntry
     {
         public Guid Id { get; set; }
-        public string ApplicationId { get; set; }
         public string Category { get; set; }
         public DateTime Created { get; set; }
         public string Data { get; set; }
