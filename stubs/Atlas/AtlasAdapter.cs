@@ -95,27 +95,9 @@ namespace IA.Atlas.Adapter
 
         public AtlasPatient GetPatient(int id) => store.Read(d => d.Patients.FirstOrDefault(p => p.Id == id)?.Copy<AtlasPatient>());
 
-        public int AddPatient(AtlasPatient patient)
-        {
-            return store.Write(d =>
-            {
-                var added = patient.Copy<AtlasPatient>();
-                added.Id = d.NextId();
-                added.Updated = DateTime.Now;
-                d.Patients.Add(added);
-                return added.Id;
-            });
-        }
+        public int AddPatient(AtlasPatient patient) => store.Write(d => Add(d, d.Patients, patient, p => p.Updated = DateTime.Now));
 
-        public void UpdatePatient(AtlasPatient patient)
-        {
-            store.Write(d =>
-            {
-                var updated = patient.Copy<AtlasPatient>();
-                updated.Updated = DateTime.Now;
-                Replace(d.Patients, updated);
-            });
-        }
+        public void UpdatePatient(AtlasPatient patient) => store.Write(d => Replace(d.Patients, patient, p => p.Updated = DateTime.Now));
 
         /// <summary>
         /// The patient's sessions go with it.
@@ -143,23 +125,11 @@ namespace IA.Atlas.Adapter
                     throw new KeyNotFoundException($"No patient with id {session.PatientKey}.");
                 }
 
-                var added = session.Copy<AtlasSession>();
-                added.Id = d.NextId();
-                added.Updated = DateTime.Now;
-                d.Sessions.Add(added);
-                return added.Id;
+                return Add(d, d.Sessions, session, s => s.Updated = DateTime.Now);
             });
         }
 
-        public void UpdateSession(AtlasSession session)
-        {
-            store.Write(d =>
-            {
-                var updated = session.Copy<AtlasSession>();
-                updated.Updated = DateTime.Now;
-                Replace(d.Sessions, updated);
-            });
-        }
+        public void UpdateSession(AtlasSession session) => store.Write(d => Replace(d.Sessions, session, s => s.Updated = DateTime.Now));
 
         public void DeleteSession(int id) => store.Write(d => { d.Sessions.RemoveAll(s => s.Id == id); });
 
@@ -208,31 +178,13 @@ namespace IA.Atlas.Adapter
 
         public IList<AtlasUser> GetUsers() => store.Read(d => d.Users.Select(u => u.Copy<AtlasUser>()).ToList());
 
-        public int AddUser(AtlasUser user)
-        {
-            return store.Write(d =>
-            {
-                var added = user.Copy<AtlasUser>();
-                added.Id = d.NextId();
-                d.Users.Add(added);
-                return added.Id;
-            });
-        }
+        public int AddUser(AtlasUser user) => store.Write(d => Add(d, d.Users, user));
 
-        public void UpdateUser(AtlasUser user) => store.Write(d => { Replace(d.Users, user.Copy<AtlasUser>()); });
+        public void UpdateUser(AtlasUser user) => store.Write(d => Replace(d.Users, user));
 
         public IList<AtlasExaminer> GetExaminers() => store.Read(d => d.Examiners.Select(e => e.Copy<AtlasExaminer>()).ToList());
 
-        public int AddExaminer(AtlasExaminer examiner)
-        {
-            return store.Write(d =>
-            {
-                var added = examiner.Copy<AtlasExaminer>();
-                added.Id = d.NextId();
-                d.Examiners.Add(added);
-                return added.Id;
-            });
-        }
+        public int AddExaminer(AtlasExaminer examiner) => store.Write(d => Add(d, d.Examiners, examiner));
 
         public IList<AtlasPermissionGroup> GetPermissionGroups() => store.Read(d => d.PermissionGroups.ToList());
 
@@ -249,9 +201,21 @@ namespace IA.Atlas.Adapter
             data.Settings.FirstOrDefault(s => s.ApplicationId == ApplicationId && s.Key == key);
 
         /// <summary>
-        /// Puts the record in place of the stored one with its id.
+        /// Stores a copy of the record under a new id, stamped by stamp, and returns the id.
         /// </summary>
-        private static void Replace<T>(List<T> records, T record) where T : AtlasRecord
+        private static int Add<T>(AtlasData data, List<T> records, T record, Action<T> stamp = null) where T : AtlasRecord
+        {
+            var added = record.Copy<T>();
+            added.Id = data.NextId();
+            stamp?.Invoke(added);
+            records.Add(added);
+            return added.Id;
+        }
+
+        /// <summary>
+        /// Puts a copy of the record, stamped by stamp, in place of the stored one with its id.
+        /// </summary>
+        private static void Replace<T>(List<T> records, T record, Action<T> stamp = null) where T : AtlasRecord
         {
             var index = records.FindIndex(r => r.Id == record.Id);
             if (index < 0)
@@ -259,7 +223,9 @@ namespace IA.Atlas.Adapter
                 throw new KeyNotFoundException($"No {typeof(T).Name} with id {record.Id}.");
             }
 
-            records[index] = record;
+            var replaced = record.Copy<T>();
+            stamp?.Invoke(replaced);
+            records[index] = replaced;
         }
 
         private class AtlasService : IAtlasService, IAtlasServiceSettings
