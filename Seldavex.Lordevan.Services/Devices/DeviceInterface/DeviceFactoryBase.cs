@@ -31,7 +31,7 @@ namespace Seldavex.Lordevan.Devices.DeviceInterface
             this.logFolder = logFolder;
         }
 
-        public DeviceFamily Family { get; }
+        protected DeviceFamily Family { get; }
 
         public async Task<IDevice> FindDeviceAsync()
         {

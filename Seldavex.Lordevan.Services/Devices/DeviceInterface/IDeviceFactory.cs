@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Seldavex.Lordevan.Enumerations;
 
 namespace Seldavex.Lordevan.Devices.DeviceInterface
 {
@@ -8,8 +7,6 @@ namespace Seldavex.Lordevan.Devices.DeviceInterface
     /// </summary>
     public interface IDeviceFactory
     {
-        DeviceFamily Family { get; }
-
         /// <summary>
         /// Looks once for an attached device; completes with null when there is none.
         /// </summary>
