@@ -9,8 +9,5 @@ namespace Seldavex.Lordevan.Atlas
     /// </summary>
     public class DbLogService : IDbLogService
     {
-        public DbLogService(IDbLog dbLog)
-        {
-        }
     }
 }
