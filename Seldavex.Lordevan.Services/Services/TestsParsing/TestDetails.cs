@@ -4,7 +4,8 @@ namespace Seldavex.Lordevan.Services.TestsParsing
 {
     /// <summary>
     /// What the test screens and the detailed report show of one test beyond its record: the
-    /// outcome, the protocol, named values and, for OAE tests, the result per frequency.
+    /// outcome, the protocol and named values; the test screen also shows, for OAE tests, the
+    /// result per frequency.
     /// </summary>
     public class TestDetails
     {
