@@ -211,7 +211,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
 
         /// <summary>
         /// Passed to ImportSelectedAsync to settle merge conflicts through the merge dialog. If the
-        /// dialog returns no MergeDialogResult under its key, the result falls back to Cancel.
+        /// dialog returns no MergeDialogResult under its key, the result falls back to KeepBoth.
         /// </summary>
         private async Task<MergeConflictResolutionData> MergeConflictCallback(
             IPatientOverview          patientOverview,
@@ -233,7 +233,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
             var resolution = result[MergeDialogResult.Key] as MergeDialogResult;
 
             var resolutionData =
-                resolution?.MergeConflictResolutionData ?? new MergeConflictResolutionData { Resolution = ConflictResolution.Cancel};
+                resolution?.MergeConflictResolutionData ?? new MergeConflictResolutionData { Resolution = ConflictResolution.KeepBoth};
 
             return resolutionData;
         }

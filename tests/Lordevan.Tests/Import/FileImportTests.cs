@@ -61,7 +61,7 @@ namespace Lordevan.Tests.Import
         [Fact]
         public async Task XmlFileConflictsAreMergedSkippedKeptBothOrCancelled()
         {
-            foreach (var patient in new[] { Patient("P1", "Doe", "Ada"), Patient("P2", "Roe", "Bea"), Patient("P3", "Poe", "Cy"), Patient("P4", "Loe", "Dee") })
+            foreach (var patient in new[] { Patient("P1", "Doe", "Ada"), Patient("P2", "Roe", "Bea"), Patient("P3", "Poe", "Cy"), Patient("P6", "Koe", "Deb"), Patient("P4", "Loe", "Dee") })
             {
                 Store.Create(patient, false);
             }
@@ -69,24 +69,26 @@ namespace Lordevan.Tests.Import
             var file = Path.Combine(Folder, "patients.xml");
             new XmlSerializer<List<PatientRecord>>(new Seldavex.Lordevan.Utilities.File(file, new Seldavex.Lordevan.Utilities.FileAccess())).Store(new List<PatientRecord>
             {
-                Patient("P1", "Doe", "Adah", Test(2)), Patient("P2", "Rowe", "Bea"), Patient("P3", "Poe", "Cyd", Test(3)), Patient("P4", "Low", "Dee"), Patient("P5", "New", "Eve")
+                Patient("P1", "Doe", "Adah", Test(2)), Patient("P2", "Rowe", "Bea"), Patient("P3", "Poe", "Cyd", Test(3)), Patient("P6", "Kowe", "Deb"), Patient("P4", "Low", "Dee"), Patient("P5", "New", "Eve")
             });
             var answers = new Dictionary<string, System.Func<MergedData, MergeConflictResolutionData>>
             {
                 { "P1", data => { data.MergedProperties.FirstName = MergeSource.New; return new MergeConflictResolutionData { Resolution = ConflictResolution.Merge, MergedData = data }; } },
                 { "P2", data => new MergeConflictResolutionData { Resolution = ConflictResolution.Skip } },
                 { "P3", data => { data.MergedProperties.TargetPatientId = "P3-2"; return new MergeConflictResolutionData { Resolution = ConflictResolution.Merge, MergedData = new MergedData { MergedProperties = data.MergedProperties } }; } },
+                { "P6", data => new MergeConflictResolutionData { Resolution = ConflictResolution.KeepBoth, MergedData = data } },
                 { "P4", data => new MergeConflictResolutionData { Resolution = ConflictResolution.Cancel } }
             };
 
             var summary = await ImportAll(FileFormat.Xml, file, (overview, mergedData) => Task.FromResult(answers[overview.PatientId](mergedData.Single())));
 
-            Assert.Equal(new[] { PatientImportStatus.Merged, PatientImportStatus.Skipped, PatientImportStatus.New }, summary.Results.Select(r => r.Status));
+            Assert.Equal(new[] { PatientImportStatus.Merged, PatientImportStatus.Skipped, PatientImportStatus.New, PatientImportStatus.New }, summary.Results.Select(r => r.Status));
             Assert.Equal("Adah", Stored("P1").FirstName);
             Assert.Single(Stored("P1").Tests);
             Assert.Equal("Roe", Stored("P2").LastName);
             Assert.Equal(new[] { "Cy", "Cyd" }, new[] { Stored("P3").FirstName, Stored("P3-2").FirstName });
             Assert.Single(Stored("P3-2").Tests);
+            Assert.Equal(new[] { "Koe", "Kowe" }, Store.Query("P6").Select(p => p.LastName).OrderBy(n => n));
             Assert.Equal("Loe", Stored("P4").LastName);
             Assert.Empty(Store.Query("P5"));
         }

@@ -85,8 +85,9 @@ namespace Seldavex.Lordevan.Services.Patients.Import
                 }
 
                 record.IsJustTransferred = true;
-                result.MergedProperties = resolution.MergedData?.MergedProperties;
-                result.ExistingPatientOverview = resolution.MergedData?.ExistingPatientOverview;
+                var mergeInto = resolution.Resolution == ConflictResolution.KeepBoth ? null : resolution.MergedData;
+                result.MergedProperties = mergeInto?.MergedProperties;
+                result.ExistingPatientOverview = mergeInto?.ExistingPatientOverview;
                 if (result.ExistingPatientOverview == null)
                 {
                     record.PatientId = result.MergedProperties?.TargetPatientId ?? record.PatientId;

@@ -28,14 +28,16 @@ namespace Seldavex.Lordevan.Services.Patients.Import
     }
 
     /// <summary>
-    /// The answer to a merge conflict (Merge, Skip, or Cancel to stop the import) and to a test
-    /// that lacks data (SaveTest, SkipTest, Cancel).
+    /// The answer to a merge conflict (Merge, Skip, KeepBoth to store the incoming patient beside
+    /// the existing one, or Cancel to stop the import) and to a test that lacks data (SaveTest,
+    /// SkipTest, Cancel).
     /// </summary>
     public enum ConflictResolution
     {
         Cancel,
         Skip,
         Merge,
+        KeepBoth,
         SkipTest,
         SaveTest
     }
