@@ -7,14 +7,19 @@ using Seldavex.Lordevan.Modules.Configuration.ViewModels;
 using Seldavex.Lordevan.Services.Configuration;
 using Seldavex.Lordevan.Utilities;
 using Xunit;
-using static Lordevan.Tests.SegmentTestHelpers;
+using static Lordevan.Tests.TestHelpers;
 using Strings = Seldavex.Lordevan.Translations.Properties.Strings;
 
 namespace Lordevan.Tests.Configuration010
 {
-    public class ConfigurationTests
+    public class ConfigurationTests : TempFolderTests
     {
-        private readonly ListService<Screener> screeners = new ListService<Screener>(Persistent<List<Screener>>());
+        private readonly ListService<Screener> screeners;
+
+        public ConfigurationTests()
+        {
+            screeners = new ListService<Screener>(Persistent<List<Screener>>());
+        }
 
         private ScreenersViewModel Screeners()
         {

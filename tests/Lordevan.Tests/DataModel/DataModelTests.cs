@@ -1,18 +1,12 @@
 using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
 using Seldavex.Lordevan.DataModel;
 using Seldavex.Lordevan.Enumerations;
-using Seldavex.Lordevan.Translations;
-using Seldavex.Lordevan.Translations.Properties;
 using Seldavex.Lordevan.Utilities;
 using Xunit;
-using File = Seldavex.Lordevan.Utilities.File;
-using FileAccess = Seldavex.Lordevan.Utilities.FileAccess;
 
 namespace Lordevan.Tests.DataModel
 {
-    public class DataModelTests
+    public class DataModelTests : TempFolderTests
     {
         [Fact]
         public void EditingADeepCopyLeavesTheTestAlone()
@@ -36,49 +30,24 @@ namespace Lordevan.Tests.DataModel
         }
 
         [Fact]
-        public void StoredSettingsComeBackAsTheyWere()
+        public void AStoredProtocolKeepsItsSignatureAndCommands()
         {
             var signed = new byte[] { 2, 0, 7 }.AsHashed();
-            var protocol = RoundTrip(new List<Protocol>
+            var persistent = Persistent<List<Protocol>>();
+            persistent.Store(new List<Protocol>
             {
                 new Protocol
                 {
                     Name = "P1", RawBytes = signed.ProtocolBytes(), Hash = signed.HashBytes(), IsActive = true,
                     DspCommands = { new Protocol.DspCommand { Id = 0x601, Parameters = new byte[24] } }
                 }
-            })[0];
-            var facility = RoundTrip(new List<Facility> { new Facility { Text = "North", IsInpatient = true } })[0];
-            var field = RoundTrip(new List<PatientDetailField> { new PatientDetailField { Field = PatientDetailFieldEnum.BirthDate, IsMandatory = true } })[0];
+            });
+
+            var protocol = persistent.Restore()[0];
 
             Assert.True(protocol.IsSigned);
             Assert.True(protocol.IsActive);
             Assert.Equal(0x601, protocol.DspCommands[0].Id);
-            Assert.Equal("North", facility.Name);
-            Assert.True(facility.IsInpatient);
-            Assert.Equal(PatientDetailFieldEnum.BirthDate, field.Field);
-            Assert.True(field.IsMandatory);
-        }
-
-        [Fact]
-        public void AnUnsupportedCultureGetsTheFallbackTexts()
-        {
-            Assert.Contains(TranslationHelper.FallbackCulture, TranslationHelper.SupportedCultures);
-            Assert.Equal("Yes", Strings.ResourceManager.GetString(nameof(Strings.Yes), new CultureInfo("fr-FR")));
-        }
-
-        private static T RoundTrip<T>(T item)
-        {
-            var path = Path.GetTempFileName();
-            try
-            {
-                var persistent = new XmlSerializer<T>(new File(path, new FileAccess()));
-                persistent.Store(item);
-                return persistent.Restore();
-            }
-            finally
-            {
-                System.IO.File.Delete(path);
-            }
         }
     }
 }

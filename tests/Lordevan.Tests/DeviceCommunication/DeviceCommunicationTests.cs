@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
-using DRATELIO.Common.AutoUpdate.Common.Models;
 using DRATELIO.Common.AutoUpdateService;
 using IA.Database.AtlasDatabase;
-using Lordevan.Tests.Import;
 using Prism.Regions;
 using Seldavex.Eris.Hardware;
 using Seldavex.Lordevan.Atlas;
@@ -47,8 +43,8 @@ namespace Lordevan.Tests.DeviceCommunication
     /// </summary>
     public class DeviceCommunicationTests : StoreTests
     {
-        private readonly Regions regions = new Regions();
-        private readonly Dialogs dialogs = new Dialogs();
+        private readonly TestRegionManager regions = new TestRegionManager();
+        private readonly TestDialogPresenter dialogs = new TestDialogPresenter();
         private readonly DeviceOptionsService optionsService = new DeviceOptionsService(new StaticValueProvider<DeviceOptions>(new DeviceOptions()));
         private readonly PatientFieldListService fieldListService;
         private readonly PatientListService listService;
@@ -56,15 +52,11 @@ namespace Lordevan.Tests.DeviceCommunication
         public DeviceCommunicationTests()
         {
             // Every field visible, as the program starts.
-            fieldListService = new PatientFieldListService(new StaticValueProvider<List<PatientField>>(new List<PatientField>()), new PatientFieldsService(
-                new XmlSerializer<PatientFields>(new Seldavex.Lordevan.Utilities.File(Path.Combine(Folder, "PatientFields.xml"), new Seldavex.Lordevan.Utilities.FileAccess()))));
-            listService = new PatientListService(new PatientQuery(new PatientRepository(AtlasDatabase.Adapter), AtlasDatabase.Adapter), new PatientFiltering());
+            fieldListService = new PatientFieldListService(new StaticValueProvider<List<PatientField>>(new List<PatientField>()), new PatientFieldsService(Persistent<PatientFields>()));
+            listService = new PatientListService(new PatientQuery(new PatientRepository(Adapter), Adapter), new PatientFiltering());
         }
 
         private string StateFile => Path.Combine(Folder, "SimulatedDevice.Eris.xml");
-
-        private static ListService<T> List<T>(params T[] items) where T : INotifyPropertyChanged
-            => new ListService<T>(new StaticValueProvider<List<T>>(items.ToList()));
 
         private static NavigationContext Context(NavigationParameters parameters = null) => new NavigationContext(null, null, parameters);
 
@@ -178,6 +170,7 @@ namespace Lordevan.Tests.DeviceCommunication
                 ViewNames.SearchAndConnectView, ViewNames.SearchAndConnectView, ViewNames.ImportPatientsView, ViewNames.ExportPatientsView,
                 ViewNames.UpdateConfigurationView, ViewNames.ReconnectView
             }, regions.Views);
+            Assert.All(regions, navigation => Assert.Equal(RegionNames.ShellContent, navigation.Region));
         }
 
         [Fact]
@@ -191,7 +184,9 @@ namespace Lordevan.Tests.DeviceCommunication
             state.Patients.Add(unscreened);
             state.UnassignedTests.Add(Test(3));
             var service = await ConnectAsync(state);
-            dialogs.Answers[ViewNames.MergePatientsView] = parameters =>
+            var answers = new Dictionary<string, Func<NavigationParameters, NavigationParameters>>();
+            dialogs.Dialog = (view, parameters) => Task.FromResult(answers[view](parameters));
+            answers[ViewNames.MergePatientsView] = parameters =>
             {
                 // The user keeps the device's first name.
                 var mergedData = ((MergeDialogParameters)parameters[MergeDialogParameters.Key]).AutoMergedDataCollection.Single();
@@ -202,7 +197,7 @@ namespace Lordevan.Tests.DeviceCommunication
                     { MergeDialogResult.Key, new MergeDialogResult { MergeConflictResolutionData = new MergeConflictResolutionData { Resolution = ConflictResolution.Merge, MergedData = mergedData } } }
                 };
             };
-            dialogs.Answers[ViewNames.MissingDataView] = parameters =>
+            answers[ViewNames.MissingDataView] = parameters =>
             {
                 var records = new PatientRecordService(Store, listService);
                 var tests = new TestService(Store, records);
@@ -218,7 +213,7 @@ namespace Lordevan.Tests.DeviceCommunication
                 Assert.True(closed);
                 return dialog.Result;
             };
-            var testListService = new TestListService(new TestQuery(new PatientRepository(AtlasDatabase.Adapter), new SessionRepository(AtlasDatabase.Adapter)), Store,
+            var testListService = new TestListService(new TestQuery(new PatientRepository(Adapter), new SessionRepository(Adapter)), Store,
                 new TestDataParserService(new IDataParser[] { new Seldavex.Lordevan.Devices.Eris.DataParser(DeviceFamily.Eris) }));
             var exportService = new ExportService(new ExportSettingsService(new StaticValueProvider<ExportSettingsService.Data>(new ExportSettingsService.Data())), testListService, null, null,
                 List<Screener>(), List<Facility>(), List<PatientDetailField>(), List<PhysicianDescription>(), List<InsuranceDescription>(), List<RaceDescription>(), List<NurseryTypeDescription>());
@@ -298,17 +293,22 @@ namespace Lordevan.Tests.DeviceCommunication
             state.Configuration.VisibleFields.Add(Seldavex.Eris.Hardware.PatientField.Physician);
             var service = await ConnectAsync(state);
             optionsService.DeviceOptions.LoginEnabled = true;
+            var signed = new byte[] { 1, 2 }.AsHashed();
+            var protocols = List(new Protocol { Name = "Quick", RawBytes = signed.ProtocolBytes(), Hash = signed.HashBytes(), IsActive = true },
+                new Protocol { Name = "Unsigned", RawBytes = new byte[] { 3 }, IsActive = true });
             var viewModel = new UpdateConfigurationViewModel(service, List(new Screener { Id = "Anna", IsActive = true }, new Screener { Id = "Bob" }), Navigation(service),
-                List(new Facility { Text = "North" }), List<RiskFactorDescription>(), List<EthnicityDescription>(), List<Protocol>(), List<PhysicianDescription>(),
+                List(new Facility { Text = "North" }), List<RiskFactorDescription>(), List<EthnicityDescription>(), protocols, List<PhysicianDescription>(),
                 List<NurseryTypeDescription>(), List<InsuranceDescription>(), dialogs);
             viewModel.OnNavigatedTo(Context());
 
             viewModel.ExpandCommand.Execute();
+            viewModel.AreProtocolsIncluded = true;
             await viewModel.UpdateCommand.Execute();
 
             var device = ReadDevice();
             Assert.Equal("Anna", Assert.Single(device.Screeners).Id);
             Assert.Equal(new[] { "North" }, device.Lists.Single(list => list.List == DeviceList.BirthFacilities).Entries);
+            Assert.Equal("Quick", Assert.Single(device.Protocols).Name);
             Assert.Contains(Option.ScreenerDialog, device.Configuration.EnabledOptions);
             Assert.DoesNotContain(Seldavex.Eris.Hardware.PatientField.Physician, device.Configuration.VisibleFields);
             Assert.Contains(Strings.UpdateConfiguration_PhysicianDisabled_Body, dialogs.Shown);
@@ -353,67 +353,6 @@ namespace Lordevan.Tests.DeviceCommunication
             public DeviceFamily Family => DeviceFamily.Eris;
 
             public Task<IDevice> FindDeviceAsync() => Task.FromResult<IDevice>(new Device(Family, stateFile));
-        }
-
-        /// <summary>
-        /// The device panel's own region, recording the views it is sent to.
-        /// </summary>
-        private class Regions : IRegionManager
-        {
-            private readonly SemaphoreSlim navigated = new SemaphoreSlim(0);
-
-            public List<string> Views { get; } = new List<string>();
-
-            public async Task<string> NextAsync()
-            {
-                Assert.True(await navigated.WaitAsync(TimeSpan.FromSeconds(20)));
-                return Views.Last();
-            }
-
-            public void RequestNavigate(string regionName, string source)
-            {
-                Assert.Equal(RegionNames.ShellContent, regionName);
-                Views.Add(source);
-                navigated.Release();
-            }
-
-            public void RequestNavigate(string regionName, string source, Action<NavigationResult> navigationCallback) => RequestNavigate(regionName, source);
-
-            public void RequestNavigate(string regionName, string source, NavigationParameters navigationParameters) => RequestNavigate(regionName, source);
-
-            public void RequestNavigate(string regionName, string source, Action<NavigationResult> navigationCallback, NavigationParameters navigationParameters) => RequestNavigate(regionName, source);
-        }
-
-        /// <summary>
-        /// The user at the dialogs: each dialog view is answered as the test says; generic dialogs
-        /// are read and confirmed.
-        /// </summary>
-        private class Dialogs : IDialogPresenter
-        {
-            public Dictionary<string, Func<NavigationParameters, NavigationParameters>> Answers { get; } = new Dictionary<string, Func<NavigationParameters, NavigationParameters>>();
-
-            public List<string> Shown { get; } = new List<string>();
-
-            public Task<NavigationParameters> ShowDialog(string viewName, NavigationParameters parameters = null) => Task.FromResult(Answers[viewName](parameters));
-
-            public Task<GenericDialogResult> ShowGenericDialog(string title, string text, string firstButton, string secondButton)
-            {
-                Shown.Add(text);
-                return Task.FromResult(GenericDialogResult.Ok);
-            }
-
-            public Task<GenericDialogResult> ShowGenericDialog(string message, DialogType dialogType) => throw new NotSupportedException();
-
-            public Task<GenericDialogResult> ShowUpdateInformationDialog(UpdateRequestResult update) => throw new NotSupportedException();
-
-            public Task ShowUploadFileDialog(string file) => throw new NotSupportedException();
-
-            public string ShowOpenFileDialog(string filter, ref int filterIndex, string initialDirectory = null) => throw new NotSupportedException();
-
-            public string ShowSaveFileDialog(string defaultExtension, string fileName, string filter, ref int filterIndex, bool createPrompt = false, bool overwritePrompt = true, string initialDirectory = null)
-                => throw new NotSupportedException();
-
-            public string ShowOpenDirectoryDialog() => throw new NotSupportedException();
         }
     }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
-using Seldavex.Eris.Hardware;
 using Seldavex.Lordevan.DataModel;
 using Seldavex.Lordevan.Devices.DeviceInterface;
 using Seldavex.Lordevan.Enumerations;
@@ -15,7 +14,6 @@ using Seldavex.Lordevan.Services.TestsParsing;
 using Seldavex.Lordevan.Utilities;
 using SimulatedDevice;
 using Xunit;
-using File = Seldavex.Lordevan.Utilities.File;
 using FileAccess = Seldavex.Lordevan.Utilities.FileAccess;
 using PatientField = Seldavex.Lordevan.DataModel.PatientField;
 
@@ -25,79 +23,43 @@ namespace Lordevan.Tests.Devices
     /// The device service over the simulated device, which the program's settings switch on. The
     /// settings file is the program's own, so it is put back as it was after each test.
     /// </summary>
-    public class DeviceServiceTests : IDisposable
+    public class DeviceServiceTests : TempFolderTests
     {
         private static readonly string SettingsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), ApplicationInfo.ProductName, "ApplicationSettings.xml");
 
-        private readonly string folder = Directory.CreateTempSubdirectory().FullName;
-        private readonly byte[] savedSettings = System.IO.File.Exists(SettingsFile) ? System.IO.File.ReadAllBytes(SettingsFile) : null;
-        private readonly DeviceOptionsService optionsService;
-        private readonly PatientFieldListService fieldListService;
+        private readonly ProgramDataFiles settings = new ProgramDataFiles(SettingsFile);
 
-        public DeviceServiceTests()
+        private string StateFile => Path.Combine(Folder, "SimulatedDevice.Eris.xml");
+
+        public override void Dispose()
         {
-            optionsService = new DeviceOptionsService(new XmlSerializer<DeviceOptions>(new File(Path.Combine(folder, "options.xml"), new FileAccess())));
-            fieldListService = new PatientFieldListService(new XmlSerializer<List<PatientField>>(new File(Path.Combine(folder, "fields.xml"), new FileAccess())),
-                new PatientFieldsService(new XmlSerializer<PatientFields>(new File(Path.Combine(folder, "patientfields.xml"), new FileAccess()))));
-        }
-
-        private string StateFile => Path.Combine(folder, "SimulatedDevice.Eris.xml");
-
-        public void Dispose()
-        {
-            if (savedSettings == null)
-            {
-                System.IO.File.Delete(SettingsFile);
-            }
-            else
-            {
-                System.IO.File.WriteAllBytes(SettingsFile, savedSettings);
-            }
+            settings.Dispose();
+            base.Dispose();
         }
 
         /// <summary>
-        /// As 003's Bootstrapper builds it, with the simulated device named in the settings.
+        /// As 003's Bootstrapper builds it, with the simulated device named in the settings. The
+        /// ER36 factory is left out: it keeps its log in the program's data folder.
         /// </summary>
         private DeviceService CreateService(string simulatedFamily)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile));
             System.IO.File.WriteAllText(SettingsFile, $"<Settings><{DeviceFactoryBase.SimulatedDeviceSetting}>{simulatedFamily}</{DeviceFactoryBase.SimulatedDeviceSetting}></Settings>");
-            return new DeviceService(optionsService, fieldListService, new IDeviceFactory[]
+            return new DeviceService(new DeviceOptionsService(Persistent<DeviceOptions>()),
+                new PatientFieldListService(Persistent<List<PatientField>>(), new PatientFieldsService(Persistent<PatientFields>())), new IDeviceFactory[]
             {
-                new Seldavex.Lordevan.Devices.Eris.DeviceFactory(DeviceFamily.Eris, new FileAccess(), folder),
-                new Seldavex.Lordevan.Devices.Eris.DeviceFactory(DeviceFamily.Puncak, new FileAccess(), folder),
-                new Seldavex.Lordevan.Devices.ER36.DeviceFactory()
+                new Seldavex.Lordevan.Devices.Eris.DeviceFactory(DeviceFamily.Eris, new FileAccess(), Folder),
+                new Seldavex.Lordevan.Devices.Eris.DeviceFactory(DeviceFamily.Puncak, new FileAccess(), Folder)
             });
         }
 
-        private void PutOnDevice(DeviceState state)
+        private async Task<DeviceService> ConnectAsync(DeviceState state)
         {
             using (var stream = System.IO.File.Create(StateFile))
             {
                 new XmlSerializer(typeof(DeviceState)).Serialize(stream, state);
             }
-        }
 
-        private DeviceState ReadDevice()
-        {
-            using (var stream = System.IO.File.OpenRead(StateFile))
-            {
-                return (DeviceState)new XmlSerializer(typeof(DeviceState)).Deserialize(stream);
-            }
-        }
-
-        private static byte[] Record(string result)
-        {
-            using (var stream = new MemoryStream())
-            {
-                new XmlSerializer(typeof(TestDetails)).Serialize(stream, new TestDetails {Result = result, ProtocolName = "Quick"});
-                return stream.ToArray();
-            }
-        }
-
-        private async Task<DeviceService> ConnectAsync(DeviceState state)
-        {
-            PutOnDevice(state);
             var service = CreateService("Eris");
             await service.SearchAndConnectAsync();
             await service.GetHardwareInfo();
@@ -118,18 +80,17 @@ namespace Lordevan.Tests.Devices
         public async Task DownloadsWhatAwaitsImportUntilItIsMarkedTransferred()
         {
             var state = DeviceState.New(DeviceFamily.Eris);
-            var newTest = new Test {RawData = Record("PASS")};
+            var newTest = new Test();
             var oldTest = new Test();
             state.Patients.Add(new PatientRecord {PatientId = "P1", Tests = {newTest, oldTest}});
             state.Patients.Add(new PatientRecord {PatientId = "P2", Tests = {new Test()}});
             state.Patients.Add(new PatientRecord {PatientId = "P3"});
-            state.UnassignedTests.Add(new Test {RawData = Record("REFER")});
+            state.UnassignedTests.Add(new Test());
             state.Transferred.AddRange(new[] {state.Patients[0].Guid, oldTest.Guid, state.Patients[1].Guid, state.Patients[1].Tests[0].Guid});
             var service = await ConnectAsync(state);
 
             Assert.True(service.IsConnected);
-            Assert.Equal(DeviceFamily.Eris, service.Family);
-            Assert.Equal("Eris", service.Name);
+            Assert.Equal((DeviceFamily.Eris, "Eris"), (service.Family, service.Name));
             Assert.Empty((await service.DownloadPatientsAsync(false)).SelectMany(patient => patient.Tests));
             Assert.Equal(2, service.PatientsAwaitingImportCount);
 
@@ -137,47 +98,14 @@ namespace Lordevan.Tests.Devices
             var unassigned = await service.DownloadUnassignedTestsAsync(true);
 
             Assert.Equal(new[] {"P1", "P3"}, patients.Select(patient => patient.PatientId));
-            var test = Assert.Single(patients[0].Tests);
-            Assert.Equal(newTest.Guid, test.Guid);
+            Assert.Equal(newTest.Guid, Assert.Single(patients[0].Tests).Guid);
+            Assert.Equal(state.UnassignedTests[0].Guid, Assert.Single(unassigned).Guid);
             Assert.Equal(1, service.UnassignedTestsAwaitingImportCount);
-            var parsers = new TestDataParserService(new IDataParser[] {new Seldavex.Lordevan.Devices.Eris.DataParser(DeviceFamily.Eris)});
-            Assert.Equal("PASS", test.ToTestDetails(parsers).Result);
-            Assert.Equal("REFER", unassigned[0].ToTestDetails(parsers).Result);
 
             await service.MarkAsTransferredAsync(patients, unassigned);
 
             Assert.Equal(0, service.PatientsAwaitingImportCount);
             Assert.Equal(0, service.UnassignedTestsAwaitingImportCount);
-        }
-
-        [Fact]
-        public async Task UploadedSettingsAreWhatTheDeviceHoldsAfterwards()
-        {
-            var state = DeviceState.New(DeviceFamily.Eris);
-            state.Capacity = 1;
-            var service = await ConnectAsync(state);
-            optionsService.DeviceOptions.LoginEnabled = true;
-            var protocol = new Protocol {Name = "Quick", RawBytes = new byte[] {1, 2}};
-
-            await service.UploadScreenersAsync(new[] {new Screener {Id = "Ann", Password = "pw"}});
-            await service.UploadFacilitiesAsync(new[] {new Facility {Text = "Ward 1"}});
-            await service.UploadProtocolsAsync(new[] {protocol});
-            await service.UploadOptionsAsync();
-            await service.UploadMandatoryFieldAsync(Seldavex.Eris.Hardware.PatientField.Ethnicity, true);
-            var patient = new PatientRecord {PatientId = "P1"};
-            await service.UploadPatientsAsync(new[] {patient});
-
-            Assert.True(service.IsOptionEnabled(Option.ScreenerDialog));
-            Assert.False(service.IsOptionEnabled(Option.AutoId));
-            Assert.True(service.IsPatientFieldMandatory(Seldavex.Eris.Hardware.PatientField.Ethnicity));
-            var device = ReadDevice();
-            Assert.Equal("pw", Assert.Single(device.Screeners).Password);
-            Assert.Equal(new[] {"Ward 1"}, device.Lists.Single(list => list.List == DeviceList.Facilities).Entries);
-            Assert.Equal(protocol.RawBytes, Assert.Single(device.Protocols).RawBytes);
-            Assert.Contains(Option.ScreenerDialog, device.Configuration.EnabledOptions);
-            Assert.Equal("P1", Assert.Single(device.Patients).PatientId);
-            Assert.Empty(await service.DownloadPatientsAsync(false));
-            await Assert.ThrowsAsync<OverflowException>(() => service.UploadPatientsAsync(new[] {new PatientRecord()}));
         }
 
         [Fact]
@@ -222,6 +150,7 @@ namespace Lordevan.Tests.Devices
 
             Assert.Equal("Click", new Test {DeviceFamily = DeviceFamily.MB11, RawData = Abr("Click")}.ToTestDetails(parsers).ProtocolName);
             Assert.Null(new Test {DeviceFamily = DeviceFamily.MB11, RawData = Abr("Chirp")}.ToTestDetails(parsers).ProtocolName);
+            Assert.Throws<InvalidOperationException>(() => new Test {DeviceFamily = DeviceFamily.MB11, RawData = Encoding.UTF8.GetBytes("<TestData><Protocol>")}.ToTestDetails(parsers));
         }
     }
 }

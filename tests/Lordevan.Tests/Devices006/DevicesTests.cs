@@ -12,12 +12,12 @@ using Seldavex.Lordevan.Services.Device;
 using Seldavex.Lordevan.Services.Patients;
 using Seldavex.Lordevan.Utilities;
 using Xunit;
-using static Lordevan.Tests.SegmentTestHelpers;
+using static Lordevan.Tests.TestHelpers;
 using Strings = Seldavex.Lordevan.Translations.Properties.Strings;
 
 namespace Lordevan.Tests.Devices006
 {
-    public class DevicesTests
+    public class DevicesTests : TempFolderTests
     {
         private static readonly (ushort, ushort[])[] Teoae =
         {
@@ -62,14 +62,14 @@ namespace Lordevan.Tests.Devices006
         /// <summary>
         /// Imports the file through the protocols view model; gives the message shown, if any.
         /// </summary>
-        private static string Import(ListService<Protocol> protocols, byte[] file)
+        private string Import(ListService<Protocol> protocols, byte[] file)
         {
-            var path = Path.GetTempFileName();
+            var path = Path.Combine(Folder, "protocol.hpd");
             System.IO.File.WriteAllBytes(path, file);
             var dialogs = new TestDialogPresenter { File = path };
             var viewModel = WithoutConstructor<ProtocolsViewModel>(("protocolListService", protocols), ("dialogPresenter", dialogs), ("protocolDirectory", new ProtocolDirectory()));
             Call(viewModel, "ImportProtocol");
-            return dialogs.Text;
+            return dialogs.Shown.Skip(1).SingleOrDefault();
         }
 
         [Fact]
@@ -111,7 +111,7 @@ namespace Lordevan.Tests.Devices006
         public void ProtocolIsParsedIntoTheDetailsOfItsTestMethod((ushort, ushort[])[] commands, TestMethod method, string items, string firstRow)
         {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-            var path = Path.GetTempFileName();
+            var path = Path.Combine(Folder, "protocol.hpd");
             System.IO.File.WriteAllBytes(path, ProtocolFile(1, "P", commands));
 
             var protocol = ProtocolAssist.Load(path);

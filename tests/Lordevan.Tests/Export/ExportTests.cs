@@ -16,9 +16,8 @@ using Xunit;
 
 namespace Lordevan.Tests.Export
 {
-    public class ExportTests
+    public class ExportTests : TempFolderTests
     {
-        private readonly string folder = Directory.CreateTempSubdirectory().FullName;
         private readonly ExportService exportService;
 
         public ExportTests()
@@ -29,9 +28,6 @@ namespace Lordevan.Tests.Export
                 new TestListService(null, null, new TestDataParserService(new IDataParser[0])), null, null, List(new Screener { Id = "Anna", Code = "S7" }), List(new Facility { Code = "N1", Text = "North" }), List<PatientDetailField>(),
                 List<PhysicianDescription>(), List<InsuranceDescription>(), List<RaceDescription>(), List<NurseryTypeDescription>());
         }
-
-        private static ListService<T> List<T>(params T[] items) where T : System.ComponentModel.INotifyPropertyChanged
-            => new ListService<T>(new StaticValueProvider<List<T>>(items.ToList()));
 
         private static List<Test> Tests(string patientId, params EarSide[] sides)
         {
@@ -69,7 +65,7 @@ namespace Lordevan.Tests.Export
         [InlineData(FileFormat.HiTrack, true, "P1 M L DPOAE S7 N1 09:45", "P1 M R DPOAE S7 N1 09:45")]
         public void TwoTestsAreExportedAndReadBack(FileFormat format, bool encrypted, string first, string second)
         {
-            var file = Path.Combine(folder, $"export.{FileFormatProvider.GetExtension(format, encrypted)}");
+            var file = Path.Combine(Folder, $"export.{FileFormatProvider.GetExtension(format, encrypted)}");
             var tests = Tests("P1", EarSide.Left, EarSide.Right);
             tests.Add(new Test { IsIncomplete = true, PatientRecord = tests[0].PatientRecord });
 
@@ -84,12 +80,13 @@ namespace Lordevan.Tests.Export
 
         [Theory]
         [InlineData(FileFormat.Xml, false)]
+        [InlineData(FileFormat.Xml, true)]
         [InlineData(FileFormat.HiTrack, true)]
         public void AutomaticExportAppendsEachNewTestToItsFile(FileFormat format, bool encrypted)
         {
-            var automaticExport = new AutomaticExportService(new StaticValueProvider<AutomaticExportService.Data>(new AutomaticExportService.Data()), exportService, folder)
+            var automaticExport = new AutomaticExportService(new StaticValueProvider<AutomaticExportService.Data>(new AutomaticExportService.Data()), exportService, Folder)
             {
-                ExportFilename = Path.Combine(folder, "automatic.xml"),
+                ExportFilename = Path.Combine(Folder, "automatic.xml"),
                 SelectedExportFormat = format,
                 EncryptExportFile = encrypted
             };
@@ -98,7 +95,7 @@ namespace Lordevan.Tests.Export
             automaticExport.Export(tests.Take(1));
             automaticExport.Export(tests.Skip(1).Concat(Tests("P2", EarSide.Left)).Append(new Test { IsIncomplete = true, PatientRecord = new PatientRecord() }));
 
-            Assert.Equal(Path.Combine(folder, $"automatic.{FileFormatProvider.GetExtension(format, encrypted)}"), automaticExport.ExportFilename);
+            Assert.Equal(Path.Combine(Folder, $"automatic.{FileFormatProvider.GetExtension(format, encrypted)}"), automaticExport.ExportFilename);
             Assert.Equal(new[] { "P1", "P1", "P2" }, ReadBack(format, automaticExport.ExportFilename, encrypted).Select(line => line.Split(' ')[0]));
         }
     }

@@ -67,7 +67,7 @@ namespace Lordevan.Tests.Import
             }
 
             var file = Path.Combine(Folder, "patients.xml");
-            new XmlSerializer<List<PatientRecord>>(new Seldavex.Lordevan.Utilities.File(file, new Seldavex.Lordevan.Utilities.FileAccess())).Store(new List<PatientRecord>
+            Persistent<List<PatientRecord>>("patients.xml").Store(new List<PatientRecord>
             {
                 Patient("P1", "Doe", "Adah", Test(2)), Patient("P2", "Rowe", "Bea"), Patient("P3", "Poe", "Cyd", Test(3)), Patient("P4", "Low", "Dee"), Patient("P5", "New", "Eve")
             });

@@ -10,28 +10,23 @@ using File = System.IO.File;
 
 namespace Lordevan.Tests.Import
 {
-    public class PickListImportTests
+    public class PickListImportTests : TempFolderTests
     {
-        private readonly string folder = Directory.CreateTempSubdirectory().FullName;
-
-        private static ListService<T> List<T>(params T[] items) where T : System.ComponentModel.INotifyPropertyChanged
-            => new ListService<T>(new StaticValueProvider<List<T>>(items.ToList()));
-
         [Fact]
         public void PickListFolderReplacesTheChosenLists()
         {
-            File.WriteAllText(Path.Combine(folder, "Facility.txt"), "N1\tNorth clinic\nSouth clinic\n\nSouth clinic\n");
-            File.WriteAllText(Path.Combine(folder, "screener.txt"), "Anna\n");
-            File.WriteAllText(Path.Combine(folder, "Sex.txt"), "M\tMale\n");
-            File.WriteAllText(Path.Combine(folder, "Notes.txt"), "x\n");
+            File.WriteAllText(Path.Combine(Folder, "Facility.txt"), "N1\tNorth clinic\nSouth clinic\n\nSouth clinic\n");
+            File.WriteAllText(Path.Combine(Folder, "screener.txt"), "Anna\n");
+            File.WriteAllText(Path.Combine(Folder, "Sex.txt"), "M\tMale\n");
+            File.WriteAllText(Path.Combine(Folder, "Notes.txt"), "x\n");
             var facilities = List(new Facility { Text = "Old" });
             var screeners = List<Screener>();
             var pickListService = new PickListService();
             var importService = new PickListImportService(screeners, facilities, List<PhysicianDescription>(), List<InsuranceDescription>(), List<NurseryTypeDescription>(), List<RaceDescription>());
 
-            pickListService.ReadDirectory(folder);
+            pickListService.ReadDirectory(Folder);
             pickListService.AreAllSelected = true;
-            File.Delete(Path.Combine(folder, "screener.txt"));
+            File.Delete(Path.Combine(Folder, "screener.txt"));
             var results = pickListService.PickLists.Where(p => p.IsSelected).Select(importService.Import).ToList();
 
             Assert.Equal(new[] { PickListTarget.Facility, PickListTarget.Screener }, pickListService.PickLists.Select(p => p.Target));

@@ -23,16 +23,8 @@ namespace Lordevan.Tests.Main
     /// <summary>
     /// The main program's start (003) over the host platform stand-in, each test on its own store file.
     /// </summary>
-    [Collection("Atlas store file")]
-    public class MainProgramTests : IDisposable
+    public class MainProgramTests : StoreTests
     {
-        public MainProgramTests()
-        {
-            Environment.SetEnvironmentVariable("ATLAS_DATA_FILE", Path.Combine(Directory.CreateTempSubdirectory().FullName, "Atlas.xml"));
-        }
-
-        public void Dispose() => Environment.SetEnvironmentVariable("ATLAS_DATA_FILE", null);
-
         [Fact]
         public async Task TheStartConnectsTheSignedInUserAndCreatesThePermissionGroups()
         {
@@ -50,22 +42,23 @@ namespace Lordevan.Tests.Main
         }
 
         [Fact]
-        public void TheSegmentSwitcherRefusesASegmentTheAccountMayNotOpenAndOpensOneItMay()
+        public void AnAccountOfTheUsersGroupMayEditButNotDeleteNorOpenTheAdministration()
         {
-            AtlasDatabase.Create("9d990f36-c0c1-4c82-bbf2-43013cf017e4");
-            var adapter = AtlasDatabase.Adapter;
-            new AccountCreatorService(new PermissionsRepository(adapter)).CreateOrResetPermissions();
-            var user = adapter.CurrentUser;
+            new AccountCreatorService(new PermissionsRepository(Adapter)).CreateOrResetPermissions();
+            var user = Adapter.CurrentUser;
             user.PermissionGroup = PermissionsRepository.UsersGroup;
-            adapter.UpdateUser(user);
-            var regionManager = new Navigations();
+            Adapter.UpdateUser(user);
+            var regionManager = new TestRegionManager();
 
-            var switcher = new SegmentSwitcherService(regionManager, new AccountVerifierService(AtlasDatabase.Permissions));
+            var verifier = new AccountVerifierService(AtlasDatabase.Permissions);
+            var switcher = new SegmentSwitcherService(regionManager, verifier);
             switcher.Switch(Segment.Administration);
             switcher.Switch(Segment.Devices);
 
             Assert.DoesNotContain(Segment.Administration, switcher.AvailableSegments);
             Assert.Equal(new[] { (RegionNames.SegmentRegion, Seldavex.Lordevan.Modules.Devices.Module.MainView) }, regionManager);
+            Assert.Equal((true, true, true), (verifier.CanCreatePatient, verifier.CanEditTests, verifier.CanAccessTestsSegment));
+            Assert.Equal((false, false), (verifier.CanDeletePatients, verifier.CanDeleteTests));
         }
 
         [Fact]
@@ -92,36 +85,24 @@ namespace Lordevan.Tests.Main
             WindowStateType.Provide();
             // The helper's paths; on this system their backslashes are part of the names.
             var tool = Path.Combine(AppContext.BaseDirectory, "Migration\\MigrationTool.exe");
-            var folder = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "HearSIM\\"));
-            var legacyFile = Path.Combine(folder.FullName, "Screeners.bin");
-            File.WriteAllText(tool, string.Empty);
-            try
+            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "HearSIM\\");
+            var legacyFiles = new[] { "Accounts.bin", "Screeners.bin", "RiskFactors.txt", "Facilities.txt", "Protocols.txt", "DeviceOptions.txt", "ReportHeader.txt", "Database.sdf" }
+                .Select(name => Path.Combine(folder, name)).ToArray();
+            using (new ProgramDataFiles(legacyFiles.Append(tool).ToArray()))
             {
+                Directory.CreateDirectory(folder);
+                Array.ForEach(legacyFiles, File.Delete);
+                File.WriteAllText(tool, string.Empty);
                 Assert.False(MigrationToolHelper.IsMigrationAvailable());
-                File.WriteAllText(legacyFile, string.Empty);
+
+                File.WriteAllText(legacyFiles[1], string.Empty);
                 Assert.True(MigrationToolHelper.IsMigrationAvailable());
-            }
-            finally
-            {
-                File.Delete(tool);
-                File.Delete(legacyFile);
             }
         }
 
         private class Statuses : List<string>, IProgress<string>
         {
             public void Report(string value) => Add(value);
-        }
-
-        private class Navigations : List<(string Region, string View)>, IRegionManager
-        {
-            public void RequestNavigate(string regionName, string source) => Add((regionName, source));
-
-            public void RequestNavigate(string regionName, string source, Action<NavigationResult> navigationCallback) => Add((regionName, source));
-
-            public void RequestNavigate(string regionName, string source, NavigationParameters navigationParameters) => Add((regionName, source));
-
-            public void RequestNavigate(string regionName, string source, Action<NavigationResult> navigationCallback, NavigationParameters navigationParameters) => Add((regionName, source));
         }
 
         private class FailingFeedbackService : IFeedbackReportingService

@@ -18,7 +18,6 @@ using Seldavex.Lordevan.Utilities;
 using Xunit;
 using File = Seldavex.Lordevan.Utilities.File;
 using FileAccess = Seldavex.Lordevan.Utilities.FileAccess;
-using PatientDataStore = Seldavex.Lordevan.Atlas.PatientDataStore;
 
 namespace Lordevan.Tests.Migration
 {
@@ -26,29 +25,20 @@ namespace Lordevan.Tests.Migration
     /// 013's migration services, built as its Bootstrapper registers them, move a legacy folder the
     /// test writes into the host platform stand-in, where the main program reads them back.
     /// </summary>
-    [Collection("Atlas store file")]
-    public class MigrationTests : IDisposable
+    public class MigrationTests : StoreTests
     {
-        private const string MainProgramId = "9d990f36-c0c1-4c82-bbf2-43013cf017e4";
-
-        private readonly string folder = Directory.CreateTempSubdirectory().FullName;
         private readonly PathService paths;
         private readonly UserChoice choice;
-        private readonly IAtlasAdapter adapter;
 
         public MigrationTests()
         {
-            Environment.SetEnvironmentVariable("ATLAS_DATA_FILE", Path.Combine(folder, "Atlas.xml"));
-            paths = new PathService(folder);
+            paths = new PathService(Folder);
             choice = new UserChoice(paths)
             {
                 IsAccountsSelected = true, IsConfigurationSelected = true, IsDeviceConfigurationSelected = true,
                 IsReportConfigurationSelected = true, IsPatientAndTestSelected = true
             };
-            adapter = new AtlasAdapter(MainProgramId);
         }
-
-        public void Dispose() => Environment.SetEnvironmentVariable("ATLAS_DATA_FILE", null);
 
         private static File Open(string path) => new File(path, new FileAccess());
 
@@ -60,9 +50,6 @@ namespace Lordevan.Tests.Migration
         /// </summary>
         private static T Read<T>(string key) => new SettingsRepository<T>(new AtlasAdapter(MainProgramId), key).Restore();
 
-        private PatientDataStore Store() =>
-            new PatientDataStore(new PatientRepository(adapter), new SessionRepository(adapter), new AuditLogService(new DbLog(adapter), adapter));
-
         /// <summary>
         /// In the Bootstrapper's order. The report configuration gets no logo store: its image type
         /// loads on Windows only.
@@ -70,19 +57,19 @@ namespace Lordevan.Tests.Migration
         private IMigrationService[] Services() => new IMigrationService[]
         {
             new AccountMigrationService(new Encryptor<List<Account>>(Open(paths.AccountsPath)),
-                new AccountCreatorService(new PermissionsRepository(adapter)), adapter, choice, paths),
+                new AccountCreatorService(new PermissionsRepository(Adapter)), Adapter, choice, paths),
             new ConfigurationMigrationService(choice,
-                new Encryptor<List<Screener>>(Open(paths.ScreenersPath)), new ListService<Screener>(new SettingsRepository<List<Screener>>(adapter, "ScreenerList")),
-                new XmlSerializer<List<Facility>>(Open(paths.FacilitiesPath)), new ListService<Facility>(new SettingsRepository<List<Facility>>(adapter, "FacilityList")),
+                new Encryptor<List<Screener>>(Open(paths.ScreenersPath)), new ListService<Screener>(new SettingsRepository<List<Screener>>(Adapter, "ScreenerList")),
+                new XmlSerializer<List<Facility>>(Open(paths.FacilitiesPath)), new ListService<Facility>(new SettingsRepository<List<Facility>>(Adapter, "FacilityList")),
                 new XmlSerializer<List<RiskFactorDescription>>(Open(paths.RiskFactorsPath)),
-                new SettingsRepository<List<RiskFactorDescription>>(adapter, "RiskFactorDescriptionList"), paths),
+                new SettingsRepository<List<RiskFactorDescription>>(Adapter, "RiskFactorDescriptionList"), paths),
             new DeviceConfigurationMigrationService(choice,
-                new XmlSerializer<List<Protocol>>(Open(paths.ProtocolsPath)), new ListService<Protocol>(new SettingsRepository<List<Protocol>>(adapter, "ProtocolList")),
-                new XmlSerializer<DeviceOptions>(Open(paths.DeviceOptionsPath)), new DeviceOptionsService(new SettingsRepository<DeviceOptions>(adapter, "DeviceOptions")), paths),
+                new XmlSerializer<List<Protocol>>(Open(paths.ProtocolsPath)), new ListService<Protocol>(new SettingsRepository<List<Protocol>>(Adapter, "ProtocolList")),
+                new XmlSerializer<DeviceOptions>(Open(paths.DeviceOptionsPath)), new DeviceOptionsService(new SettingsRepository<DeviceOptions>(Adapter, "DeviceOptions")), paths),
             new ReportConfigurationMigrationService(choice, new XmlSerializer<ReportConfigurationService.Data>(Open(paths.ReportHeaderPath)),
-                new ReportConfigurationService(new SettingsRepository<ReportConfigurationService.Data>(adapter, "ReportConfigurationServiceData"), null), paths),
+                new ReportConfigurationService(new SettingsRepository<ReportConfigurationService.Data>(Adapter, "ReportConfigurationServiceData"), null), paths),
             new PatientsAndTestsMigrationService(choice,
-                new Seldavex.Lordevan.Database.PatientDataStore(new ContextFactory(new ConnectionInfo(paths.DatabasePath))), Store(), adapter, paths)
+                new Seldavex.Lordevan.Database.PatientDataStore(new ContextFactory(new ConnectionInfo(paths.DatabasePath))), Store, Adapter, paths)
         };
 
         /// <summary>
@@ -129,17 +116,17 @@ namespace Lordevan.Tests.Migration
         [Fact]
         public void AccountsBecomeUsersWithExaminersInTheProgramsGroups()
         {
-            adapter.AddUser(new AtlasUser { Name = "bob", PermissionGroup = PermissionsRepository.AdministratorsGroup, IsEnabled = true });
+            Adapter.AddUser(new AtlasUser { Name = "bob", PermissionGroup = PermissionsRepository.AdministratorsGroup, IsEnabled = true });
             Write(paths.AccountsPath, new List<Account> { new Account { AccountName = "anna", IsAdministrator = true }, new Account { AccountName = "bob" } }, true);
 
             Assert.Null(Run());
 
-            var users = adapter.GetUsers();
+            var users = Adapter.GetUsers();
             var anna = users.Single(u => u.Name == "anna");
             Assert.Equal(PermissionsRepository.AdministratorsGroup, anna.PermissionGroup);
-            Assert.Equal(anna.Id, adapter.GetExaminers().Single(e => e.Name == "anna").UserId);
+            Assert.Equal(anna.Id, Adapter.GetExaminers().Single(e => e.Name == "anna").UserId);
             Assert.Equal(PermissionsRepository.UsersGroup, users.Single(u => u.Name == "bob").PermissionGroup);
-            Assert.Contains(adapter.GetPermissionGroups(), g => g.Name == PermissionsRepository.UsersGroup);
+            Assert.Contains(Adapter.GetPermissionGroups(), g => g.Name == PermissionsRepository.UsersGroup);
         }
 
         [Fact]
@@ -167,18 +154,17 @@ namespace Lordevan.Tests.Migration
         [Fact]
         public void PatientsAreCreatedOrMergedIntoTheOneExistingPatientWithTheirTests()
         {
-            var store = Store();
             var existing = new PatientRecord { PatientId = "P-2", LastName = "Doe", Tests = { new Test { Date = new DateTime(2024, 1, 1) } } };
-            store.Create(existing, false);
+            Store.Create(existing, false);
             WriteDatabase(
                 new PatientRecord { PatientId = "P-1", LastName = "Roe", Tests = { new Test { Date = new DateTime(2024, 1, 2) } } },
                 new PatientRecord { PatientId = "P-2", LastName = "Poe", FirstName = "Ann", Tests = { new Test { Date = new DateTime(2024, 1, 3) } } });
 
             Assert.Null(Run());
 
-            var created = store.Read(store.Query("P-1").Single().Id);
+            var created = Stored("P-1");
             Assert.Equal(("Roe", 1, true), (created.LastName, created.Tests.Count, created.IsJustTransferred));
-            var merged = store.Read(store.Query("P-2").Single().Id);
+            var merged = Stored("P-2");
             Assert.Equal((existing.Id, "Doe", "Ann", 2, true), (merged.Id, merged.LastName, merged.FirstName, merged.Tests.Count, merged.IsJustTransferred));
         }
 
@@ -195,8 +181,8 @@ namespace Lordevan.Tests.Migration
             var summary = new SummaryViewModel(new LogFileService());
             summary.OnNavigatedTo(new NavigationContext(null, new Uri("SummaryView", UriKind.Relative), new NavigationParameters { { "Summary", result } }));
             Assert.Equal("Error while migrating Screeners.\n", summary.ErrorMessage);
-            Assert.Contains(adapter.GetUsers(), u => u.Name == "anna");
-            Assert.Null(adapter.GetSetting("ProtocolList"));
+            Assert.Contains(Adapter.GetUsers(), u => u.Name == "anna");
+            Assert.Null(Adapter.GetSetting("ProtocolList"));
             Assert.All(new[] { paths.AccountsPath, paths.ScreenersPath, paths.ProtocolsPath }, path => Assert.True(System.IO.File.Exists(path)));
         }
 
@@ -212,8 +198,15 @@ namespace Lordevan.Tests.Migration
             var deleting = Record.Exception(() => { services.OfType<DeviceConfigurationMigrationService>().Single().Clear(); });
 
             Assert.True(System.IO.File.Exists(paths.AccountsPath));
-            // The recycle bin the files are sent to is not offered by .NET off Windows.
-            Assert.True(deleting is PlatformNotSupportedException || !System.IO.File.Exists(paths.ProtocolsPath));
+            // The recycle bin the files are sent to is offered by .NET on Windows only.
+            if (OperatingSystem.IsWindows())
+            {
+                Assert.False(System.IO.File.Exists(paths.ProtocolsPath));
+            }
+            else
+            {
+                Assert.IsType<PlatformNotSupportedException>(deleting);
+            }
         }
     }
 }

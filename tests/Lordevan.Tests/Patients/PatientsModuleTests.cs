@@ -21,6 +21,7 @@ using Seldavex.Lordevan.Modules.Patients.ViewModels;
 using Seldavex.Lordevan.PrintDialogInterface;
 using Seldavex.Lordevan.Services.Accounts;
 using Seldavex.Lordevan.Services.Device;
+using Seldavex.Lordevan.Services.Gdt;
 using Seldavex.Lordevan.Services.Import;
 using Seldavex.Lordevan.Services.Patients;
 using Seldavex.Lordevan.Services.Patients.Import;
@@ -39,32 +40,24 @@ namespace Lordevan.Tests.Patients
     /// services as 003's Bootstrapper and 004's Module register them. The dialogs are answered
     /// here the way the dialog presenter hands them to their view models.
     /// </summary>
-    [Collection("Atlas store file")]
-    public class PatientsModuleTests : IDisposable
+    public class PatientsModuleTests : StoreTests
     {
-        private readonly string folder = Directory.CreateTempSubdirectory().FullName;
         private readonly UnityContainer container = new UnityContainer();
-        private readonly Dialogs dialogs = new Dialogs();
-        private readonly PatientDataStore store;
+        private readonly TestDialogPresenter dialogs = new TestDialogPresenter();
         private readonly PatientRecordService recordService;
         private readonly TestService testService;
 
         public PatientsModuleTests()
         {
-            Environment.SetEnvironmentVariable("ATLAS_DATA_FILE", Path.Combine(folder, "Atlas.xml"));
-            AtlasDatabase.Create("9d990f36-c0c1-4c82-bbf2-43013cf017e4");
-            var adapter = AtlasDatabase.Adapter;
-            var patients = new PatientRepository(adapter);
-            store = new PatientDataStore(patients, new SessionRepository(adapter), new AuditLogService(new DbLog(adapter), adapter));
-            var listService = new PatientListService(new PatientQuery(patients, adapter), new PatientFiltering());
-            recordService = new PatientRecordService(store, listService);
-            testService = new TestService(store, recordService);
+            var listService = new PatientListService(new PatientQuery(new PatientRepository(Adapter), Adapter), new PatientFiltering());
+            recordService = new PatientRecordService(Store, listService);
+            testService = new TestService(Store, recordService);
             var readers = new IImportFileReader[] { new XmlImportFileReader(), new HiTrackImportFileReader(new FileHelperAsyncEngine<HiTrackImportFilePatient>(Encoding.UTF8)) };
 
             container.RegisterType(typeof(IPersistent<>), typeof(Memory<>), new ContainerControlledLifetimeManager());
             container.RegisterType(typeof(ListService<>), new ContainerControlledLifetimeManager());
-            container.RegisterInstance<IPatientDataStore>(store);
-            container.RegisterInstance(store);
+            container.RegisterInstance<IPatientDataStore>(Store);
+            container.RegisterInstance(Store);
             container.RegisterInstance<IPatientListService>(listService);
             container.RegisterInstance(recordService);
             container.RegisterInstance(testService);
@@ -75,7 +68,7 @@ namespace Lordevan.Tests.Patients
             // Printing builds WPF documents, which do not load here; no job below prints.
             container.RegisterInstance(new ReportService(null, null, null));
             container.RegisterInstance(new TestDataParserService(new IDataParser[0]));
-            container.RegisterInstance<IUnassignedTestsDataStore>(new UnassignedTestsDataStore(Path.Combine(folder, "Unassigned.db")));
+            container.RegisterInstance<IUnassignedTestsDataStore>(new UnassignedTestsDataStore(Path.Combine(Folder, "Unassigned.db")));
             container.RegisterInstance(new ImportFilePatientDataStore(readers));
             foreach (var type in new[] { typeof(PatientFieldListService), typeof(PatientDetailFieldListService), typeof(ScreenerListViewModel), typeof(FacilityListViewModel) })
             {
@@ -85,21 +78,14 @@ namespace Lordevan.Tests.Patients
             container.RegisterType<IPinningService, PinningService>(new ContainerControlledLifetimeManager());
         }
 
-        public void Dispose() => Environment.SetEnvironmentVariable("ATLAS_DATA_FILE", null);
-
         private T Resolve<T>() => container.Resolve<T>();
 
         private PatientRecord Create(string patientId, params Test[] tests)
         {
-            var patient = new PatientRecord { PatientId = patientId, LastName = "Doe", FirstName = "Ann", Gender = Gender.Female, BirthDate = new DateTime(2024, 3, 1), Tests = tests.ToList() };
-            store.Create(patient, false);
+            var patient = Patient(patientId, "Doe", "Ann", tests);
+            Store.Create(patient, false);
             return patient;
         }
-
-        private static Test NewTest(int day, EarSide side = EarSide.Left) => new Test
-        {
-            Date = new DateTime(2024, 3, day, 9, 0, 0), Method = TestMethod.DPOAE, Side = side, Screener = "A", RawData = new[] { (byte)side }
-        };
 
         private static bool CanExecute(System.Windows.Input.ICommand command) => command.CanExecute(null);
 
@@ -119,7 +105,7 @@ namespace Lordevan.Tests.Patients
         /// </summary>
         private void Answer<T>(string view, Action<T> act) where T : IDialogAware, INavigationAware
         {
-            dialogs.Open = (name, parameters) =>
+            dialogs.Dialog = (name, parameters) =>
             {
                 Assert.EndsWith(view, name);
                 var viewModel = Resolve<T>();
@@ -137,7 +123,7 @@ namespace Lordevan.Tests.Patients
             Resolve<PatientFieldListService>().Items.Single(f => f.Field == PatientFieldEnum.LastName).IsMandatory = true;
             var list = Resolve<PatientListViewModel>();
             CreatePatientViewModel dialog = null;
-            dialogs.Open = (name, parameters) =>
+            dialogs.Dialog = (name, parameters) =>
             {
                 dialog = Resolve<CreatePatientViewModel>();
                 var closed = new TaskCompletionSource<NavigationParameters>();
@@ -152,20 +138,23 @@ namespace Lordevan.Tests.Patients
             dialog.ValidatedBirthDate = new DateTime(2024, 3, 1);
             await dialog.CreateAndEditCommand.Execute();
             Assert.NotNull(dialog.GetErrors(nameof(dialog.ValidatedLastName)));
-            Assert.Empty(store.Query("P-1"));
+            Assert.Empty(Store.Query("P-1"));
 
             dialog.ValidatedLastName = "Doe";
+            dialog.ValidatedTimeOfBirth = new DateTime(2024, 3, 1, 7, 45, 30);
             await dialog.CreateAndEditCommand.Execute();
             Eventually(() => recordService.IsEditing);
-            Assert.Equal(("P-1", "Doe"), (recordService.SelectedPatientRecord.PatientId, store.Read(recordService.SelectedPatientRecord.Id).LastName));
+            var stored = Store.Read(recordService.SelectedPatientRecord.Id);
+            Assert.Equal(("P-1", "Doe", "07:45"), (recordService.SelectedPatientRecord.PatientId, stored.LastName, stored.TimeOfBirth));
         }
 
         [Fact]
-        public async Task AnEditedPatientIsSavedWhenNoMandatoryFieldIsLeftEmpty()
+        public async Task AnEditedPatientIsSavedWithAUniqueIdAndNoMandatoryFieldLeftEmpty()
         {
             Resolve<PatientDetailFieldListService>().Items.Single(f => f.Field == PatientDetailFieldEnum.City).IsMandatory = true;
             Resolve<ListService<RiskFactorDescription>>().Items.Add(new RiskFactorDescription { Text = "NICU" });
             var id = Create("P-1").Id;
+            Create("P-2");
             var patient = Resolve<SelectedPatientViewModel>();
             var focusRequests = 0;
             patient.MissingFieldValueFocusRequested += (_, __) => focusRequests++;
@@ -173,16 +162,21 @@ namespace Lordevan.Tests.Patients
 
             await patient.EditPatientCommand.Execute();
             Eventually(() => patient.CanSaveChanges);
+            patient.ValidatedPatientId = "P-2";
+            Eventually(() => patient.GetErrors(nameof(patient.ValidatedPatientId)) != null);
+            patient.ValidatedPatientId = "P-3";
+            Eventually(() => patient.CanSaveChanges);
             patient.ValidatedLastName = "Roe ";
             patient.RiskFactorListViewModel.RiskFactors[0].IsRisk = true;
             await patient.SaveChangesCommand.Execute();
             Eventually(() => focusRequests == 1 && patient.CanSaveChanges);
-            Assert.Equal("Doe", store.Read(id).LastName);
+            Assert.Equal("Doe", Store.Read(id).LastName);
 
             patient.ValidatedCity = "Springfield";
             await patient.SaveChangesCommand.Execute();
             Eventually(() => !recordService.IsEditing);
-            Assert.Equal(("Roe", "Springfield", 1), (store.Read(id).LastName, store.Read(id).AdditionalInformation.City, store.Read(id).AdditionalInformation.RiskFactors.Count));
+            var saved = Store.Read(id);
+            Assert.Equal(("P-3", "Roe", "Springfield", 1), (saved.PatientId, saved.LastName, saved.AdditionalInformation.City, saved.AdditionalInformation.RiskFactors.Count));
         }
 
         [Fact]
@@ -192,13 +186,13 @@ namespace Lordevan.Tests.Patients
             var patient = Resolve<SelectedPatientViewModel>();
             await recordService.SelectPatientAsync(id);
 
-            dialogs.Result = GenericDialogResult.Cancelled;
+            dialogs.Answer = GenericDialogResult.Cancelled;
             await patient.DeletePatientCommand.Execute();
-            Assert.NotNull(store.Read(id));
+            Assert.NotNull(Store.Read(id));
 
-            dialogs.Result = GenericDialogResult.Ok;
+            dialogs.Answer = GenericDialogResult.Ok;
             await patient.DeletePatientCommand.Execute();
-            Eventually(() => store.Read(id) == null && recordService.SelectedPatientRecord == null);
+            Eventually(() => Store.Read(id) == null && recordService.SelectedPatientRecord == null);
         }
 
         [Fact]
@@ -213,16 +207,37 @@ namespace Lordevan.Tests.Patients
             list.PatientListService.PatientOverviews.Single(p => p.Id == id).IsSelected = true;
             await list.PinSelectedCommand.Execute();
             Eventually(() => list.PatientListService.PatientOverviews[0].Id == id);
-            Assert.True(store.Read(id).IsPinned);
+            Assert.True(Store.Read(id).IsPinned);
 
             await list.UnpinSelectedCommand.Execute();
-            Assert.False(store.Read(id).IsPinned);
+            Assert.False(Store.Read(id).IsPinned);
+        }
+
+        [Fact]
+        public void APatientHandedOverInAGdtFileIsSelectedAtTheTop()
+        {
+            Create("P-1");
+            Create("P-2");
+            var file = Path.Combine(Folder, "request.gdt");
+            string Line(string field, string content) => $"{9 + content.Length:000}{field}{content}\r\n";
+            System.IO.File.WriteAllText(file, Line("8000", "6301") + Line("3000", "P-2"));
+            GdtService.LoadInformation(file);
+            Assert.Equal(GdtInformationType.None, GdtService.InformationType);
+
+            // As 012's App reads the file it was started with.
+            System.IO.File.WriteAllText(file, Line("8000", "6302") + Line("8100", "00051") + Line("3000", "P-2") + Line("3101", "Doe"));
+            GdtService.LoadInformation(file);
+            var list = Resolve<PatientListViewModel>();
+            list.OnNavigatedTo(null);
+
+            Eventually(() => list.PatientListService.PatientOverviews.FirstOrDefault() is { PatientId: "P-2", IsSelected: true });
+            Assert.Equal((GdtInformationType.None, null), (GdtService.InformationType, GdtService.PatientId));
         }
 
         [Fact]
         public async Task AnEditedDualTestIsSavedWithItsSidesSwapped()
         {
-            var id = Create("P-1", NewTest(1, EarSide.Left), NewTest(1, EarSide.Right)).Id;
+            var id = Create("P-1", Test(1, EarSide.Left), Test(1, EarSide.Right)).Id;
             var test = Resolve<SelectedTestViewModel>();
             await recordService.SelectPatientAsync(id);
             testService.SelectedTest = testService.TestWrappers.Single();
@@ -235,14 +250,14 @@ namespace Lordevan.Tests.Patients
             });
 
             await test.EditTestCommand.Execute();
-            Eventually(() => store.Read(id).Tests.All(t => t.Screener == "B"));
-            Assert.Equal(new[] { EarSide.Right, EarSide.Left }, store.Read(id).Tests.OrderBy(t => t.RawData[0]).Select(t => t.Side));
+            Eventually(() => Store.Read(id).Tests.All(t => t.Screener == "B"));
+            Assert.Equal(new[] { EarSide.Right, EarSide.Left }, Store.Read(id).Tests.OrderBy(t => t.RawData[0]).Select(t => t.Side));
         }
 
         [Fact]
         public async Task OneSideOfADualTestIsDeletedAndACancelledDeleteKeepsTheTest()
         {
-            var id = Create("P-1", NewTest(1, EarSide.Left), NewTest(1, EarSide.Right), NewTest(2)).Id;
+            var id = Create("P-1", Test(1, EarSide.Left), Test(1, EarSide.Right), Test(2)).Id;
             var test = Resolve<SelectedTestViewModel>();
             await recordService.SelectPatientAsync(id);
             testService.SelectedTest = testService.TestWrappers.OfType<DualTestWrapper>().Single();
@@ -254,18 +269,18 @@ namespace Lordevan.Tests.Patients
             });
 
             await test.DeleteTestCommand.Execute();
-            Assert.Equal(new[] { EarSide.Right, EarSide.Left }, store.Read(id).Tests.Select(t => t.Side));
+            Assert.Equal(new[] { EarSide.Right, EarSide.Left }, Store.Read(id).Tests.Select(t => t.Side));
 
-            dialogs.Result = GenericDialogResult.Cancelled;
+            dialogs.Answer = GenericDialogResult.Cancelled;
             await test.DeleteTestCommand.Execute();
-            Assert.Equal(2, store.Read(id).Tests.Count);
+            Assert.Equal(2, Store.Read(id).Tests.Count);
         }
 
         [Fact]
         public async Task SelectedUnassignedTestsAreAssignedToTheChosenPatient()
         {
             var unassigned = Resolve<IUnassignedTestsDataStore>();
-            unassigned.Add(new[] { NewTest(1), NewTest(2) });
+            unassigned.Add(new[] { Test(1), Test(2) });
             var id = Create("P-1").Id;
             var tests = Resolve<UnassignedTestsViewModel>();
             tests.OnNavigatedTo(null);
@@ -278,20 +293,20 @@ namespace Lordevan.Tests.Patients
             await tests.AssignCommand.Execute();
 
             Eventually(() => unassigned.RestoreAll().Count() == 1);
-            Assert.Equal((2, 1), (store.Read(id).Tests.Single().Date.Day, unassigned.RestoreAll().Single().Date.Day));
+            Assert.Equal((2, 1), (Store.Read(id).Tests.Single().Date.Day, unassigned.RestoreAll().Single().Date.Day));
         }
 
         [Fact]
         public async Task AnImportedPatientInConflictIsMergedAsChosenInTheMergeDialog()
         {
             Create("P-1");
-            var file = Path.Combine(folder, "patients.xml");
+            var file = Path.Combine(Folder, "patients.xml");
             var imported = new PatientRecord { PatientId = "P-1", LastName = "Doe", FirstName = "Anna", Gender = Gender.Female, BirthDate = new DateTime(2024, 3, 1) };
             new XmlSerializer<List<PatientRecord>>(new Seldavex.Lordevan.Utilities.File(file, new Seldavex.Lordevan.Utilities.FileAccess())).Store(new List<PatientRecord> { imported });
             var import = Resolve<ImportPatientsViewModel>();
             import.SelectedImportFormat = FileFormat.Xml;
             dialogs.File = file;
-            dialogs.Result = GenericDialogResult.Cancelled;
+            dialogs.Answer = GenericDialogResult.Cancelled;
             Answer<MergePatientsViewModel>("MergePatientsView", merge =>
             {
                 Assert.Equal(("Anna", "Ann", false), (merge.FirstNameMergeProperty.NewValue, merge.FirstNameMergeProperty.ExistingValue, CanExecute(merge.MergeCommand)));
@@ -303,40 +318,8 @@ namespace Lordevan.Tests.Patients
             import.PatientListService.AreAllSelected = true;
             await import.ImportSelectedCommand.Execute();
 
-            Assert.Equal("Anna", store.Read(store.Query("P-1").Single().Id).FirstName);
+            Assert.Equal("Anna", Store.Read(Store.Query("P-1").Single().Id).FirstName);
             Assert.True(System.IO.File.Exists(file));
-        }
-
-        /// <summary>
-        /// Answers the dialogs and file dialogs as the user would, and counts the print dialogs.
-        /// </summary>
-        private class Dialogs : IDialogPresenter, IPrintDialogPresenter
-        {
-            public Func<string, NavigationParameters, Task<NavigationParameters>> Open { get; set; }
-
-            public GenericDialogResult Result { get; set; } = GenericDialogResult.Ok;
-
-            public string File { get; set; }
-
-            public Task<NavigationParameters> ShowDialog(string viewName, NavigationParameters parameters = null) => Open(viewName, parameters);
-
-            public Task<GenericDialogResult> ShowGenericDialog(string message, DialogType dialogType) => Task.FromResult(Result);
-
-            public Task<GenericDialogResult> ShowGenericDialog(string title, string text, string firstButton, string secondButton) => Task.FromResult(Result);
-
-            public Task<GenericDialogResult> ShowUpdateInformationDialog(UpdateRequestResult update) => Task.FromResult(Result);
-
-            public string ShowOpenFileDialog(string filter, ref int filterIndex, string initialDirectory = null) => File;
-
-            public string ShowSaveFileDialog(string defaultExtension, string fileName, string filter, ref int filterIndex, bool createPrompt = false, bool overwritePrompt = true, string initialDirectory = null) => File;
-
-            public string ShowOpenDirectoryDialog() => File;
-
-            public Task ShowUploadFileDialog(string file) => Task.CompletedTask;
-
-            void IPrintDialogPresenter.ShowDialog()
-            {
-            }
         }
 
         /// <summary>

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using IA.Database.AtlasDatabase;
 using Prism.Regions;
 using Seldavex.Lordevan.Atlas;
 using Seldavex.Lordevan.Devices.DeviceInterface;
@@ -19,49 +17,40 @@ using Seldavex.Lordevan.Services.TestsPresenting;
 using Seldavex.Lordevan.Services.Upload;
 using Seldavex.Lordevan.Utilities;
 using Xunit;
-using static Lordevan.Tests.SegmentTestHelpers;
 
 namespace Lordevan.Tests.Tests008
 {
-    public class TestsSegmentTests : Import.StoreTests
+    public class TestsSegmentTests : StoreTests
     {
         private static readonly DateTime Day = new DateTime(2024, 5, 6);
 
-        private class StoredTests : ITestQuery
-        {
-            public List<Test> Tests { get; } = new List<Test>();
+        private TestListService StoredTests() => new TestListService(new TestQuery(new PatientRepository(Adapter), new SessionRepository(Adapter)), Store,
+            new TestDataParserService(new IDataParser[0]));
 
-            public List<Test> Query() => Tests;
-        }
-
-        private static Test Test(int id, DateTime date, bool incomplete = false, bool exported = false) => new Test
-        {
-            Id = id, Date = date, IsIncomplete = incomplete, IsExported = exported, RawData = new byte[1],
-            PatientRecord = new PatientRecord { PatientId = $"P{id % 7}", LastName = "Doe" }
-        };
-
-        private static MainViewModel Main(ITestListService tests, IPersistent<TestSearchParameters> parameters, TestDialogPresenter dialogs) =>
-            new MainViewModel(tests, parameters, dialogs, null, new ManualExportService(Persistent<ManualExportService.Data>(), Path.GetTempPath()),
+        private MainViewModel Main(ITestListService tests, IPersistent<TestSearchParameters> parameters, TestDialogPresenter dialogs) =>
+            new MainViewModel(tests, parameters, dialogs, null, new ManualExportService(Persistent<ManualExportService.Data>(), Folder),
                 new UploadServiceProvider(new FtpUploadService(Persistent<FtpUploadService.FtpData>(), null), new WebDavUploadService(Persistent<WebDavUploadService.WebDavData>(), null)),
                 new FileFormatProvider(Persistent<List<FileFormatOption>>()));
 
         [Fact]
         public void TestsAreSearchedWithinTheDatesWithoutIncompleteOrExportedOnesAndMoreAreLoaded() => UiThread.Run(async () =>
         {
-            var query = new StoredTests();
-            query.Tests.AddRange(Enumerable.Range(1, 60).Select(id => Test(id, Day.AddHours(id % 20))));
-            query.Tests.AddRange(new[] { Test(61, Day.AddDays(-1)), Test(62, Day.AddDays(1)), Test(63, Day, incomplete: true), Test(64, Day, exported: true) });
+            Test[] Tests(params Test[] excluded) => Enumerable.Range(0, 30).Select(minute => new Test { Date = Day.AddMinutes(minute), RawData = new byte[1] }).Concat(excluded).ToArray();
+            Store.Create(Patient("P2", "Doe", "Ann", Tests(new Test { Date = Day.AddDays(-1) }, new Test { Date = Day, IsIncomplete = true })), false);
+            Store.Create(Patient("P1", "Roe", "Bea", Tests(new Test { Date = Day.AddDays(1) }, new Test { Date = Day, IsExported = true })), false);
             var parameters = Persistent<TestSearchParameters>();
-            var viewModel = Main(new TestListService(query, Store, null), parameters, new TestDialogPresenter());
+            var viewModel = Main(StoredTests(), parameters, new TestDialogPresenter());
             viewModel.FromDate = viewModel.ToDate = Day;
             viewModel.SortProperty = SortExportProperty.PatientId;
             viewModel.AreIncompletesExcluded = viewModel.AreExportedExcluded = true;
 
             await viewModel.SearchCommand.Execute();
-            Assert.Equal((60, 50), (viewModel.TestListService.MatchingTestsCount, viewModel.TestListService.Tests.Count));
+            var tests = viewModel.TestListService;
+            Assert.Equal((60, 50), (tests.MatchingTestsCount, tests.Tests.Count));
+            Assert.Equal(("P1", Day.AddMinutes(29)), (tests.Tests[0].PatientRecord.PatientId, tests.Tests[0].Date));
             await viewModel.LoadMoreCommand.Execute();
 
-            Assert.Equal(Enumerable.Range(1, 60), viewModel.TestListService.Tests.Select(t => t.Id).OrderBy(id => id));
+            Assert.Equal((60, "P2", Day), (tests.Tests.Count, tests.Tests[59].PatientRecord.PatientId, tests.Tests[59].Date));
             var restored = Main(null, parameters, null);
             Assert.Equal((SortExportProperty.PatientId, true, true), (restored.SortProperty, restored.AreIncompletesExcluded, restored.AreExportedExcluded));
         });
@@ -70,12 +59,11 @@ namespace Lordevan.Tests.Tests008
         public void ExportShowsItsProgressAndStopsAfterThePageInHand() => UiThread.Run(async () =>
         {
             Store.Create(Patient("P1", "Doe", "Ann", Enumerable.Range(1, 120).Select(_ => new Test { Date = Day, RawData = new byte[1] }).ToArray()), false);
-            var query = new TestQuery(new PatientRepository(AtlasDatabase.Adapter), new SessionRepository(AtlasDatabase.Adapter));
-            var tests = new TestListService(query, Store, new TestDataParserService(new IDataParser[0]));
+            var tests = StoredTests();
             var exportService = new ExportService(new ExportSettingsService(Persistent<ExportSettingsService.Data>()), tests, null, null,
                 null, null, null, null, null, null, null);
             var progress = new List<int>();
-            var dialogs = new TestDialogPresenter { File = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.xml") };
+            var dialogs = new TestDialogPresenter { File = Path.Combine(Folder, "export.xml") };
             dialogs.Dialog = (view, parameters) =>
             {
                 var exporting = new ExportingViewModel(tests, exportService);
@@ -98,7 +86,7 @@ namespace Lordevan.Tests.Tests008
             await viewModel.ExportCommand.Execute();
 
             Assert.Equal(Enumerable.Range(1, 40), progress);
-            Assert.Equal(50, query.Query().Count(t => t.IsExported));
+            Assert.Equal(50, Stored("P1").Tests.Count(t => t.IsExported));
             Assert.True(System.IO.File.Exists(dialogs.File));
         });
     }

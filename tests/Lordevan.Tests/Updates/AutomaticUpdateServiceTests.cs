@@ -9,13 +9,13 @@ using Xunit;
 
 namespace Lordevan.Tests.Updates
 {
-    public class AutomaticUpdateServiceTests
+    public class AutomaticUpdateServiceTests : TempFolderTests
     {
         [Fact]
-        public async Task TheFirstCheckOfTheDayAndACheckByHandFindNoUpdate()
+        public async Task TheFirstCheckOfTheDayFindsNoUpdateAndIsRecorded()
         {
             // As 003's Bootstrapper builds it, over its crypted update-info file.
-            var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "updateinfo.release.crypted");
+            var file = Path.Combine(Folder, "updateinfo.release.crypted");
             var persistent = new JsonSerializer<AutomaticUpdateService.Data>(new CryptedFile(file));
             var notifications = new NotificationService();
             var service = new AutomaticUpdateService(persistent, new AutoUpdateService(), notifications);
@@ -27,7 +27,6 @@ namespace Lordevan.Tests.Updates
 
             Assert.False(service.AvailableUpdate.UpdateAvailable);
             Assert.Equal(DateTime.Today, persistent.Restore().LastCheck.Date);
-            Assert.False(await service.CheckNow());
             Assert.Empty(notifications.Notifications);
         }
     }

@@ -29,7 +29,7 @@ namespace Lordevan.Tests.Upload
             return port;
         }
 
-        public abstract void Dispose();
+        public virtual void Dispose() => Directory.Delete(Root, true);
     }
 
     /// <summary>
@@ -62,6 +62,7 @@ namespace Lordevan.Tests.Upload
         {
             host.StopAsync(CancellationToken.None).Wait();
             services.Dispose();
+            base.Dispose();
         }
     }
 
@@ -118,6 +119,10 @@ namespace Lordevan.Tests.Upload
             }
         }
 
-        public override void Dispose() => listener.Close();
+        public override void Dispose()
+        {
+            listener.Close();
+            base.Dispose();
+        }
     }
 }

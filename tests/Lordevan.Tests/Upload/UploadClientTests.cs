@@ -44,7 +44,7 @@ namespace Lordevan.Tests.Upload
                 await AssertConnectsAndCreates(new WebDavClient(server.Address, "user", "secret"), server.Root);
                 await AssertRefused(new WebDavClient(server.Address, "user", "wrong"));
 
-                var file = Path.GetTempFileName();
+                var file = Path.Combine(server.Root, "tests.xml");
                 File.WriteAllText(file, "<Tests />");
                 Assert.True((await new WebDavClient(server.Address, "user", "secret").UploadFileAsync(file, "exports/today/tests 1.xml")).Success);
                 Assert.Equal("<Tests />", File.ReadAllText(Path.Combine(server.Root, "exports", "today", "tests 1.xml")));

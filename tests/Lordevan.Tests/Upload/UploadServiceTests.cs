@@ -1,7 +1,5 @@
-using System;
 using System.IO;
 using System.Threading.Tasks;
-using IA.Database.AtlasDatabase;
 using Seldavex.Lordevan.Atlas;
 using Seldavex.Lordevan.Enumerations;
 using Seldavex.Lordevan.Services.Upload;
@@ -13,28 +11,17 @@ namespace Lordevan.Tests.Upload
     /// The upload services as 003's Bootstrapper registers them: settings in the host platform's
     /// encrypted settings, uploads logged in its database log.
     /// </summary>
-    [Collection("Atlas store file")]
-    public class UploadServiceTests : IDisposable
+    public class UploadServiceTests : StoreTests
     {
-        private readonly string folder = Directory.CreateTempSubdirectory().FullName;
+        private UploadLoggingService Log => new UploadLoggingService(new DbLog(Adapter), Adapter);
 
-        public UploadServiceTests()
-        {
-            Environment.SetEnvironmentVariable("ATLAS_DATA_FILE", Path.Combine(folder, "Atlas.xml"));
-            AtlasDatabase.Create("9d990f36-c0c1-4c82-bbf2-43013cf017e4");
-        }
-
-        public void Dispose() => Environment.SetEnvironmentVariable("ATLAS_DATA_FILE", null);
-
-        private static UploadLoggingService Log => new UploadLoggingService(new DbLog(AtlasDatabase.Adapter), AtlasDatabase.Adapter);
-
-        private static UploadServiceProvider CreateProvider() => new UploadServiceProvider(
-            new FtpUploadService(new EncryptedSettingsRepository<FtpUploadService.FtpData>(AtlasDatabase.Adapter, "FtpUploadSettings"), Log),
-            new WebDavUploadService(new EncryptedSettingsRepository<WebDavUploadService.WebDavData>(AtlasDatabase.Adapter, "WebDavUploadSettings"), Log));
+        private UploadServiceProvider CreateProvider() => new UploadServiceProvider(
+            new FtpUploadService(new EncryptedSettingsRepository<FtpUploadService.FtpData>(Adapter, "FtpUploadSettings"), Log),
+            new WebDavUploadService(new EncryptedSettingsRepository<WebDavUploadService.WebDavData>(Adapter, "WebDavUploadSettings"), Log));
 
         private string NewExport()
         {
-            var file = Path.Combine(folder, "export.xml");
+            var file = Path.Combine(Folder, "export.xml");
             File.WriteAllText(file, "<Tests />");
             return file;
         }
@@ -62,11 +49,12 @@ namespace Lordevan.Tests.Upload
                 Assert.False((await service.UploadFileAsync(export)).Success);
                 Assert.True(File.Exists(export));
 
-                var logs = Log.GetUploadLogs(UploadTarget.FtpServer, 0, 10);
-                Assert.Equal(new[] { false, true }, logs.ConvertAll(entry => entry.IsSuccessful));
-                Assert.Equal("exports/daily/tests.xml", logs[1].FileName);
-                Assert.NotNull(logs[0].Message);
-                Assert.Equal(0, Log.GetUploadLogCount(UploadTarget.WebDav));
+                // Newest first, counted and paged by target.
+                var older = Assert.Single(Log.GetUploadLogs(UploadTarget.FtpServer, 1, 1));
+                var newer = Assert.Single(Log.GetUploadLogs(UploadTarget.FtpServer, 0, 1));
+                Assert.Equal(("exports/daily/tests.xml", true, false), (older.FileName, older.IsSuccessful, newer.IsSuccessful));
+                Assert.NotNull(newer.Message);
+                Assert.Equal((2, 0), (Log.GetUploadLogCount(UploadTarget.FtpServer), Log.GetUploadLogCount(UploadTarget.WebDav)));
             }
         }
 

@@ -1,21 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using Seldavex.Lordevan.Utilities;
 using Xunit;
-using File = Seldavex.Lordevan.Utilities.File;
-using FileAccess = Seldavex.Lordevan.Utilities.FileAccess;
 
 namespace Lordevan.Tests.Utilities
 {
-    public class ListServiceTests
+    public class ListServiceTests : TempFolderTests
     {
-        private readonly string folder = Directory.CreateTempSubdirectory().FullName;
-
-        private IPersistent<T> Persistent<T>(string name) => new XmlSerializer<T>(new File(Path.Combine(folder, name), new FileAccess()));
-
         private static CodeTextBase Item(string text) => new CodeTextBase { Code = text, Text = text };
 
         private static string[] Texts(IEnumerable<CodeTextBase> items) => items.Select(i => i.Text).ToArray();

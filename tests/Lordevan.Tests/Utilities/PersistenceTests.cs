@@ -7,21 +7,18 @@ using FileAccess = Seldavex.Lordevan.Utilities.FileAccess;
 
 namespace Lordevan.Tests.Utilities
 {
-    public class PersistenceTests
+    public class PersistenceTests : TempFolderTests
     {
-        private readonly string folder = Directory.CreateTempSubdirectory().FullName;
-
         [Fact]
         public void LocalSettingsAreStoredOnChangeAndRestoredAtTheNextStart()
         {
             // As 003's Bootstrapper registers the settings file.
-            var path = Path.Combine(folder, "settings.xml");
-            var first = new LocalSettingsService(new XmlSerializer<LocalSettings>(new File(path, new FileAccess())));
+            var first = new LocalSettingsService(Persistent<LocalSettings>("settings.xml"));
             Assert.True(first.Settings.AllowUsageStatistics);
 
             first.Settings.AllowUsageStatistics = false;
 
-            var next = new LocalSettingsService(new XmlSerializer<LocalSettings>(new File(path, new FileAccess())));
+            var next = new LocalSettingsService(Persistent<LocalSettings>("settings.xml"));
             Assert.False(next.Settings.AllowUsageStatistics);
         }
 
@@ -31,7 +28,7 @@ namespace Lordevan.Tests.Utilities
         [InlineData("json in crypted file")]
         public void StoredValueIsRestoredAndAMissingOrCorruptFileFailsAsPersistentFailedException(string kind)
         {
-            var path = Path.Combine(folder, "data");
+            var path = Path.Combine(Folder, "data");
             IPersistent<List<string>> Open() => kind == "xml" ? new XmlSerializer<List<string>>(new File(path, new FileAccess()))
                 : kind == "encrypted" ? new Encryptor<List<string>>(new File(path, new FileAccess()))
                 : (IPersistent<List<string>>)new JsonSerializer<List<string>>(new CryptedFile(path));
