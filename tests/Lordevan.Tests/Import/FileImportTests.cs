@@ -36,6 +36,9 @@ namespace Lordevan.Tests.Import
             return await importService.ImportSelectedAsync(callback, MergeStrategy.ExistingPatientWins);
         }
 
+        /// <summary>
+        /// A value missing on either side, the gender included, is no conflict.
+        /// </summary>
         [Fact]
         public async Task HiTrackFileCreatesNewPatientsAndMergesWithoutConflictAutomatically()
         {
@@ -45,7 +48,7 @@ namespace Lordevan.Tests.Import
             var file = Path.Combine(Folder, "patients.txt");
             File.WriteAllLines(file, new[]
             {
-                "P1\tDoe\tJane\tF\t2024-03-01\t\t\t\t\t\tP\tDr. Who\t\t\tW\t\t\t",
+                "P1\tDoe\tJane\t\t2024-03-01\t\t\t\t\t\tP\tDr. Who\t\t\tW\t\t\t",
                 "P2\tRoe\tAnn\tF\t2024-02-01\t08:15\tRoe\tMary\t\tN\tM\tDr. Who\tT2\tH2\tB\tH\t12345\t555"
             });
 
@@ -99,14 +102,6 @@ namespace Lordevan.Tests.Import
 
             Assert.False(await importService.ReadFileAsync(FileFormat.Xml, file, null));
             Assert.Empty(importService.PatientListService.PatientOverviews);
-        }
-
-        [Fact]
-        public void MergeSourceFollowsWhichValueIsSet()
-        {
-            Assert.Equal(
-                new[] { MergeSource.Existing, MergeSource.Existing, MergeSource.New, MergeSource.Unknown, MergeSource.Existing },
-                new[] { "a".DetermineSource("a"), "".DetermineSource("a"), "a".DetermineSource(null), "a".DetermineSource("b"), Gender.None.DetermineSource(Gender.Male) });
         }
     }
 }

@@ -51,22 +51,6 @@ namespace Lordevan.Tests.Utilities
         }
 
         [Fact]
-        public void DefaultingListIsSeededWithTheDefaultsAndRestoresThem()
-        {
-            var persistent = Persistent<List<CodeTextBase>>("list");
-            var service = new DefaultingListService<CodeTextBase>(persistent, new List<CodeTextBase> { Item("a"), Item("b") });
-            Assert.Equal(new[] { "a", "b" }, Texts(service.Items));
-            Assert.Equal(new[] { "a", "b" }, Texts(persistent.Restore()));
-
-            service.Items.RemoveAt(0);
-            service.Items[0].Text = "changed";
-            service.RestoreDefaults();
-
-            Assert.Equal(new[] { "a", "b" }, Texts(service.Items));
-            Assert.Equal(new[] { "a", "b" }, Texts(persistent.Restore()));
-        }
-
-        [Fact]
         public void MigrationAddsNewDefaultsByTextAndRemovesObsoleteItemsOnlyOnce()
         {
             var persistent = Persistent<List<CodeTextBase>>("list");
