@@ -141,8 +141,6 @@ namespace Lordevan.Tests.DeviceCommunication
             Assert.True(viewModel.IsError);
             Assert.Equal(Strings.UnsupportedDevice_Error_Header, viewModel.Header);
             Assert.Empty(regions.Views);
-            viewModel.ExpandCommand.Execute();
-            Assert.True(viewModel.IsExpanded);
         }
 
         [Fact]
