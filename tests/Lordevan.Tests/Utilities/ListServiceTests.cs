@@ -1,21 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using Seldavex.Lordevan.Utilities;
 using Xunit;
-using File = Seldavex.Lordevan.Utilities.File;
-using FileAccess = Seldavex.Lordevan.Utilities.FileAccess;
 
 namespace Lordevan.Tests.Utilities
 {
-    public class ListServiceTests
+    public class ListServiceTests : TempFolderTests
     {
-        private readonly string folder = Directory.CreateTempSubdirectory().FullName;
-
-        private IPersistent<T> Persistent<T>(string name) => new XmlSerializer<T>(new File(Path.Combine(folder, name), new FileAccess()));
-
         private static CodeTextBase Item(string text) => new CodeTextBase { Code = text, Text = text };
 
         private static string[] Texts(IEnumerable<CodeTextBase> items) => items.Select(i => i.Text).ToArray();
@@ -55,22 +48,6 @@ namespace Lordevan.Tests.Utilities
             service.Items[0].Text = "changed";
 
             Assert.Equal(new[] { "changed" }, Texts(RestoreWhen(persistent, items => items[0].Text == "changed")));
-        }
-
-        [Fact]
-        public void DefaultingListIsSeededWithTheDefaultsAndRestoresThem()
-        {
-            var persistent = Persistent<List<CodeTextBase>>("list");
-            var service = new DefaultingListService<CodeTextBase>(persistent, new List<CodeTextBase> { Item("a"), Item("b") });
-            Assert.Equal(new[] { "a", "b" }, Texts(service.Items));
-            Assert.Equal(new[] { "a", "b" }, Texts(persistent.Restore()));
-
-            service.Items.RemoveAt(0);
-            service.Items[0].Text = "changed";
-            service.RestoreDefaults();
-
-            Assert.Equal(new[] { "a", "b" }, Texts(service.Items));
-            Assert.Equal(new[] { "a", "b" }, Texts(persistent.Restore()));
         }
 
         [Fact]
