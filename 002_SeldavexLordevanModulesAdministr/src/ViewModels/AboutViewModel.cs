@@ -117,9 +117,7 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
         public override void OnNavigatedTo(NavigationContext navigationContext)
         {
             base.OnNavigatedTo(navigationContext);
-            // The update state may have changed since the page was last shown, so the bindings
-            // through the update service read it again.
-            OnPropertyChanged(nameof(AutomaticUpdateService));
+            OnPropertyChanged(nameof(OnNavigatedTo));
         }
 
         public override void OnNavigatedFrom(NavigationContext navigationContext)

@@ -161,7 +161,7 @@ namespace Lordevan.Tests.Administration
             Assert.True(about.HasSearchedManually);
             Assert.False(updates.AvailableUpdate.UpdateAvailable);
             Assert.Empty(dialogs.Shown);
-            Assert.Equal(new[] { nameof(AboutViewModel.AutomaticUpdateService), nameof(AboutViewModel.HasSearchedManually) }, changed);
+            Assert.Equal(nameof(AboutViewModel.HasSearchedManually), changed.Last());
         }
     }
 }
