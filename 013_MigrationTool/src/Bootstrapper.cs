@@ -212,7 +212,7 @@ namespace MigrationTool
             
             Container.RegisterType<IMigratingNotificationService, MigratingNotificationService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<ILogFileService, LogFileService>(new ContainerControlledLifetimeManager());
-            Container.RegisterType<IDbLog, DbLog>(
+            Container.RegisterType<IDbLog>(
                 new ContainerControlledLifetimeManager(),
                 new InjectionFactory(container => new DbLog(container.Resolve<IA.Atlas.Adapter.IAtlasAdapter>())));
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Seldavex.Lordevan.DataModel;
 using Seldavex.Lordevan.Enumerations;
 
@@ -91,10 +92,19 @@ namespace Seldavex.Lordevan.Atlas
             this.auditLogService = auditLogService;
         }
 
+        private readonly List<(EventHandler<PatientUpdatedEventArgs> Handler, SynchronizationContext Context)> patientUpdatedHandlers =
+            new List<(EventHandler<PatientUpdatedEventArgs>, SynchronizationContext)>();
+
         /// <summary>
-        /// Raised when a stored patient or its tests changed.
+        /// Raised when a stored patient or its tests changed. Each handler is called through the
+        /// synchronization context it subscribed on (the UI thread's, in the program), so a change
+        /// stored from a worker thread reaches it there, after the UI thread's work queued before.
         /// </summary>
-        public event EventHandler<PatientUpdatedEventArgs> PatientUpdated;
+        public event EventHandler<PatientUpdatedEventArgs> PatientUpdated
+        {
+            add { lock (patientUpdatedHandlers) patientUpdatedHandlers.Add((value, SynchronizationContext.Current)); }
+            remove { lock (patientUpdatedHandlers) patientUpdatedHandlers.Remove(patientUpdatedHandlers.FirstOrDefault(h => h.Handler == value)); }
+        }
 
         public PatientRecord Read(int id)
         {
@@ -134,7 +144,7 @@ namespace Seldavex.Lordevan.Atlas
             var stored = patientRepository.Read(patientRecord.Id);
             patientRepository.Update(patientRecord);
             auditLogService.LogChanges(patientRecord.PatientId, null, stored, patientRecord, isTransfer ? TransferredLabel : UpdatedLabel);
-            PatientUpdated?.Invoke(this, new PatientUpdatedEventArgs(patientRecord));
+            OnPatientUpdated(patientRecord);
         }
 
         public void Delete(int id)
@@ -162,7 +172,7 @@ namespace Seldavex.Lordevan.Atlas
                 AddTest(patientRecord, test, isTransfer ? TransferredLabel : CreatedLabel);
             }
 
-            PatientUpdated?.Invoke(this, new PatientUpdatedEventArgs(patientRecord));
+            OnPatientUpdated(patientRecord);
             return added.Count;
         }
 
@@ -171,7 +181,7 @@ namespace Seldavex.Lordevan.Atlas
             var patientRecord = Read(test.PatientRecord.Id);
             sessionRepository.Update(patientRecord.Id, test);
             auditLogService.LogChanges(patientRecord.PatientId, test.Id, patientRecord.Tests.First(t => t.Id == test.Id), test, UpdatedLabel);
-            PatientUpdated?.Invoke(this, new PatientUpdatedEventArgs(patientRecord));
+            OnPatientUpdated(patientRecord);
         }
 
         public void DeleteTest(Test test)
@@ -179,7 +189,25 @@ namespace Seldavex.Lordevan.Atlas
             var patientRecord = Read(test.PatientRecord.Id);
             sessionRepository.Delete(test.Id);
             auditLogService.LogChanges(patientRecord.PatientId, test.Id, test, new Test(), DeletedLabel);
-            PatientUpdated?.Invoke(this, new PatientUpdatedEventArgs(patientRecord));
+            OnPatientUpdated(patientRecord);
+        }
+
+        private void OnPatientUpdated(PatientRecord patientRecord)
+        {
+            var args = new PatientUpdatedEventArgs(patientRecord);
+            List<(EventHandler<PatientUpdatedEventArgs> Handler, SynchronizationContext Context)> handlers;
+            lock (patientUpdatedHandlers) handlers = patientUpdatedHandlers.ToList();
+            foreach (var (handler, context) in handlers)
+            {
+                if (context == null || context == SynchronizationContext.Current)
+                {
+                    handler(this, args);
+                }
+                else
+                {
+                    context.Post(_ => handler(this, args), null);
+                }
+            }
         }
 
         public void SetPinnedPatient(int id)

@@ -16,6 +16,11 @@ namespace Seldavex.Lordevan.DataModel
 
         public string Name { get; set; }
 
+        /// <summary>
+        /// The version of the protocol file's layout, as read by the import.
+        /// </summary>
+        public ushort Version { get; set; }
+
         public byte[] RawBytes { get; set; }
 
         public byte[] Hash { get; set; }

@@ -36,7 +36,7 @@ namespace Seldavex.Lordevan.Modules.Devices.ErisProtocols
             }
             // ReadString reads a length-prefixed string, and the reader uses UTF-16 as set by
             // Encoding.Unicode.
-            var protocol = new Protocol { Name = binaryReader.ReadString(), RawBytes = bytes, Hash = hash };
+            var protocol = new Protocol { Version = version, Name = binaryReader.ReadString(), RawBytes = bytes, Hash = hash };
             var noOfReservedBytes = binaryReader.ReadInt32();
             // The reserved block is read only to move past it, so the commands start at the
             // correct offset.

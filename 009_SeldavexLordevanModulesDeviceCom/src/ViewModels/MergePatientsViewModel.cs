@@ -272,6 +272,7 @@ namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
             if (CurrentIteration >= MergedDataCollection.Count) return;
             CurrentIteration++;
             UpdateMergeProperties();
+            UpdateVisibilities();
         }
 
         private void Prev()
@@ -279,6 +280,7 @@ namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
             if (CurrentIteration <= 1) return;
             CurrentIteration--;
             UpdateMergeProperties();
+            UpdateVisibilities();
         }
 
         private void Skip()

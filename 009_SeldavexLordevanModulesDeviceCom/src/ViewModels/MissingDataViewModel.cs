@@ -126,11 +126,13 @@ namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
             // set, so those values can be offered as choices.
             ScreenerListViewModel.LoadScreeners(Patient.AdditionalInformation.ReasonNotScreenedScreener);
             FacilityListViewModel.LoadFacilities(Patient.AdditionalInformation.ReasonNotScreenedFacility);
-            // Setting the selections runs validation, so an empty screener or facility shows its
-            // error and disables Resolve right away. If the value equals the current field, the
-            // setter returns early and no validation runs.
+            // Both selections are validated once set, so an empty screener or facility shows its
+            // error and disables Resolve right away, also when the setter returned early because
+            // the value equals the current field.
             SelectedScreener = Patient.AdditionalInformation.ReasonNotScreenedScreener;
             SelectedFacility = Patient.AdditionalInformation.ReasonNotScreenedFacility;
+            ValidateSelectedScreener();
+            ValidateSelectedFacility();
         }
 
         public IEnumerable GetErrors(string propertyName)

@@ -131,12 +131,13 @@ namespace Seldavex.Lordevan.Modules.Configuration.ViewModels
 			{
 				if (Equals(value, selectedDescription)) return;
 
-				// Leaving a blank entry removes it. This changes the count, yet AddNewCommand is
-				// not re-evaluated at this point.
+				// Leaving a blank entry removes it. This changes the count, so the cap has to be
+				// re-checked.
 				if (selectedDescription != null &&
 				    string.IsNullOrWhiteSpace(selectedDescription.Text))
 				{
 					riskFactorDescriptionListService.Items.Remove(selectedDescription);
+					AddNewCommand.RaiseCanExecuteChanged();
 				}
 
 				selectedDescription = value;

@@ -148,16 +148,18 @@ namespace Licensing
             internal string Encrypt(byte[] key, byte[] iv) => throw Refused();
         }
 
+        /// <summary>
+        /// The provisional licence that GetLicense hands a re-entrant or background-checked request.
+        /// It grants nothing here: constructing it refuses, so such a request is refused too.
+        /// </summary>
         internal class ValidatedLicense : License
         {
-            private readonly string key;
-
             internal ValidatedLicense(LicenseKeyProvider provider, string key)
             {
-                this.key = key;
+                throw Refused();
             }
 
-            public override string LicenseKey => key;
+            public override string LicenseKey => throw Refused();
 
             public override void Dispose()
             {

@@ -81,11 +81,17 @@ namespace Seldavex.Lordevan.Services.Patients
 
         /// <summary>
         /// Reads the patient again and selects it; the list entry is selected when the patient is
-        /// listed. An edit of another patient ends.
+        /// listed. An edit of another patient ends. A patient chosen or left while it reads wins.
         /// </summary>
         public async Task SelectPatientAsync(int id)
         {
+            var selectedBefore = SelectedPatientRecord;
             var patientRecord = await Task.Run(() => patientDataStore.Read(id));
+            if (SelectedPatientRecord != selectedBefore)
+            {
+                return;
+            }
+
             if (id != SelectedPatientRecord?.Id)
             {
                 EndEdit();

@@ -91,6 +91,14 @@ namespace Lordevan.Tests.Configuration010
             }
 
             Assert.Equal(32, service.Items.Count);
+            // A blank entry is dropped when the selection moves off it, which lets Add back in.
+            var addReenabled = false;
+            add.CanExecuteChanged += (_, __) => addReenabled = add.CanExecute(null);
+            service.Items[31].Text = " ";
+            viewModel.SelectedDescription = service.Items[31];
+            viewModel.SelectedDescription = service.Items[0];
+            Assert.Equal((31, true), (service.Items.Count, addReenabled));
+
             viewModel.RestoreDefaultsCommand.Execute();
             Assert.Equal(new[] { "NICU", "Family history" }, service.Items.Select(r => r.Text));
             Assert.True(add.CanExecute(null));

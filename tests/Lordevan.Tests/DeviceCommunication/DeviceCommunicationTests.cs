@@ -174,9 +174,15 @@ namespace Lordevan.Tests.DeviceCommunication
         [Fact]
         public async Task ImportSettlesAMergeConflictAndATestMissingItsScreener()
         {
-            Store.Create(Patient("P1", "Doe", "Jane"), false);
+            // Two stored patients with the device patient's ID; the tracking ID, hidden in the field
+            // list, differs only from the second.
+            var (first, second, incoming) = (Patient("P1", "Doe", "Jane"), Patient("P1", "Doe", "Jane"), Patient("P1", "Doe", "Janet", Test(2)));
+            (first.AdditionalInformation.TrackingId, second.AdditionalInformation.TrackingId, incoming.AdditionalInformation.TrackingId) = ("T-1", "T-2", "T-1");
+            Store.Create(first, false);
+            Store.Create(second, false);
+            fieldListService.Items.Single(field => field.Field == PatientFieldEnum.TrackingId).IsVisible = false;
             var state = DeviceState.New(DeviceFamily.Eris);
-            state.Patients.Add(Patient("P1", "Doe", "Janet", Test(2)));
+            state.Patients.Add(incoming);
             var unscreened = Patient("P2", "Roe", "Ann");
             unscreened.AdditionalInformation.ReasonNotScreened = ReasonNotScreened.Refused;
             state.Patients.Add(unscreened);
@@ -186,14 +192,22 @@ namespace Lordevan.Tests.DeviceCommunication
             dialogs.Dialog = (view, parameters) => Task.FromResult(answers[view](parameters));
             answers[ViewNames.MergePatientsView] = parameters =>
             {
-                // The user keeps the device's first name.
-                var mergedData = ((MergeDialogParameters)parameters[MergeDialogParameters.Key]).AutoMergedDataCollection.Single();
-                Assert.Equal(MergeSource.Unknown, mergedData.MergedProperties.FirstName);
-                mergedData.MergedProperties.FirstName = MergeSource.New;
-                return new NavigationParameters
-                {
-                    { MergeDialogResult.Key, new MergeDialogResult { MergeConflictResolutionData = new MergeConflictResolutionData { Resolution = ConflictResolution.Merge, MergedData = mergedData } } }
-                };
+                var given = (MergeDialogParameters)parameters[MergeDialogParameters.Key];
+                var dialog = new MergePatientsViewModel(Store, new AccountVerifierService(AtlasDatabase.Permissions), fieldListService) { RequestClose = () => { } };
+                // As OnNavigatedTo opens the dialog once it sized it to the main window (WPF, which does not load here).
+                (dialog.MergedDataCollection, dialog.TargetId) = (given.AutoMergedDataCollection, "P1");
+                (dialog.FirstNameMergeProperty.NewValue, dialog.TrackingIdMergeProperty.NewValue) = ("Janet", "T-1");
+                TestHelpers.Call(dialog, "UpdateMergeProperties");
+                TestHelpers.Call(dialog, "UpdateVisibilities");
+                Assert.False(dialog.IsTrackingIdVisible);
+
+                // On the second patient's page the tracking ID conflicts, so it shows; the user keeps the device's values.
+                dialog.NextCommand.Execute();
+                Assert.True(dialog.IsTrackingIdVisible);
+                (dialog.FirstNameMergeProperty.Source, dialog.TrackingIdMergeProperty.Source) = (MergeSource.New, MergeSource.New);
+                Assert.True(((System.Windows.Input.ICommand)dialog.MergeCommand).CanExecute(null));
+                dialog.MergeCommand.Execute();
+                return dialog.Result;
             };
             answers[ViewNames.MissingDataView] = parameters =>
             {
@@ -204,9 +218,13 @@ namespace Lordevan.Tests.DeviceCommunication
                 var closed = false;
                 dialog.RequestClose = () => closed = true;
                 dialog.OnNavigatedTo(Context(parameters));
+                System.Windows.Input.ICommand resolve = dialog.ResolveCommand;
+                Assert.False(resolve.CanExecute(null));
                 Assert.Contains("Anna", dialog.ScreenerListViewModel.Screeners);
                 dialog.SelectedScreener = "Anna";
+                Assert.False(resolve.CanExecute(null));
                 dialog.SelectedFacility = "North";
+                Assert.True(resolve.CanExecute(null));
                 dialog.ResolveCommand.Execute();
                 Assert.True(closed);
                 return dialog.Result;
@@ -233,8 +251,8 @@ namespace Lordevan.Tests.DeviceCommunication
                 string.Format(Strings.TransferTestsToPC_Result_NoOfAddedUnassignedTests, 1), ""
             }, viewModel.Body.Split(Environment.NewLine));
             Assert.True(viewModel.IsImportComplete && viewModel.IsSummaryAvailable);
-            Assert.Equal("Janet", Stored("P1").FirstName);
-            Assert.Single(Stored("P1").Tests);
+            var merged = Store.Read(second.Id);
+            Assert.Equal(("Janet", "T-1", 1), (merged.FirstName, merged.AdditionalInformation.TrackingId, merged.Tests.Count));
             Assert.Equal(new[] { "Anna", "North" }, new[] { Stored("P2").AdditionalInformation.ReasonNotScreenedScreener, Stored("P2").AdditionalInformation.ReasonNotScreenedFacility });
             Assert.True(System.IO.File.Exists(automaticExport.ExportFilename));
             Assert.Equal((0, 0), (service.PatientsAwaitingImportCount, service.UnassignedTestsAwaitingImportCount));

@@ -78,10 +78,10 @@ namespace Lordevan.Tests.Devices006
             var protocols = new ListService<Protocol>(Persistent<List<Protocol>>());
             protocols.Items.Add(new Protocol { Name = "Older" });
 
-            Assert.Null(Import(protocols, ProtocolFile(2, "Newborn TE", Teoae)));
+            Assert.Null(Import(protocols, ProtocolFile(1, "Newborn TE", Teoae)));
 
             var protocol = protocols.Items[0];
-            Assert.Equal(("Newborn TE", TestMethod.TEOAE, 3), (protocol.Name, protocol.TestMethod, protocol.DspCommands.Count));
+            Assert.Equal(("Newborn TE", (ushort)1, TestMethod.TEOAE, 3), (protocol.Name, protocol.Version, protocol.TestMethod, protocol.DspCommands.Count));
             Assert.True(protocol.IsSigned);
         }
 

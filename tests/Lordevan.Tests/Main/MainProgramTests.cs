@@ -6,7 +6,12 @@ using System.Reflection;
 using System.Reflection.Emit;
 using System.Threading.Tasks;
 using DRATELIO.Common.FeedbackReportingService;
+using DRATELIO.Common.Tracking.Wpf;
 using IA.Database.AtlasDatabase;
+using log4net;
+using log4net.Appender;
+using log4net.Config;
+using log4net.Repository.Hierarchy;
 using Prism.Regions;
 using Seldavex.Lordevan.Atlas;
 using Seldavex.Lordevan.Enumerations;
@@ -62,21 +67,43 @@ namespace Lordevan.Tests.Main
         }
 
         [Fact]
-        public async Task FeedbackIsSentWithARatingAndItsFailureIsHandedBack()
+        public async Task FeedbackIsKeptWithARatingAndItsFailureIsHandedBack()
         {
-            var service = new FailingFeedbackService();
+            var log = new MemoryAppender();
+            var repository = (Hierarchy)LogManager.GetRepository(typeof(FeedbackReportingService).Assembly);
+            BasicConfigurator.Configure(repository, log);
+            try
+            {
+                Assert.Equal(true, (await SendFeedback(new FeedbackReportingService("key", "9.8.7", "user", "session")))["Success"]);
+                Assert.Contains(log.GetEvents(), e => e.RenderedMessage.Contains($"version 9.8.7, user {Tracker.Instance.UserId}, session {Tracker.Instance.SessionId}") && e.RenderedMessage.EndsWith("rating 4, ProductVersion="
+                    + Seldavex.Lordevan.Utilities.ApplicationInfo.ProductVersion + ", comment: Starts fine"));
+
+                var failing = new FailingFeedbackService();
+                Assert.Equal(false, (await SendFeedback(failing))["Success"]);
+                Assert.Equal((4, "Starts fine", Seldavex.Lordevan.Utilities.ApplicationInfo.ProductVersion), failing.Sent);
+            }
+            finally
+            {
+                repository.Root.RemoveAppender(log);
+            }
+        }
+
+        /// <summary>
+        /// Rates 4 with a comment and sends; the dialog's result.
+        /// </summary>
+        private static async Task<NavigationParameters> SendFeedback(IFeedbackReportingService service)
+        {
             var viewModel = new FeedbackViewModel(service);
             var closed = false;
             viewModel.RequestClose = () => closed = true;
             Assert.False(viewModel.CanSend);
 
             viewModel.Rating = 4;
-            viewModel.Comment = "Fine";
+            viewModel.Comment = "Starts fine";
             await viewModel.SendCommand.Execute();
 
-            Assert.Equal((4, "Fine", Seldavex.Lordevan.Utilities.ApplicationInfo.ProductVersion), service.Sent);
             Assert.True(closed);
-            Assert.Equal(false, viewModel.Result["Success"]);
+            return viewModel.Result;
         }
 
         [Fact]

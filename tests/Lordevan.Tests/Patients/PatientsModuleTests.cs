@@ -230,8 +230,9 @@ namespace Lordevan.Tests.Patients
             var list = Resolve<PatientListViewModel>();
             list.OnNavigatedTo(null);
 
-            Eventually(() => list.PatientListService.PatientOverviews.FirstOrDefault() is { PatientId: "P-2", IsSelected: true });
-            Assert.Equal((GdtInformationType.None, null), (GdtService.InformationType, GdtService.PatientId));
+            // The hand-over is reset right after the patient is selected, on the list's thread.
+            Eventually(() => list.PatientListService.PatientOverviews.FirstOrDefault() is { PatientId: "P-2", IsSelected: true }
+                && (GdtService.InformationType, GdtService.PatientId) == (GdtInformationType.None, null));
         }
 
         [Fact]
@@ -276,15 +277,33 @@ namespace Lordevan.Tests.Patients
             Assert.Equal(2, Store.Read(id).Tests.Count);
         }
 
+        /// <summary>
+        /// On the UI thread, with the patient screen beside the list handling the store's updates,
+        /// which reach it there: after Assign the screen is back in delete/create mode.
+        /// </summary>
         [Fact]
-        public async Task SelectedUnassignedTestsAreAssignedToTheChosenPatient()
+        public void SelectedUnassignedTestsAreAssignedToTheChosenPatient() => UiThread.Run(async () =>
         {
+            async Task Settled(Func<bool> condition)
+            {
+                for (var i = 0; i < 100 && !condition(); i++)
+                {
+                    await Task.Delay(50);
+                }
+
+                Assert.True(condition());
+            }
+
+            var ui = SynchronizationContext.Current;
+            var updatesOffTheUiThread = 0;
+            Store.PatientUpdated += (_, __) => updatesOffTheUiThread += SynchronizationContext.Current == ui ? 0 : 1;
             var unassigned = Resolve<IUnassignedTestsDataStore>();
             unassigned.Add(new[] { Test(1), Test(2) });
             var id = Create("P-1").Id;
+            Resolve<SelectedPatientViewModel>();
             var tests = Resolve<UnassignedTestsViewModel>();
             tests.OnNavigatedTo(null);
-            Eventually(() => tests.TestWrappers?.Count == 2 && tests.PatientListService.PatientOverviews.Count == 1);
+            await Settled(() => tests.TestWrappers?.Count == 2 && tests.PatientListService.PatientOverviews.Count == 1);
 
             tests.TestWrappers.Single(t => t.Test.Date.Day == 2).Test.IsSelected = true;
             Assert.True(tests.AreAnySelected);
@@ -292,9 +311,11 @@ namespace Lordevan.Tests.Patients
             Assert.True(tests.CanSaveChanges);
             await tests.AssignCommand.Execute();
 
-            Eventually(() => unassigned.RestoreAll().Count() == 1);
+            await Settled(() => unassigned.RestoreAll().Count() == 1 && Store.Read(id).Tests.Count == 1);
+            await Task.Delay(500);
             Assert.Equal((2, 1), (Store.Read(id).Tests.Single().Date.Day, unassigned.RestoreAll().Single().Date.Day));
-        }
+            Assert.Equal((null, 0), (recordService.SelectedOverview, updatesOffTheUiThread));
+        });
 
         [Fact]
         public async Task AnImportedPatientInConflictIsMergedAsChosenInTheMergeDialog()
