@@ -35,6 +35,18 @@ namespace Lordevan.Tests
         protected IPersistent<T> Persistent<T>(string name = null) =>
             new XmlSerializer<T>(new Seldavex.Lordevan.Utilities.File(Path.Combine(Folder, name ?? Guid.NewGuid() + ".xml"), new Seldavex.Lordevan.Utilities.FileAccess()));
 
+        /// <summary>
+        /// Offers a newer release of the product, whose file holds <paramref name="content" />: the
+        /// test's folder becomes the update folder in the program's settings, which the test holds.
+        /// </summary>
+        protected void Release(string product, Version version, string content)
+        {
+            ProgramDataFiles.WriteSettings($"<UpdateFolder>{Folder}</UpdateFolder>");
+            System.IO.File.WriteAllText(Path.Combine(Folder, product + ".xml"),
+                $"<Release><Version>{version}</Version><ReleaseNotes>Fixes</ReleaseNotes><File>{product}.setup</File></Release>");
+            System.IO.File.WriteAllText(Path.Combine(Folder, product + ".setup"), content);
+        }
+
         protected static ListService<T> List<T>(params T[] items) where T : INotifyPropertyChanged
             => new ListService<T>(new StaticValueProvider<List<T>>(items.ToList()));
 
@@ -112,9 +124,20 @@ namespace Lordevan.Tests
     /// </summary>
     internal sealed class ProgramDataFiles : IDisposable
     {
+        public static readonly string SettingsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), ApplicationInfo.ProductName, "ApplicationSettings.xml");
+
         private readonly FileStream held;
         private readonly Dictionary<string, byte[]> saved;
         private readonly string[] createdFolders;
+
+        /// <summary>
+        /// Writes the program's settings, ApplicationSettings.xml, with the given elements.
+        /// </summary>
+        public static void WriteSettings(string elements)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile));
+            System.IO.File.WriteAllText(SettingsFile, $"<Settings>{elements}</Settings>");
+        }
 
         public ProgramDataFiles(params string[] paths)
         {
@@ -246,7 +269,7 @@ namespace Lordevan.Tests
 
         public Task<GenericDialogResult> ShowGenericDialog(string message, DialogType dialogType) => Show(message);
 
-        public Task<GenericDialogResult> ShowUpdateInformationDialog(UpdateRequestResult update) => Show("update");
+        public Task<GenericDialogResult> ShowUpdateInformationDialog(UpdateRequestResult update) => Show($"update {update.Version}: {update.ReleaseNotes}");
 
         public Task ShowUploadFileDialog(string file) => Show("upload " + file);
 

@@ -101,7 +101,8 @@ namespace Seldavex.Lordevan.Modules.Dialog
 
         public Task<GenericDialogResult> ShowUpdateInformationDialog(UpdateRequestResult update)
         {
-            return ShowGenericDialog(Strings.UpdateInformationDialog_Header, Strings.UpdateInformationDialog_Body, Strings.No, Strings.Yes);
+            return ShowGenericDialog(Strings.UpdateInformationDialog_Header, string.Format(Strings.UpdateInformationDialog_Body, update.Version, update.ReleaseNotes),
+                Strings.No, Strings.Yes);
         }
 
         public Task ShowUploadFileDialog(string file)

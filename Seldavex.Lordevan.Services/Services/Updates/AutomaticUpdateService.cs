@@ -1,4 +1,7 @@
 using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using DRATELIO.Common.AutoUpdate.Common.Models;
 using DRATELIO.Common.AutoUpdateService;
@@ -63,6 +66,11 @@ namespace Seldavex.Lordevan.Services.Updates
             return data.AvailableUpdate?.UpdateAvailable == true;
         }
 
+        /// <summary>
+        /// Starts a downloaded file: the software's installer or the firmware's updater.
+        /// </summary>
+        public Action<string> Start { get; set; } = file => Process.Start(file);
+
         public void DownloadAndStartSoftwareUpdate(IDialogPresenter dialogPresenter)
         {
             DownloadAndStart(AvailableUpdate, ApplicationInfo.ProductName);
@@ -74,20 +82,32 @@ namespace Seldavex.Lordevan.Services.Updates
             return autoUpdateService.CheckForUpdate(deviceName, firmwareVersion, serialNumber);
         }
 
-        public void DownloadAndStartFirmwareUpdate(UpdateRequestResult update, IDialogPresenter dialogPresenter, Action requestTransfer)
+        /// <summary>
+        /// The device is released before the updater, which sends it the firmware, is started.
+        /// </summary>
+        public async void DownloadAndStartFirmwareUpdate(UpdateRequestResult update, IDialogPresenter dialogPresenter, Action requestTransfer)
         {
+            await Ended.After(requestTransfer);
             DownloadAndStart(update, "firmware");
         }
 
         /// <summary>
-        /// The update server, which would serve the installer, can't be had: its stand-in never
-        /// reports an update, and an answer carries nothing to download.
+        /// Downloads the update's file (from the release folder of the update service's stand-in)
+        /// into a temporary folder and starts it there.
         /// </summary>
-        private static void DownloadAndStart(UpdateRequestResult update, string product)
+        private void DownloadAndStart(UpdateRequestResult update, string product)
         {
-            Log.Info(update?.UpdateAvailable == true
-                ? $"The {product} update can't be downloaded: there is no update server."
-                : $"No {product} update to download.");
+            if (update?.UpdateAvailable != true)
+            {
+                Log.Info($"No {product} update to download.");
+                return;
+            }
+
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            var file = Path.Combine(folder, Path.GetFileName(update.FilePath));
+            System.IO.File.Copy(update.FilePath, file);
+            Log.Info($"Starting the {product} update {update.Version}: {file}");
+            Start(file);
         }
 
         private async void CheckAutomatically()
@@ -103,6 +123,51 @@ namespace Seldavex.Lordevan.Services.Updates
             public DateTime LastCheck { get; set; }
 
             public UpdateRequestResult AvailableUpdate { get; set; }
+        }
+
+        /// <summary>
+        /// Learns when an async void method (such as the device panel's request to release the
+        /// device) has ended: it is called under this context, which it tells of its end, while
+        /// its awaits go on in the caller's context.
+        /// </summary>
+        private sealed class Ended : SynchronizationContext
+        {
+            private readonly SynchronizationContext caller = Current;
+            private readonly TaskCompletionSource<bool> ended = new TaskCompletionSource<bool>();
+            private int running;
+
+            public static Task After(Action action)
+            {
+                var context = new Ended();
+                SetSynchronizationContext(context);
+                try
+                {
+                    action();
+                }
+                finally
+                {
+                    SetSynchronizationContext(context.caller);
+                }
+
+                if (context.running == 0)
+                {
+                    context.ended.TrySetResult(true);
+                }
+
+                return context.ended.Task;
+            }
+
+            public override void Post(SendOrPostCallback d, object state) => (caller ?? new SynchronizationContext()).Post(d, state);
+
+            public override void OperationStarted() => Interlocked.Increment(ref running);
+
+            public override void OperationCompleted()
+            {
+                if (Interlocked.Decrement(ref running) == 0)
+                {
+                    ended.TrySetResult(true);
+                }
+            }
         }
     }
 }

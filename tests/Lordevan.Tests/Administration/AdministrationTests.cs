@@ -148,20 +148,28 @@ namespace Lordevan.Tests.Administration
         }
 
         [Fact]
-        public async Task UpdateCheckByHandFindsNoUpdateAndDownloadsNothing()
+        public async Task UpdateCheckByHandOffersTheNewerReleaseAndStartsItsDownloadedFile()
         {
-            var updates = new AutomaticUpdateService(new JsonSerializer<AutomaticUpdateService.Data>(new CryptedFile(Path.Combine(Folder, "updateinfo"))), new AutoUpdateService(), new NotificationService());
-            var about = new AboutViewModel(dialogs, new LocalSettingsService(new StaticValueProvider<LocalSettings>(new LocalSettings())), updates);
-            var changed = new List<string>();
-            about.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+            using (new ProgramDataFiles(ProgramDataFiles.SettingsFile))
+            {
+                var version = new Version(ApplicationInfo.AssemblyVersion.Major + 1, 0);
+                Release(ApplicationInfo.ProductName, version, "installer");
+                var updates = new AutomaticUpdateService(new JsonSerializer<AutomaticUpdateService.Data>(new CryptedFile(Path.Combine(Folder, "updateinfo"))), new AutoUpdateService(), new NotificationService());
+                string started = null;
+                updates.Start = file => started = file;
+                var about = new AboutViewModel(dialogs, new LocalSettingsService(new StaticValueProvider<LocalSettings>(new LocalSettings())), updates);
+                var changed = new List<string>();
+                about.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
 
-            about.OnNavigatedTo(Context());
-            await about.CheckForUpdatesCommand.Execute();
+                about.OnNavigatedTo(Context());
+                await about.CheckForUpdatesCommand.Execute();
 
-            Assert.True(about.HasSearchedManually);
-            Assert.False(updates.AvailableUpdate.UpdateAvailable);
-            Assert.Empty(dialogs.Shown);
-            Assert.Equal(nameof(AboutViewModel.HasSearchedManually), changed.Last());
+                Assert.True(about.HasSearchedManually);
+                Assert.Equal($"update {version}: Fixes", dialogs.Shown.Single());
+                Assert.Equal("installer", System.IO.File.ReadAllText(started));
+                Directory.Delete(Path.GetDirectoryName(started), true);
+                Assert.Equal(nameof(AboutViewModel.HasSearchedManually), changed.Last());
+            }
         }
     }
 }

@@ -48,6 +48,8 @@ namespace Lordevan.Tests.DeviceCommunication
         private readonly DeviceOptionsService optionsService = new DeviceOptionsService(new StaticValueProvider<DeviceOptions>(new DeviceOptions()));
         private readonly PatientFieldListService fieldListService;
         private readonly PatientListService listService;
+        private readonly AutomaticUpdateService updates = new AutomaticUpdateService(new StaticValueProvider<AutomaticUpdateService.Data>(new AutomaticUpdateService.Data { LastCheck = DateTime.Now }),
+            new AutoUpdateService(), new NotificationService());
 
         public DeviceCommunicationTests()
         {
@@ -99,8 +101,7 @@ namespace Lordevan.Tests.DeviceCommunication
         }
 
         private ExportPatientsViewModel ExportViewModel(IDeviceService service) =>
-            new ExportPatientsViewModel(service, listService, Navigation(service), Store,
-                new AutomaticUpdateService(new StaticValueProvider<AutomaticUpdateService.Data>(new AutomaticUpdateService.Data { LastCheck = DateTime.Now }), new AutoUpdateService(), new NotificationService()), dialogs);
+            new ExportPatientsViewModel(service, listService, Navigation(service), Store, updates, dialogs);
 
         [Fact]
         public async Task ConnectingLandsOnTheImportViewWhenTheDeviceHoldsData()
@@ -337,6 +338,29 @@ namespace Lordevan.Tests.DeviceCommunication
             Assert.True(viewModel.IsConnected);
             Assert.False(service.IsSoftDisconnected);
             Assert.Equal(ViewNames.SearchAndConnectView, regions.Views.Last());
+        }
+
+        [Fact]
+        public async Task NewerFirmwareIsOfferedOnConnectAndStartedOnceTheDeviceIsReleased()
+        {
+            using (new ProgramDataFiles(ProgramDataFiles.SettingsFile))
+            {
+                Release("Eris", new Version(1, 1), "firmware");
+                var service = await ConnectAsync(DeviceState.New(DeviceFamily.Eris));
+                var started = new TaskCompletionSource<(string File, bool Released)>();
+                updates.Start = file => started.TrySetResult((file, service.IsSoftDisconnected));
+                var viewModel = ExportViewModel(service);
+                viewModel.OnNavigatedTo(Context());
+
+                viewModel.ExpandCommand.Execute();
+
+                var (file, released) = await started.Task.WaitAsync(TimeSpan.FromSeconds(20));
+                Assert.True(released);
+                Assert.Equal("firmware", System.IO.File.ReadAllText(file));
+                Directory.Delete(Path.GetDirectoryName(file), true);
+                Assert.Equal("update 1.1: Fixes", dialogs.Shown.Single());
+                Assert.Equal(ViewNames.ReconnectView, regions.Views.Last());
+            }
         }
 
         /// <summary>

@@ -25,9 +25,7 @@ namespace Lordevan.Tests.Devices
     /// </summary>
     public class DeviceServiceTests : TempFolderTests
     {
-        private static readonly string SettingsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), ApplicationInfo.ProductName, "ApplicationSettings.xml");
-
-        private readonly ProgramDataFiles settings = new ProgramDataFiles(SettingsFile);
+        private readonly ProgramDataFiles settings = new ProgramDataFiles(ProgramDataFiles.SettingsFile);
 
         private string StateFile => Path.Combine(Folder, "SimulatedDevice.Eris.xml");
 
@@ -43,8 +41,7 @@ namespace Lordevan.Tests.Devices
         /// </summary>
         private DeviceService CreateService(string simulatedFamily)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile));
-            System.IO.File.WriteAllText(SettingsFile, $"<Settings><{DeviceFactoryBase.SimulatedDeviceSetting}>{simulatedFamily}</{DeviceFactoryBase.SimulatedDeviceSetting}></Settings>");
+            ProgramDataFiles.WriteSettings($"<{DeviceFactoryBase.SimulatedDeviceSetting}>{simulatedFamily}</{DeviceFactoryBase.SimulatedDeviceSetting}>");
             return new DeviceService(new DeviceOptionsService(Persistent<DeviceOptions>()),
                 new PatientFieldListService(Persistent<List<PatientField>>(), new PatientFieldsService(Persistent<PatientFields>())), new IDeviceFactory[]
             {
