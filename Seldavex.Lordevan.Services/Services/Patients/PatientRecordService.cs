@@ -134,12 +134,13 @@ namespace Seldavex.Lordevan.Services.Patients
         }
 
         /// <summary>
-        /// With errors nothing is stored and the edit goes on; otherwise the editing record is
-        /// stored, read back as the selected patient and the edit ends.
+        /// The editing record is stored as it stands and read back as the selected patient. With
+        /// errors the edit goes on, so the missing fields can be filled and saved again; otherwise
+        /// the edit ends.
         /// </summary>
         public async Task SaveChangesAsync(bool hasErrors)
         {
-            if (hasErrors || EditingPatientRecord == null)
+            if (EditingPatientRecord == null)
             {
                 return;
             }
@@ -151,7 +152,11 @@ namespace Seldavex.Lordevan.Services.Patients
                 return patientDataStore.Read(patientRecord.Id);
             });
 
-            EndEdit();
+            if (!hasErrors)
+            {
+                EndEdit();
+            }
+
             SelectedPatientRecord = storedRecord;
             await patientListService.UpdatePatientsAsync();
         }

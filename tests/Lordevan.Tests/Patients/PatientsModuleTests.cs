@@ -149,7 +149,7 @@ namespace Lordevan.Tests.Patients
         }
 
         [Fact]
-        public async Task AnEditedPatientIsSavedWithAUniqueIdAndNoMandatoryFieldLeftEmpty()
+        public async Task AnEditedPatientIsSavedWithAUniqueIdAndStaysInEditWhileAMandatoryFieldIsEmpty()
         {
             Resolve<PatientDetailFieldListService>().Items.Single(f => f.Field == PatientDetailFieldEnum.City).IsMandatory = true;
             Resolve<ListService<RiskFactorDescription>>().Items.Add(new RiskFactorDescription { Text = "NICU" });
@@ -170,7 +170,7 @@ namespace Lordevan.Tests.Patients
             patient.RiskFactorListViewModel.RiskFactors[0].IsRisk = true;
             await patient.SaveChangesCommand.Execute();
             Eventually(() => focusRequests == 1 && patient.CanSaveChanges);
-            Assert.Equal("Doe", Store.Read(id).LastName);
+            Assert.Equal(("Roe", true), (Store.Read(id).LastName, recordService.IsEditing));
 
             patient.ValidatedCity = "Springfield";
             await patient.SaveChangesCommand.Execute();
