@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using Seldavex.Lordevan.DataModel;
 using Seldavex.Lordevan.Enumerations;
 
@@ -92,18 +91,16 @@ namespace Seldavex.Lordevan.Atlas
             this.auditLogService = auditLogService;
         }
 
-        private readonly List<(EventHandler<PatientUpdatedEventArgs> Handler, SynchronizationContext Context)> patientUpdatedHandlers =
-            new List<(EventHandler<PatientUpdatedEventArgs>, SynchronizationContext)>();
+        private readonly SubscriberContextEvent<EventHandler<PatientUpdatedEventArgs>> patientUpdated = new SubscriberContextEvent<EventHandler<PatientUpdatedEventArgs>>();
 
         /// <summary>
-        /// Raised when a stored patient or its tests changed. Each handler is called through the
-        /// synchronization context it subscribed on (the UI thread's, in the program), so a change
-        /// stored from a worker thread reaches it there, after the UI thread's work queued before.
+        /// Raised when a stored patient or its tests changed, to each handler through the
+        /// synchronization context it subscribed on.
         /// </summary>
         public event EventHandler<PatientUpdatedEventArgs> PatientUpdated
         {
-            add { lock (patientUpdatedHandlers) patientUpdatedHandlers.Add((value, SynchronizationContext.Current)); }
-            remove { lock (patientUpdatedHandlers) patientUpdatedHandlers.Remove(patientUpdatedHandlers.FirstOrDefault(h => h.Handler == value)); }
+            add => patientUpdated.Add(value);
+            remove => patientUpdated.Remove(value);
         }
 
         public PatientRecord Read(int id)
@@ -195,19 +192,7 @@ namespace Seldavex.Lordevan.Atlas
         private void OnPatientUpdated(PatientRecord patientRecord)
         {
             var args = new PatientUpdatedEventArgs(patientRecord);
-            List<(EventHandler<PatientUpdatedEventArgs> Handler, SynchronizationContext Context)> handlers;
-            lock (patientUpdatedHandlers) handlers = patientUpdatedHandlers.ToList();
-            foreach (var (handler, context) in handlers)
-            {
-                if (context == null || context == SynchronizationContext.Current)
-                {
-                    handler(this, args);
-                }
-                else
-                {
-                    context.Post(_ => handler(this, args), null);
-                }
-            }
+            patientUpdated.Raise(handler => handler(this, args));
         }
 
         public void SetPinnedPatient(int id)

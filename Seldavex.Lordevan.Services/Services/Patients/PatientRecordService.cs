@@ -27,6 +27,7 @@ namespace Seldavex.Lordevan.Services.Patients
         private PatientRecord selectedPatientRecord;
         private PatientRecord editingPatientRecord;
         private bool isEditing;
+        private int selectRequest;
 
         public PatientRecordService(IPatientDataStore patientDataStore, IPatientListService patientListService)
         {
@@ -60,7 +61,11 @@ namespace Seldavex.Lordevan.Services.Patients
         public PatientRecord SelectedPatientRecord
         {
             get => selectedPatientRecord;
-            private set => SetProperty(ref selectedPatientRecord, value);
+            private set
+            {
+                selectRequest++;
+                SetProperty(ref selectedPatientRecord, value);
+            }
         }
 
         public PatientRecord EditingPatientRecord
@@ -81,13 +86,14 @@ namespace Seldavex.Lordevan.Services.Patients
 
         /// <summary>
         /// Reads the patient again and selects it; the list entry is selected when the patient is
-        /// listed. An edit of another patient ends. A patient chosen or left while it reads wins.
+        /// listed. An edit of another patient ends. A patient chosen, left or selected again while
+        /// it reads wins.
         /// </summary>
         public async Task SelectPatientAsync(int id)
         {
-            var selectedBefore = SelectedPatientRecord;
+            var request = ++selectRequest;
             var patientRecord = await Task.Run(() => patientDataStore.Read(id));
-            if (SelectedPatientRecord != selectedBefore)
+            if (request != selectRequest)
             {
                 return;
             }

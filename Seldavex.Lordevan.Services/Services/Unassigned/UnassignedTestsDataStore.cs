@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Seldavex.Lordevan.Atlas;
 using Seldavex.Lordevan.DataModel;
 using Seldavex.Lordevan.Utilities;
 
@@ -19,7 +20,16 @@ namespace Seldavex.Lordevan.Services.Unassigned
             persistent = new XmlSerializer<List<Test>>(new File(file, new FileAccess()));
         }
 
-        public event EventHandler DataChanged;
+        private readonly SubscriberContextEvent<EventHandler> dataChanged = new SubscriberContextEvent<EventHandler>();
+
+        /// <summary>
+        /// Raised to each handler through the synchronization context it subscribed on.
+        /// </summary>
+        public event EventHandler DataChanged
+        {
+            add => dataChanged.Add(value);
+            remove => dataChanged.Remove(value);
+        }
 
         /// <summary>
         /// No file yet means no tests.
@@ -46,7 +56,7 @@ namespace Seldavex.Lordevan.Services.Unassigned
                 persistent.Store(RestoreAll().Concat(tests).ToList());
             }
 
-            DataChanged?.Invoke(this, EventArgs.Empty);
+            dataChanged.Raise(handler => handler(this, EventArgs.Empty));
         }
 
         public void Remove(List<Test> tests)
@@ -56,7 +66,7 @@ namespace Seldavex.Lordevan.Services.Unassigned
                 persistent.Store(RestoreAll().Where(stored => tests.All(test => test.Guid != stored.Guid)).ToList());
             }
 
-            DataChanged?.Invoke(this, EventArgs.Empty);
+            dataChanged.Raise(handler => handler(this, EventArgs.Empty));
         }
     }
 }

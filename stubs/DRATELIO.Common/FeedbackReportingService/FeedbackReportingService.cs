@@ -33,6 +33,11 @@ namespace DRATELIO.Common.FeedbackReportingService
         public Task<(bool success, Exception exception)> SendAsync(int rating, string comment,
             IDictionary<string, string> additionalProperties, string userId, string sessionId)
         {
+            if (!Log.IsInfoEnabled)
+            {
+                return Task.FromResult<(bool, Exception)>((false, new InvalidOperationException("The local log keeps no feedback.")));
+            }
+
             try
             {
                 var properties = string.Join(", ", additionalProperties.Select(property => $"{property.Key}={property.Value}"));

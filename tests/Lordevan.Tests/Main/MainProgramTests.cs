@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Reflection.Emit;
 using System.Threading.Tasks;
 using DRATELIO.Common.FeedbackReportingService;
+using DRATELIO.Common.Tracking;
 using DRATELIO.Common.Tracking.Wpf;
 using IA.Database.AtlasDatabase;
 using log4net;
@@ -79,11 +80,14 @@ namespace Lordevan.Tests.Main
                     + Seldavex.Lordevan.Utilities.ApplicationInfo.ProductVersion + ", comment: Starts fine"));
 
                 var failing = new FailingFeedbackService();
+                Tracker.Init(new ApplicationInsightsTelemetryCollector("key", "9.8.7", new WpfEnvironment()), () => true);
                 Assert.Equal(false, (await SendFeedback(failing))["Success"]);
                 Assert.Equal((4, "Starts fine", Seldavex.Lordevan.Utilities.ApplicationInfo.ProductVersion), failing.Sent);
+                Assert.Contains(log.GetEvents(), e => e.ExceptionObject?.Message == "No server");
             }
             finally
             {
+                Tracker.Init(null, () => false);
                 repository.Root.RemoveAppender(log);
             }
         }

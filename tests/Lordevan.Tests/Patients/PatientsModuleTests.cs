@@ -154,11 +154,14 @@ namespace Lordevan.Tests.Patients
             Resolve<PatientDetailFieldListService>().Items.Single(f => f.Field == PatientDetailFieldEnum.City).IsMandatory = true;
             Resolve<ListService<RiskFactorDescription>>().Items.Add(new RiskFactorDescription { Text = "NICU" });
             var id = Create("P-1").Id;
-            Create("P-2");
+            var other = Create("P-2").Id;
             var patient = Resolve<SelectedPatientViewModel>();
             var focusRequests = 0;
             patient.MissingFieldValueFocusRequested += (_, __) => focusRequests++;
+            // A reload still reading when another patient is selected loses to the later choice.
+            var reload = recordService.SelectPatientAsync(other);
             await recordService.SelectPatientAsync(id);
+            await reload;
 
             await patient.EditPatientCommand.Execute();
             Eventually(() => patient.CanSaveChanges);
@@ -296,12 +299,15 @@ namespace Lordevan.Tests.Patients
 
             var ui = SynchronizationContext.Current;
             var updatesOffTheUiThread = 0;
-            Store.PatientUpdated += (_, __) => updatesOffTheUiThread += SynchronizationContext.Current == ui ? 0 : 1;
+            void Updated() => updatesOffTheUiThread += SynchronizationContext.Current == ui ? 0 : 1;
+            Store.PatientUpdated += (_, __) => Updated();
             var unassigned = Resolve<IUnassignedTestsDataStore>();
             unassigned.Add(new[] { Test(1), Test(2) });
             var id = Create("P-1").Id;
             Resolve<SelectedPatientViewModel>();
             var tests = Resolve<UnassignedTestsViewModel>();
+            // The reload after a change starts on the UI thread; only its reading runs on a worker.
+            tests.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(tests.CanSaveChanges)) Updated(); };
             tests.OnNavigatedTo(null);
             await Settled(() => tests.TestWrappers?.Count == 2 && tests.PatientListService.PatientOverviews.Count == 1);
 
