@@ -57,8 +57,8 @@ namespace DRATELIO.Devices.Communication.Bluetooth
         {
             var win32ServicesQuery =
                 @"SELECT PNPClass, PNPDeviceID, Name, HardwareID FROM Win32_PnPEntity WHERE (Name LIKE '%COM%' AND PNPDeviceID LIKE '%BTHENUM%' AND PNPClass = 'Ports') OR (PNPClass = 'Bluetooth' AND PNPDeviceID LIKE '%BTHENUM\\DEV%')";
-            var searcher = new ManagementObjectSearcher(win32ServicesQuery);
-            var comPorts = searcher.Get();
+            using var searcher = new ManagementObjectSearcher(win32ServicesQuery);
+            using var comPorts = searcher.Get();
             var bluetoothComPorts = new List<ManagementObject>();
             var bluetoothDevices = new List<ManagementObject>();
             foreach (ManagementObject comPort in comPorts)
@@ -93,8 +93,8 @@ namespace DRATELIO.Devices.Communication.Bluetooth
                     continue;
                 var streamCode = ExtractBluetoothDevice(pnpDeviceIdBt);
                 var check = ExtractDevice(pnpDeviceId);
-                // A port is taken only when its segment differs from the device's trailing code.
-                if (streamCode == check)
+                // A port is taken only when its segment equals the device's trailing code.
+                if (streamCode != check)
                     continue;
                 var comPortName = bluetoothPort["Name"].ToString();
                 var portNr = ExtractComPortFromName(comPortName);

@@ -45,6 +45,8 @@ namespace DRATELIO.Devices.Communication.Usb
         /// </summary>
         public void Close()
         {
+            if (m_managementEventWatcher == null) return;
+
             try
             {
                 m_managementEventWatcher.EventArrived -= ManagementEventWatcherEventArrived;
@@ -85,7 +87,8 @@ namespace DRATELIO.Devices.Communication.Usb
             var FilterString = "SELECT * " + "FROM Win32_PnPEntity " + "WHERE DeviceID LIKE '%" +
                                VendorId.ToString("X4") + "%'";
 
-            return new ManagementObjectSearcher(FilterString).Get();
+            using var searcher = new ManagementObjectSearcher(FilterString);
+            return searcher.Get();
         }
 
         /// <summary>
@@ -98,11 +101,12 @@ namespace DRATELIO.Devices.Communication.Usb
 
             try
             {
-                foreach (ManagementBaseObject entry in GetManagementObjectCollection())
+                using var entries = GetManagementObjectCollection();
+                foreach (ManagementBaseObject entry in entries)
                 {
                     var deviceId = (string) entry.GetPropertyValue("DeviceID");
-                    // Returns on the first entry, so later entries are never looked at.
-                    return FindDescriptor(ref descriptor, deviceId);
+                    // Returns on the first entry with a USB VID/PID path; others are skipped.
+                    if (FindDescriptor(ref descriptor, deviceId)) return true;
                 }
             }
             catch (Exception)
@@ -162,7 +166,7 @@ namespace DRATELIO.Devices.Communication.Usb
                         UsbPluggedInOut.Invoke(true, descriptor);
                     break;
                 case "__InstanceDeletionEvent":
-                    if (!result)
+                    if (result)
                         UsbPluggedInOut.Invoke(false, descriptor);
                     break;
             }

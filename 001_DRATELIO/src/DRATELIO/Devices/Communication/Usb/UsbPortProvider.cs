@@ -83,7 +83,8 @@ namespace DRATELIO.Devices.Communication.Usb
             using (System.Management.ManagementObjectSearcher searcher2 = new System.Management.ManagementObjectSearcher(connectionScope, query))
             {
 
-                foreach (var queryObj in searcher2.Get())
+                using var queryResults = searcher2.Get();
+                foreach (var queryObj in queryResults)
                 {
                     var caption = (string)((ManagementObject)queryObj)?.GetPropertyValue("Caption");
 

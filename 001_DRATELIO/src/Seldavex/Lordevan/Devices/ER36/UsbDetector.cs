@@ -70,7 +70,7 @@ namespace Seldavex.Lordevan.Devices.ER36
             var usbDeviceInfo = e.ToPluggedUsbDeviceInfo();
             if (usbDeviceInfo == null) return;
             // Creation is reported as Plugin and deletion as Plugout, each only when the device
-            // passes the vendor check.
+            // passes the vendor check; a modification is ignored.
             switch (e.NewEvent.ClassPath.ClassName)
             {
                 case "__InstanceCreationEvent":
@@ -80,6 +80,8 @@ namespace Seldavex.Lordevan.Devices.ER36
                 case "__InstanceDeletionEvent":
                     if (usbDeviceInfo.IsValidUsbDevice(m_vendorIds))
                         Plugged?.Invoke(PlugEnum.Plugout, usbDeviceInfo);
+                    break;
+                case "__InstanceModificationEvent":
                     break;
                 default:
                     throw new NotImplementedException("ClassName from ManagementEventWatcher not found");
