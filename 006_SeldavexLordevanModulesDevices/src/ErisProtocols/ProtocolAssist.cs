@@ -140,7 +140,7 @@ namespace Seldavex.Lordevan.Modules.Devices.ErisProtocols
         {
             return new Tuple<string, string, string, string>(
                 $"{BitConverter.ToUInt16(parameters, 14) / 1000d:F1}" + Strings.Protocol_kHz,
-                $"{BitConverter.ToUInt16(parameters, 8) / 10:N1}" + Strings.Protocol_dB,
+                $"{BitConverter.ToUInt16(parameters, 8) / 10d:N1}" + Strings.Protocol_dB,
                 BitConverter.ToUInt16(parameters, 6).ToYesNo(),
                 null);
         }

@@ -23,7 +23,7 @@ namespace Lordevan.Tests.Devices006
         {
             (0x6C0, new ushort[] { 0, 1, 100, 1000, 0, 0, 0, 0, 0, 3, 0, 800 }),
             (0x6C4, new ushort[] { 0, 0, 0, 0, 120 }),
-            (0x6C1, new ushort[] { 1, 0, 0, 1, 60, 0, 0, 2000 }),
+            (0x6C1, new ushort[] { 1, 0, 0, 1, 65, 0, 0, 2000 }),
         };
 
         private static readonly (ushort, ushort[])[] Dpoae =
@@ -101,7 +101,7 @@ namespace Lordevan.Tests.Devices006
 
         public static IEnumerable<object[]> Methods => new[]
         {
-            new object[] { Teoae, TestMethod.TEOAE, "Norm click|100|100|80|12|3/1", "2.0 kHz|6.0 dB|Yes|" },
+            new object[] { Teoae, TestMethod.TEOAE, "Norm click|100|100|80|12|3/1", "2.0 kHz|6.5 dB|Yes|" },
             new object[] { Dpoae, TestMethod.DPOAE, "65/55|1.22|65/55|4", "2.0 kHz|6.0 dB|-6.0 dB|Yes" },
             new object[] { Abr, TestMethod.ABR, "Click|0|500|100", null },
         };
