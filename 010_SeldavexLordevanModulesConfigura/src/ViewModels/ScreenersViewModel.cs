@@ -48,6 +48,7 @@ namespace Seldavex.Lordevan.Modules.Configuration.ViewModels
             CancelNewCommand = new DelegateCommand(() =>
             {
                 PostValidationError(nameof(NewScreenerId));
+                PostValidationError(nameof(NewScreenerPassword));
                 IsCreatingNew = false;
             });
             SortByIdCommand = new DelegateCommand(() => SetSortProperty(ScreenerSortProperty.Id));
@@ -136,14 +137,13 @@ namespace Seldavex.Lordevan.Modules.Configuration.ViewModels
                 if (SelectedScreener == null)
                     return;
 
-                // Comparing with the untrimmed value lets reselecting a screener, which sets this
-                // property to its own Id, pass without being flagged as a duplicate of itself.
-                if (EditingScreenerId == SelectedScreener.Id)
+                // Comparing the trimmed value lets reselecting a screener, which sets this property
+                // to its own Id, or spaces around that Id pass without being flagged as a duplicate
+                // of itself.
+                if (EditingScreenerId?.Trim() == SelectedScreener.Id)
                     return;
 
-                // ValidateId rejects an Id already present in the list, so typing an Id that
-                // differs from the stored one only in surrounding spaces is still reported as not
-                // unique.
+                // ValidateId rejects an Id already present in the list.
                 if (ValidateId(_editingScreenerId.Trim()))
                 {
                     _selectedScreener.Id = _editingScreenerId.Trim();
