@@ -57,9 +57,9 @@ namespace Seldavex.Lordevan.Modules.Administration.Converters
 				case "ReasonNotScreened":
 					return (string)reasonNotScreenedToStringConverter.Convert(value, typeof(string), null, CultureInfo.InvariantCulture);
 				case "CountryId":
-					// CountryId is held as text of an integer. int.Parse throws on empty or
-					// non-numeric text.
-					return (string)countryIdToStringConverter.Convert(int.Parse(value), typeof(string), null, CultureInfo.InvariantCulture);
+					// CountryId is held as text of an integer. It is empty where no country was set
+					// before, and then shows empty.
+					return string.IsNullOrEmpty(value) ? string.Empty : (string)countryIdToStringConverter.Convert(int.Parse(value), typeof(string), null, CultureInfo.InvariantCulture);
 				default:
 					// Properties with no mapping are shown as stored.
 					return value;

@@ -268,6 +268,11 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
 
         private async void ClearAsync()
         {
+            if (IsBusy)
+            {
+                return;
+            }
+
             PatientId = string.Empty;
             TestId = string.Empty;
             MinDateTime = null;
@@ -280,6 +285,12 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
 
         private async void SortSearch(AuditLogSortProperty newSortProperty)
         {
+            // A search still running would race the new one, so the click is dropped.
+            if (IsBusy)
+            {
+                return;
+            }
+
             if (SortProperty == newSortProperty)
             {
                 // Choosing the same column flips the order; a different column keeps the current
@@ -293,17 +304,26 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
 
         private async Task SearchAsync()
         {
+            if (IsBusy)
+            {
+                return;
+            }
+
             // Page and list are reset first so page 0 replaces old results instead of being
             // appended to them.
             Page = 0;
-            AuditLogInformation.Clear();
+            lock (lockObject)
+            {
+                AuditLogInformation.Clear();
+            }
             await SearchLogs();
         }
 
         private async Task LoadMoreAsync()
         {
-            // Equal counts mean every matching entry is already loaded.
-            if (AuditLogInformation.Count == MatchingLogCount)
+            // Equal counts mean every matching entry is already loaded; while busy the page
+            // being read is not yet in the list.
+            if (IsBusy || AuditLogInformation.Count == MatchingLogCount)
             {
                 // No more.
                 return;
@@ -322,7 +342,11 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
                 // logs between pages.
                 MatchingLogCount = auditLogService.GetPatientLogCount(IncludePatientChanges, IncludeTestChanges, PatientId, TestId, MinDateTime, MaxDateTime);
                 // Skip is Page * PageSize, e.g. Page 2 skips 200 entries and takes the next 100.
-                AuditLogInformation.AddRange(auditLogService.GetPatientLogs(IncludePatientChanges, IncludeTestChanges, PatientId, TestId, MinDateTime, MaxDateTime, SortProperty, SortOrder, Page * PageSize, PageSize));
+                var logs = auditLogService.GetPatientLogs(IncludePatientChanges, IncludeTestChanges, PatientId, TestId, MinDateTime, MaxDateTime, SortProperty, SortOrder, Page * PageSize, PageSize);
+                lock (lockObject)
+                {
+                    AuditLogInformation.AddRange(logs);
+                }
                 // HasAuditLogInformation is computed, so its change must be raised by hand.
                 OnPropertyChanged(nameof(HasAuditLogInformation));
                 ExportCommand.RaiseCanExecuteChanged();
@@ -390,7 +414,7 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
             }
 
             // Successful.
-            var exportedLogIds = exportResult["ExportedLogIds"] as List<string>;
+            var exportedLogIds = exportResult?["ExportedLogIds"] as List<string> ?? new List<string>();
             var deletedExportedEntries = false;
             // Deletion is offered only when entries were exported, and only the ids the export
             // reports are deleted.

@@ -97,8 +97,11 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels {
             }
 
             IsLoading = true;
-            await Task.Run(() => PickListService.ReadDirectory(directoryName));
-            IsLoading = false;
+            try {
+                await Task.Run(() => PickListService.ReadDirectory(directoryName));
+            } finally {
+                IsLoading = false;
+            }
         }
 
         /// <summary>

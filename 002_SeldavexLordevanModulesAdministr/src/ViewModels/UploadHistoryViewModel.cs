@@ -63,9 +63,9 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
 
 		private async Task LoadMoreAsync()
 		{
-			// Stops paging once every matching entry is loaded. MatchingLogCount is the total read
-			// during the previous fetch.
-			if (UploadLogInformation.Count == MatchingLogCount)
+			// Stops paging once every matching entry is loaded, or while a fetch still runs.
+			// MatchingLogCount is the total read during the previous fetch.
+			if (IsBusy || UploadLogInformation.Count == MatchingLogCount)
 			{
 				return;
 			}
@@ -86,7 +86,11 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
 				// raise the limit.
 				MatchingLogCount = uploadLoggingService.GetUploadLogCount(Target);
 
-				UploadLogInformation.AddRange(uploadLoggingService.GetUploadLogs(Target, Page * PageSize, PageSize));
+				var logs = uploadLoggingService.GetUploadLogs(Target, Page * PageSize, PageSize);
+				lock (lockObject)
+				{
+					UploadLogInformation.AddRange(logs);
+				}
 			});
 
 			IsBusy = false;
@@ -99,7 +103,10 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
 			// another target's entries out.
 			Target = uploadServiceProvider.Get().UploadTarget;
 			Page = 0;
-			UploadLogInformation.Clear();
+			lock (lockObject)
+			{
+				UploadLogInformation.Clear();
+			}
 			// Not awaited because OnNavigatedTo is synchronous. IsBusy reports progress instead.
 			_ = SearchLogsAsync();
 		}
