@@ -62,7 +62,7 @@ namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
             this.CollapseCommand = new DelegateCommand(this.Collapse);
             this.SoftDisconnectCommand = DelegateCommand.FromAsyncHandler(this.PrepareDeviceForUpgrade);
 
-            // The device bounces while patients are selected to be sent to it.
+            // The device bounces while patients are selected to be sent to it, or an update waits.
             this.patientListObserver = new PropertyObserver<IPatientListService>(patientListService)
                 .RegisterHandler(service => service.AreAnySelected, service => this.OnPropertyChanged(nameof(this.IsBouncing)));
         }
@@ -221,13 +221,13 @@ namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
 
                 this.isUpdateAvailable = value;
                 this.OnPropertyChanged();
-                // IsBouncing is computed from the patient selection, so a change in update
-                // availability is also announced for it.
+                // IsBouncing also follows update availability, so a change in it is announced
+                // for IsBouncing too.
                 this.OnPropertyChanged(nameof(this.IsBouncing));
             }
         }
 
-        public bool IsBouncing => this.PatientListService.AreAnySelected;
+        public bool IsBouncing => this.PatientListService.AreAnySelected || this.IsUpdateAvailable;
 
         public DelegateCommand ExpandCommand { get; }
 

@@ -180,6 +180,8 @@ namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
                     Tracker.Instance.TrackException(ex);
                     Log.Error(ex);
                     IsError = true;
+                    Header = Strings.ConnectToDevice_Error_Title;
+                    Body = Strings.ConnectToDevice_Error_Message;
                     // Can't determine if we are connected or not
                     return;
                 }

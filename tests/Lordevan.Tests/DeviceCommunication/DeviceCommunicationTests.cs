@@ -145,6 +145,18 @@ namespace Lordevan.Tests.DeviceCommunication
         }
 
         [Fact]
+        public void AFailedConnectionIsExplainedInTheErrorPanel()
+        {
+            var service = new DeviceService(optionsService, fieldListService, new IDeviceFactory[] { new UnreachableDevice() });
+            var viewModel = new SearchAndConnectViewModel(service, Navigation(service));
+
+            viewModel.OnNavigatedTo(Context());
+
+            Assert.True(viewModel.IsError);
+            Assert.Equal((Strings.ConnectToDevice_Error_Title, Strings.ConnectToDevice_Error_Message), (viewModel.Header, viewModel.Body));
+        }
+
+        [Fact]
         public async Task NavigationFollowsTheDeviceState()
         {
             var state = DeviceState.New(DeviceFamily.Eris);
@@ -393,6 +405,14 @@ namespace Lordevan.Tests.DeviceCommunication
             public DeviceFamily Family => DeviceFamily.Eris;
 
             public Task<IDevice> FindDeviceAsync() => Task.FromResult<IDevice>(new Device(Family, stateFile));
+        }
+
+        /// <summary>
+        /// A device found on a port that the program cannot talk to.
+        /// </summary>
+        private class UnreachableDevice : IDeviceFactory
+        {
+            public Task<IDevice> FindDeviceAsync() => Task.FromException<IDevice>(new DeviceOperationFailedException("The device does not answer."));
         }
     }
 }
