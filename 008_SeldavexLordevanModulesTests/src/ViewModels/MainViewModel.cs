@@ -37,10 +37,10 @@ namespace Seldavex.Lordevan.Modules.Tests.ViewModels
         private int totalTestCount;
         private bool areExportedExcluded;
         /// <summary>
-        /// Monitor guards async sections; entry and exit stay on the UI thread only because the
-        /// awaits resume on the captured context.
+        /// Guards async sections; unlike a Monitor it is not reentrant, so a second operation
+        /// started on the UI thread while the first awaits does not get in.
         /// </summary>
-        private readonly object lockObject = new object();
+        private readonly SemaphoreSlim lockObject = new SemaphoreSlim(1, 1);
         private readonly FileFormatProvider fileFormatProvider;
         private bool isBusy;
 
@@ -55,7 +55,7 @@ namespace Seldavex.Lordevan.Modules.Tests.ViewModels
             TestListService = testListService;
 
             // Search and Export are disabled while busy; LoadMore has no CanExecute and relies on
-            // TryEnter instead.
+            // the lock instead.
             SearchCommand = DelegateCommand.FromAsyncHandler(SearchAsync, () => !IsBusy);
             LoadMoreCommand = DelegateCommand.FromAsyncHandler(LoadMoreAsync);
             ExportCommand = DelegateCommand.FromAsyncHandler(Export, () => !IsBusy && TestListService.MatchingTestsCount > 0);
@@ -226,16 +226,19 @@ namespace Seldavex.Lordevan.Modules.Tests.ViewModels
                 { "AreIncompleteTestsExcluded", AreIncompletesExcluded }
             };
             var result = await dialogPresenter.ShowDialog(ViewNames.ExportingView, navigationParameters);
-            // result may be null if the dialog returned nothing; then the upload runs with a null
-            // file name.
+            // result is null if the dialog closed without one, for example cancelled; then no upload
+            // is offered.
             if (result?["Exception"] is Exception exc)
             {
                 await dialogPresenter.ShowGenericDialog(Strings.ExportTests_ExportError_DialogTitle, exc.Message, string.Empty, Strings.Dialog_Button_Ok);
             }
             else
             {
-                var exportUploadFileName = result?["ExportUploadFileName"] as string;
-                await UploadFileAsync(exportUploadFileName, format, ManualExportService.EncryptExportFile);
+                if (result != null)
+                {
+                    await UploadFileAsync(result["ExportUploadFileName"] as string, format, ManualExportService.EncryptExportFile);
+                }
+
                 // The search is re-run so exported tests drop out when those are excluded.
                 await SearchCommand.Execute();
             }
@@ -274,9 +277,9 @@ namespace Seldavex.Lordevan.Modules.Tests.ViewModels
 
         private async Task LoadMoreAsync()
         {
-            // TryEnter makes a click ignored while another operation holds the lock, rather than
+            // Wait(0) makes a click ignored while another operation holds the lock, rather than
             // queued.
-            if (Monitor.TryEnter(lockObject))
+            if (lockObject.Wait(0))
             {
                 try
                 {
@@ -286,18 +289,18 @@ namespace Seldavex.Lordevan.Modules.Tests.ViewModels
                 finally
                 {
                     IsBusy = false;
-                    Monitor.Exit(lockObject);
+                    lockObject.Release();
                 }
             }
         }
 
         /// <summary>
-        /// async void from navigation; Enter blocks the UI thread if a search or load still holds
-        /// the lock.
+        /// async void from navigation; it waits without blocking the UI thread while a search or
+        /// load still holds the lock, and shows a failed count as an error dialog.
         /// </summary>
         private async void UpdateTotalTestCountAsync()
         {
-            Monitor.Enter(lockObject);
+            await lockObject.WaitAsync();
             try
             {
                 IsBusy = true;
@@ -305,20 +308,24 @@ namespace Seldavex.Lordevan.Modules.Tests.ViewModels
                 // there.
                 await Task.Run(() => TotalTestCount = TestListService.GetTotalTestCount());
             }
+            catch (Exception exception)
+            {
+                await dialogPresenter.ShowGenericDialog(Strings.ExportTests_ExportError_DialogTitle, exception.Message, string.Empty, Strings.Dialog_Button_Ok);
+            }
             finally
             {
                 IsBusy = false;
-                Monitor.Exit(lockObject);
+                lockObject.Release();
             }
 
-            // Runs after the lock is released; SearchAsync uses TryEnter and would skip if the
-            // lock were still held.
+            // Runs after the lock is released; SearchAsync would skip if the lock were still
+            // held.
             await SearchAsync();
         }
 
         private async Task SearchAsync()
         {
-            if (Monitor.TryEnter(lockObject))
+            if (lockObject.Wait(0))
             {
                 try
                 {
@@ -336,7 +343,7 @@ namespace Seldavex.Lordevan.Modules.Tests.ViewModels
                     // The match count may have changed, so Export's enabled state is re-evaluated.
                     ExportCommand.RaiseCanExecuteChanged();
                     IsBusy = false;
-                    Monitor.Exit(lockObject);
+                    lockObject.Release();
                 }
             }
         }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Prism.Regions;
 using Seldavex.Lordevan.Atlas;
@@ -12,6 +14,7 @@ using Seldavex.Lordevan.DataModel;
 using Seldavex.Lordevan.Enumerations;
 using Seldavex.Lordevan.Modules.Tests;
 using Seldavex.Lordevan.Modules.Tests.ViewModels;
+using Seldavex.Lordevan.Services.Device;
 using Seldavex.Lordevan.Services.Export;
 using Seldavex.Lordevan.Services.TestsPresenting;
 using Seldavex.Lordevan.Services.Upload;
@@ -27,8 +30,8 @@ namespace Lordevan.Tests.Tests008
         private TestListService StoredTests() => new TestListService(new TestQuery(new PatientRepository(Adapter), new SessionRepository(Adapter)), Store,
             new TestDataParserService(new IDataParser[0]));
 
-        private MainViewModel Main(ITestListService tests, IPersistent<TestSearchParameters> parameters, TestDialogPresenter dialogs) =>
-            new MainViewModel(tests, parameters, dialogs, null, new ManualExportService(Persistent<ManualExportService.Data>(), Folder),
+        private MainViewModel Main(ITestListService tests, IPersistent<TestSearchParameters> parameters, TestDialogPresenter dialogs, IDeviceService devices = null) =>
+            new MainViewModel(tests, parameters, dialogs, devices, new ManualExportService(Persistent<ManualExportService.Data>(), Folder),
                 new UploadServiceProvider(new FtpUploadService(Persistent<FtpUploadService.FtpData>(), null), new WebDavUploadService(Persistent<WebDavUploadService.WebDavData>(), null)),
                 new FileFormatProvider(Persistent<List<FileFormatOption>>()));
 
@@ -89,5 +92,56 @@ namespace Lordevan.Tests.Tests008
             Assert.Equal(50, Stored("P1").Tests.Count(t => t.IsExported));
             Assert.True(System.IO.File.Exists(dialogs.File));
         });
+
+        [Fact]
+        public void LoadMoreIsIgnoredWhileASearchAwaits() => UiThread.Run(async () =>
+        {
+            Store.Create(Patient("P1", "Doe", "Ann", Enumerable.Range(0, 60).Select(minute => new Test { Date = Day.AddMinutes(minute), RawData = new byte[1] }).ToArray()), false);
+            var parameters = new GatedParameters();
+            var viewModel = Main(StoredTests(), parameters, new TestDialogPresenter());
+            var search = viewModel.SearchCommand.Execute();
+
+            await viewModel.LoadMoreCommand.Execute();
+            Assert.True(viewModel.IsBusy);
+            parameters.Gate.Release();
+            await search;
+            Assert.Equal((false, 50), (viewModel.IsBusy, viewModel.TestListService.Tests.Count));
+        });
+
+        [Fact]
+        public void AFailedCountOnArrivalIsShownAndTheSearchStillRuns() => UiThread.Run(async () =>
+        {
+            var dialogs = new TestDialogPresenter();
+            var tests = new TestListService(new TestQuery(DispatchProxy.Create<IPatientRepository, Unavailable>(), null), Store, new TestDataParserService(new IDataParser[0]));
+            var viewModel = Main(tests, Persistent<TestSearchParameters>(), dialogs, new DeviceService(null, null, new IDeviceFactory[0]));
+
+            viewModel.OnNavigatedTo(new NavigationContext(null, null));
+            for (var i = 0; i < 100 && dialogs.Shown.Count < 2; i++)
+            {
+                await Task.Delay(20);
+            }
+
+            Assert.Equal(new[] { "Database unavailable", "Database unavailable" }, dialogs.Shown);
+        });
+
+        /// <summary>
+        /// A database that cannot be reached.
+        /// </summary>
+        public class Unavailable : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => throw new InvalidOperationException("Database unavailable");
+        }
+
+        /// <summary>
+        /// Holds a search inside its store of the search settings until the gate opens.
+        /// </summary>
+        private class GatedParameters : IPersistent<TestSearchParameters>
+        {
+            public SemaphoreSlim Gate { get; } = new SemaphoreSlim(0);
+
+            public TestSearchParameters Restore() => throw new PersistentFailedException();
+
+            public void Store(TestSearchParameters item) => Gate.Wait();
+        }
     }
 }
