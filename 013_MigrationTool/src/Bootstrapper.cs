@@ -237,12 +237,13 @@ namespace MigrationTool
             Container.RegisterType<IMigrationService, ReportConfigurationMigrationService>("ReportConfigurationMigrationService", new ContainerControlledLifetimeManager());
             Container.RegisterType<IMigrationService, PatientsAndTestsMigrationService>("PatientsAndTestsMigrationService", new ContainerControlledLifetimeManager());
 
-            // These names make the services visible to ResolveAll for the Initializer.
-            // AccountMigrationService has no initializer entry.
-            Container.RegisterType<IInitializable, ConfigurationMigrationService>("ConfigurationMigrationInitializer", new ContainerControlledLifetimeManager());
-            Container.RegisterType<IInitializable, DeviceConfigurationMigrationService>("DeviceConfigurationMigrationInitializer", new ContainerControlledLifetimeManager());
-            Container.RegisterType<IInitializable, ReportConfigurationMigrationService>("ReportConfigurationMigrationInitializer", new ContainerControlledLifetimeManager());
-            Container.RegisterType<IInitializable, PatientsAndTestsMigrationService>("PatientsAndTestsMigrationInitializer", new ContainerControlledLifetimeManager());
+            // These names make the services visible to ResolveAll for the Initializer. Each
+            // resolves the migration service singleton above, so the instance initialized is the
+            // one that migrates. AccountMigrationService has no initializer entry.
+            Container.RegisterType<IInitializable>("ConfigurationMigrationInitializer", new InjectionFactory(c => c.Resolve<IMigrationService>("ConfigurationMigrationService")));
+            Container.RegisterType<IInitializable>("DeviceConfigurationMigrationInitializer", new InjectionFactory(c => c.Resolve<IMigrationService>("DeviceConfigurationMigrationService")));
+            Container.RegisterType<IInitializable>("ReportConfigurationMigrationInitializer", new InjectionFactory(c => c.Resolve<IMigrationService>("ReportConfigurationMigrationService")));
+            Container.RegisterType<IInitializable>("PatientsAndTestsMigrationInitializer", new InjectionFactory(c => c.Resolve<IMigrationService>("PatientsAndTestsMigrationService")));
         }
 
         protected override IModuleCatalog CreateModuleCatalog()

@@ -113,12 +113,30 @@ namespace MigrationTool.ViewModels
             // Source data is deleted only when every service finished without an error string.
             if (userChoice.IsDeleteSourceFilesSelected && string.IsNullOrEmpty(exception))
             {
-                migrationServices.ToList().ForEach(async ms => await ms.Clear());
+                try
+                {
+                    foreach (var ms in migrationServices)
+                    {
+                        await ms.Clear();
+                    }
+                }
+                catch (Exception e)
+                {
+                    // A failed deletion is reported like a failed service.
+                    exception = e.Message;
+                    Result = new NavigationParameters { { "Exception", exception } };
+                    Log.Error("Migration failed. Exception: " + exception);
+                }
+
                 // The delete step is the last one, so main progress is set straight to 100.
                 MultiProgress.MainProgressValue = 100;
             }
 
-            MultiProgress.ReportMainProgress("Success");
+            if (string.IsNullOrEmpty(exception))
+            {
+                MultiProgress.ReportMainProgress("Success");
+            }
+
             cancellationTokenSource.Dispose();
 
             Log.Info($"Migration finished: {DateTime.Now:MM/dd/yyyy hh:mm tt}");

@@ -187,6 +187,20 @@ namespace Lordevan.Tests.Migration
         }
 
         [Fact]
+        public void AFailedDeletionOfTheSourcesAfterASuccessIsReported()
+        {
+            choice.IsDeleteSourceFilesSelected = true;
+            Write(paths.ProtocolsPath, new List<Protocol> { new Protocol { Name = "Quick" } });
+
+            var result = Run();
+
+            Assert.Equal("Quick", Read<List<Protocol>>("ProtocolList").Single().Name);
+            // The recycle bin is offered by .NET on Windows only; elsewhere the deletion fails.
+            Assert.Equal(OperatingSystem.IsWindows(), result == null);
+            Assert.Equal(OperatingSystem.IsWindows(), !System.IO.File.Exists(paths.ProtocolsPath));
+        }
+
+        [Fact]
         public void DeletingSourcesTakesOnlyTheFilesOfTheChosenSections()
         {
             Write(paths.AccountsPath, new List<Account>(), true);
