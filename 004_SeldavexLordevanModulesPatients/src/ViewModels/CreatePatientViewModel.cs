@@ -73,6 +73,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
     private string validatedLastNameOfMother;
     private string validatedBirthFacility;
     private bool isPinned;
+    private bool isCreating;
 
     public DelegateCommand CloseCommand { get; }
     public DelegateCommand CreateCommand { get; }
@@ -522,11 +523,28 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
 
     /// <summary>
     /// Returns the saved record's Id, or null when validation fails and nothing is stored. After
-    /// saving, the form is reset for the next patient.
+    /// saving, the form is reset for the next patient. A click while an earlier one still checks
+    /// the ID is ignored, as that one saves and resets the form.
     /// </summary>
     private async Task<int?> Create()
     {
-      if (await ValidatePatient() == false)
+      if (isCreating)
+      {
+        return null;
+      }
+
+      bool isValid;
+      isCreating = true;
+      try
+      {
+        isValid = await ValidatePatient();
+      }
+      finally
+      {
+        isCreating = false;
+      }
+
+      if (isValid == false)
       {
         return null;
       }

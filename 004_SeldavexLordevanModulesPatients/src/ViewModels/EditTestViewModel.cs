@@ -99,10 +99,10 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
                 // The save runs off the UI thread; IsBusy stays true until it finishes.
                 await Task.Run(() => TestService.SaveChanges(originalTest, editingTest));
             }
-            catch (ArgumentNullException ex)
+            catch (Exception ex)
             {
-                // Only ArgumentNullException is caught here; it goes back to the caller in Result
-                // under "Exception".
+                // A failed save (the test no longer stored, or the store not written) goes back
+                // to the caller in Result under "Exception".
                 var result = new NavigationParameters
                 {
                     { "Exception", ex }
@@ -111,7 +111,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
                 Result = result;
             }
 
-            // The dialog closes after the save, whether it succeeded or hit that exception.
+            // The dialog closes after the save, whether it succeeded or failed.
             RequestClose();
             IsBusy = false;
         }

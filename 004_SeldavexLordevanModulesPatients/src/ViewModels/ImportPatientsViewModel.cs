@@ -181,6 +181,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
 
                     ImportFileName = string.Empty;
                     OnPropertyChanged(nameof(ImportFileName));
+                    OnPropertyChanged(nameof(IsFileSelected));
 
                     fileDeleted = true;
                 }
@@ -248,6 +249,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
         {
             ImportFileName = string.Empty;
             OnPropertyChanged(nameof(ImportFileName));
+            OnPropertyChanged(nameof(IsFileSelected));
             ImportService.Reset();
         }
 

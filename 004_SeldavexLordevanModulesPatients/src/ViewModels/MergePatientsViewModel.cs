@@ -419,6 +419,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
             if (this.CurrentIteration < this.MergedDataCollection.Count)
             {
                 this.CurrentIteration++;
+                this.TargetId = this.MergedDataCollection[this.CurrentIteration - 1].MergedProperties.TargetPatientId;
                 this.UpdateMergeProperties();
             }
         }
@@ -428,6 +429,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
             if (this.CurrentIteration > 1)
             {
                 this.CurrentIteration--;
+                this.TargetId = this.MergedDataCollection[this.CurrentIteration - 1].MergedProperties.TargetPatientId;
                 this.UpdateMergeProperties();
             }
         }

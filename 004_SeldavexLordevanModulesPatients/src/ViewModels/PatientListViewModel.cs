@@ -32,7 +32,10 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
         private bool operationInProgress;
         private PropertyObserver<IPatientListService> selectionObserver;
         private PropertyObserver<IPatientListService> processingObserver;
-        private readonly object lockObject = new object();
+        /// <summary>
+        /// Guards load-more; unlike a Monitor it is released by whichever thread the load resumes on.
+        /// </summary>
+        private readonly System.Threading.SemaphoreSlim lockObject = new System.Threading.SemaphoreSlim(1, 1);
         private bool isBusy;
 
         public PatientListViewModel(
@@ -171,7 +174,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
 
         private async Task LoadMoreAsync()
         {
-            if (System.Threading.Monitor.TryEnter(lockObject))
+            if (lockObject.Wait(0))
             {
                 try
                 {
@@ -181,6 +184,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
                 finally
                 {
                     IsBusy = false;
+                    lockObject.Release();
                 }
             }
         }

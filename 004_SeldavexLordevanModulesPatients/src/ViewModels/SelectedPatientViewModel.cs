@@ -99,6 +99,12 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
         private bool isEditing;
 
         /// <summary>
+        /// Numbers the ID checks; only the latest one sets the service's ID and shows its result.
+        /// </summary>
+        private int patientIdCheck;
+        private readonly object patientIdCheckLock = new object();
+
+        /// <summary>
         /// Holds at most one message per property. HasErrors stays true while any entry remains.
         /// </summary>
         private readonly ConcurrentDictionary<string, string> errors = new ConcurrentDictionary<string, string>();
@@ -1047,10 +1053,11 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
         /// Runs on every ID change. The old error is cleared and saving is turned off first. Saving
         /// comes back on only when the service reports ValidId, so any other outcome, including a
         /// status not listed below, leaves it off. Because this is async void, the setter returns
-        /// before the check finishes.
+        /// before the check finishes; a check overtaken by a later ID change is dropped.
         /// </summary>
         private async void ValidatePatientId()
         {
+            var check = ++patientIdCheck;
             PostValidationError(nameof(ValidatedPatientId));
             CanSaveChanges = false;
 
@@ -1063,8 +1070,21 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
 
             // The check runs off the UI thread, and the rest of the method resumes on the UI
             // thread through the WPF synchronization context. The service receives the ID trimmed
-            // at both ends, while the property itself keeps any trailing whitespace.
-            var status = await Task.Run(() => PatientRecordService.SetEditingPatientPatientId(ValidatedPatientId.TrimIfNotNull()));
+            // at both ends, while the property itself keeps any trailing whitespace. One check at a
+            // time sets the ID, and none once a later one is asked for.
+            var patientId = ValidatedPatientId.TrimIfNotNull();
+            var status = await Task.Run(() =>
+            {
+                lock (patientIdCheckLock)
+                {
+                    return check == patientIdCheck ? PatientRecordService.SetEditingPatientPatientId(patientId) : PatientIdUpdateStatus.Invalid;
+                }
+            });
+
+            if (check != patientIdCheck)
+            {
+                return;
+            }
 
             switch (status)
             {

@@ -130,9 +130,9 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
         private async Task EditTest()
         {
             var result = await dialogPresenter.ShowDialog(ViewNames.EditTestView);
-            // Only an ArgumentNullException is reported. A null result or any other value reloads
-            // the details as a successful edit.
-            var exception = result?["Exception"] as ArgumentNullException;
+            // A failed save is reported. A null result or any other value reloads the details as a
+            // successful edit.
+            var exception = result?["Exception"] as Exception;
 
             if (exception == null)
             {

@@ -336,7 +336,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
         private async Task RefreshPatients()
         {
             await PatientListService.UpdatePatientsAsync();
-            AreAnySelected = TestWrappers.Any(t => t.Test.IsSelected);
+            AreAnySelected = (TestWrappers?.Any(t => t.Test.IsSelected) ?? false) && PatientRecordService.SelectedOverview == null;
         }
 
         private async void Create()

@@ -121,6 +121,7 @@ namespace Lordevan.Tests.Patients
         public async Task ANewPatientIsStoredOnlyWithItsMandatoryFieldsAndThenSelectedForEditing()
         {
             Resolve<PatientFieldListService>().Items.Single(f => f.Field == PatientFieldEnum.LastName).IsMandatory = true;
+            Resolve<PatientDetailFieldListService>().Items.Single(f => f.Field == PatientDetailFieldEnum.BirthDate).DefaultValueStrategy = PatientDetailFieldDefaultValueFlags.Today;
             var list = Resolve<PatientListViewModel>();
             CreatePatientViewModel dialog = null;
             dialogs.Dialog = (name, parameters) =>
@@ -146,6 +147,19 @@ namespace Lordevan.Tests.Patients
             Eventually(() => recordService.IsEditing);
             var stored = Store.Read(recordService.SelectedPatientRecord.Id);
             Assert.Equal(("P-1", "Doe", "07:45"), (recordService.SelectedPatientRecord.PatientId, stored.LastName, stored.TimeOfBirth));
+
+            // With no name mandatory and the birth date set to today, a second click while the first
+            // one still checks the ID (both checks end while the UI thread is busy) does not store
+            // the form that the first one saved and cleared.
+            Resolve<PatientFieldListService>().Items.Single(f => f.Field == PatientFieldEnum.LastName).IsMandatory = false;
+            dialog.ValidatedPatientId = "P-2";
+            UiThread.Run(() =>
+            {
+                var clicks = Task.WhenAll(dialog.CreateCommand.Execute(), dialog.CreateCommand.Execute());
+                Thread.Sleep(500);
+                return clicks;
+            });
+            Assert.Equal((1, 2), (Store.Query("P-2").Count, Adapter.GetPatients().Count));
         }
 
         [Fact]
@@ -217,6 +231,19 @@ namespace Lordevan.Tests.Patients
         }
 
         [Fact]
+        public async Task EachLoadMoreAddsTheNextPatientsWhicheverThreadAsks()
+        {
+            Create("P-1");
+            var list = Resolve<PatientListViewModel>();
+            // Each page is asked for on a thread of its own.
+            Task LoadMore() => Task.Factory.StartNew(() => list.LoadMoreCommand.Execute(), TaskCreationOptions.LongRunning).Unwrap();
+            await LoadMore();
+            Create("P-2");
+            await LoadMore();
+            Assert.Equal(new[] { "P-1", "P-2" }, list.PatientListService.PatientOverviews.Select(p => p.PatientId));
+        }
+
+        [Fact]
         public void APatientHandedOverInAGdtFileIsSelectedAtTheTop()
         {
             Create("P-1");
@@ -256,6 +283,16 @@ namespace Lordevan.Tests.Patients
             await test.EditTestCommand.Execute();
             Eventually(() => Store.Read(id).Tests.All(t => t.Screener == "B"));
             Assert.Equal(new[] { EarSide.Right, EarSide.Left }, Store.Read(id).Tests.OrderBy(t => t.RawData[0]).Select(t => t.Side));
+
+            // A save the store cannot write (another program holds its file) closes the dialog and is reported.
+            Answer<EditTestViewModel>("EditTestView", edit => edit.SaveChangesCommand.Execute());
+            using (new FileStream(Path.Combine(Folder, "Atlas.xml"), FileMode.Open, System.IO.FileAccess.Read, FileShare.None))
+            {
+                var edited = test.EditTestCommand.Execute();
+                Eventually(() => edited.IsCompleted);
+            }
+
+            Assert.Single(dialogs.Shown);
         }
 
         [Fact]
