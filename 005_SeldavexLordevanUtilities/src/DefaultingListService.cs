@@ -48,7 +48,7 @@ namespace Seldavex.Lordevan.Utilities
         {
             var list = Items.ToArray();
             migrationService.GetItemsToAdd(list).ForEach(item => Items.Add(new T { Code = item.Code, Text = item.Text }));
-            migrationService.GetItemsToRemove(list).ForEach(item => Items.Remove(Items.FirstOrDefault(s => Equals(s.Code, item.Code) && Equals(s.Text, item.Text))));
+            migrationService.GetItemsToRemove(list).ForEach(item => Items.Remove(Items.FirstOrDefault(s => migrationService.Exists(new[] { s }, item))));
             migrationService.ConfirmMigration();
         }
     }

@@ -79,7 +79,7 @@ namespace Seldavex.Lordevan.Utilities {
 
         private void OnInformationChanged(object _, PropertyChangedEventArgs __) => PersistInformation();
 
-        private bool Exists(IEnumerable<T> collection, T item) {
+        internal bool Exists(IEnumerable<T> collection, T item) {
             switch (compareStrategy) {
                 case CompareStrategy.Code:
                     return collection.Any(s => s.Code.Equals(item.Code, StringComparison.InvariantCultureIgnoreCase));

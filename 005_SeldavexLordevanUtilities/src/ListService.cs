@@ -42,10 +42,10 @@ namespace Seldavex.Lordevan.Utilities {
 
         public void OverWrite(List<T> items) {
             updateDelayTimer.Stop();
+            persistent.Store(items);
             ((INotifyPropertyChanged)Items).PropertyChanged -= ItemsOnPropertyChanged;
             Items.CollectionChanged -= ItemsOnCollectionChanged;
             Items.Clear();
-            persistent.Store(items);
             foreach (var item in items) {
                 Items.Add(item);
             }

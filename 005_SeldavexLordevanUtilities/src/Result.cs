@@ -70,7 +70,7 @@ namespace Seldavex.Lordevan.Utilities {
 
         public void EnsureSuccess() {
             if (!Success) {
-                throw Exception;
+                throw Exception ?? new InvalidOperationException("The operation did not succeed.");
             }
         }
     }

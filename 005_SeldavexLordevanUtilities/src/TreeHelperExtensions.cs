@@ -127,7 +127,9 @@ namespace Seldavex.Lordevan.Utilities {
         /// <returns></returns>
         public static UIElement GetItemContainerFromChildElement(this ItemsControl itemsControl, UIElement child) {
             if (itemsControl.Items.Count > 0) {
-                var panel = VisualTreeHelper.GetParent(itemsControl.ItemContainerGenerator.ContainerFromIndex(0)) as Panel;
+                // The child's own container is generated, unlike the first one in a scrolled virtualizing list.
+                var container = itemsControl.ContainerFromElement(child);
+                var panel = container != null ? VisualTreeHelper.GetParent(container) as Panel : null;
                 if (panel != null) {
                     do {
                         var parent = VisualTreeHelper.GetParent(child) as UIElement;

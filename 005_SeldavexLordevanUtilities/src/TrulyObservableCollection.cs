@@ -80,6 +80,19 @@ namespace Seldavex.Lordevan.Utilities
 		}
 
 		/// <summary>
+		/// Clear raises a Reset without OldItems, so the entries are unsubscribed here first.
+		/// </summary>
+		protected override void ClearItems()
+		{
+			foreach (var item in Items)
+			{
+				item.PropertyChanged -= OnItemOnPropertyChanged;
+			}
+
+			base.ClearItems();
+		}
+
+		/// <summary>
 		/// Thêm danh sách items (ds hàng hoá)
 		/// </summary>
 		/// <param name="collection">
@@ -94,8 +107,9 @@ namespace Seldavex.Lordevan.Utilities
 			}
 
 			// One Add notification carries the whole list, so listeners are told once rather than
-			// once per entry.
-			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, collection));
+			// once per entry. The copy is an IList, so its entries become NewItems rather than the
+			// list itself becoming one item.
+			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new List<T>(collection)));
 		}
 
 		/// <summary>
@@ -117,6 +131,19 @@ namespace Seldavex.Lordevan.Utilities
 		/// Gets or sets the PropertyChanged
 		/// </summary>
 		public new event PropertyChangedEventHandler PropertyChanged;
+
+		/// <summary>
+		/// INotifyPropertyChanged maps to the event above, so the base notifications for Count and
+		/// the indexer are passed on to it as well.
+		/// </summary>
+		/// <param name="e">
+		/// The e <see cref="PropertyChangedEventArgs" />
+		/// </param>
+		protected override void OnPropertyChanged(PropertyChangedEventArgs e)
+		{
+			base.OnPropertyChanged(e);
+			PropertyChanged?.Invoke(this, e);
+		}
 
 		/// <summary>
 		/// Sealed cho thay đổi property của item trong List

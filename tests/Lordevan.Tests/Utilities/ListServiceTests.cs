@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using Seldavex.Lordevan.Utilities;
@@ -65,6 +66,37 @@ namespace Lordevan.Tests.Utilities
             // Confirmed: an item the user deletes later is not added again, nor is a re-added obsolete one removed.
             Assert.Empty(Migration().GetItemsToAdd(new CodeTextBase[0]));
             Assert.Empty(Migration().GetItemsToRemove(new[] { Item("obsolete") }));
+        }
+
+        [Fact]
+        public void MigrationByCodeRemovesAnObsoleteItemWhoseTextDiffers()
+        {
+            var persistent = Persistent<List<CodeTextBase>>("list");
+            persistent.Store(new List<CodeTextBase> { Item("kept"), new CodeTextBase { Code = "old", Text = "Renamed" } });
+            var migration = new ListMigrationService<CodeTextBase>(Persistent<MigrationInformation<CodeTextBase>>("migration"), null, new List<CodeTextBase> { Item("OLD") }, CompareStrategy.Code);
+
+            var service = new DefaultingListService<CodeTextBase>(persistent, new List<CodeTextBase>(), migration);
+
+            Assert.Equal(new[] { "kept" }, Texts(service.Items));
+        }
+
+        [Fact]
+        public void CollectionReportsCountAndItemChangesOnlyWhileItemsAreIn()
+        {
+            var collection = new TrulyObservableCollection<CodeTextBase>();
+            var changes = new List<string>();
+            ((INotifyPropertyChanged)collection).PropertyChanged += (_, e) => changes.Add(e.PropertyName);
+            var added = Item("a");
+            var ranged = Item("b");
+
+            collection.Add(added);
+            collection.AddRange(new[] { ranged });
+            ranged.Text = "c";
+            collection.Clear();
+            added.Text = "d";
+            ranged.Text = "e";
+
+            Assert.Equal(new[] { "Count", "Item[]", "Text", "Count", "Item[]" }, changes);
         }
     }
 }
