@@ -30,7 +30,7 @@ namespace Lordevan.Tests
         protected readonly string Folder = Directory.CreateTempSubdirectory().FullName;
 
         /// <summary>
-        /// Stored as XML in a file of the folder, as 003's Bootstrapper stores the local settings.
+        /// Stored as XML in a file of the folder, as the Bootstrapper stores the local settings.
         /// </summary>
         protected IPersistent<T> Persistent<T>(string name = null) =>
             new XmlSerializer<T>(new Seldavex.Lordevan.Utilities.File(Path.Combine(Folder, name ?? Guid.NewGuid() + ".xml"), new Seldavex.Lordevan.Utilities.FileAccess()));
@@ -84,7 +84,7 @@ namespace Lordevan.Tests
         protected PatientDataStore Store { get; private set; }
 
         /// <summary>
-        /// As 003's Bootstrapper registers the store after the initializer created the database.
+        /// As the Bootstrapper registers the store after the initializer created the database.
         /// </summary>
         protected void Connect()
         {

@@ -40,7 +40,7 @@ namespace Seldavex.Lordevan.Services.Export
         private bool excludeIncomplete;
 
         /// <remarks>
-        /// Takes what 003 registers it with; the patient list service, the upload
+        /// Takes what the Bootstrapper registers it with; the patient list service, the upload
         /// provider and the patient detail fields are not used by the export itself.
         /// </remarks>
         public ExportService(ExportSettingsService exportSettingsService, ITestListService testListService, IPatientListService patientListService,

@@ -20,7 +20,7 @@ using Xunit;
 namespace Lordevan.Tests.Administration
 {
     /// <summary>
-    /// The Administration segment's jobs through its view models, over the services as 003's
+    /// The Administration segment's jobs through its view models, over the services as the
     /// Bootstrapper builds them (settings kept in memory). The audit log, pick-list, logo and
     /// upload-settings view models hold WPF types and can't be built here.
     /// </summary>

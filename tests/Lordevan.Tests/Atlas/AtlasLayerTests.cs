@@ -88,7 +88,7 @@ namespace Lordevan.Tests.Atlas
         [Fact]
         public void SettingsAreRestoredAndEncryptedOnesAreUnreadableInTheStore()
         {
-            // As 003's Bootstrapper registers "ScreenerList" and the encrypted upload settings.
+            // As the Bootstrapper registers "ScreenerList" and the encrypted upload settings.
             var screeners = new SettingsRepository<List<Screener>>(Adapter, "ScreenerList");
             var secrets = new EncryptedSettingsRepository<List<Account>>(Adapter, "FtpUploadSettings");
             Assert.Throws<PersistentFailedException>(() => screeners.Restore());

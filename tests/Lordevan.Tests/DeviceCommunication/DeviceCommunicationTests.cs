@@ -37,7 +37,7 @@ namespace Lordevan.Tests.DeviceCommunication
 {
     /// <summary>
     /// The device panel's view models over the simulated device and the patient store, built as
-    /// 003's Bootstrapper and 009's Module register them. The device is handed out by a factory of
+    /// the Bootstrapper and the DeviceCommunication Module register them. The device is handed out by a factory of
     /// its own rather than through the program's settings file, which every test run on the
     /// machine shares and the device service tests rewrite.
     /// </summary>

@@ -36,7 +36,7 @@ namespace Lordevan.Tests.Devices
         }
 
         /// <summary>
-        /// As 003's Bootstrapper builds it, with the simulated device named in the settings. The
+        /// As the Bootstrapper builds it, with the simulated device named in the settings. The
         /// ER36 factory is left out: it keeps its log in the program's data folder.
         /// </summary>
         private DeviceService CreateService(string simulatedFamily)
@@ -131,7 +131,7 @@ namespace Lordevan.Tests.Devices
         [Fact]
         public void EachFamilysParserReadsItsRecords()
         {
-            // As 003's Bootstrapper registers the parsers.
+            // As the Bootstrapper registers the parsers.
             var parsers = new TestDataParserService(new IDataParser[]
             {
                 new Seldavex.Lordevan.Devices.Eris.DataParser(DeviceFamily.Eris), new Seldavex.Lordevan.Devices.Eris.DataParser(DeviceFamily.Puncak),

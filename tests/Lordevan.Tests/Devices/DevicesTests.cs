@@ -36,7 +36,7 @@ namespace Lordevan.Tests.Devices
 
         /// <summary>
         /// A protocol file as the import reads it: version, name, reserved bytes and the commands
-        /// (each an id and 24 parameter bytes, given as 16-bit words), signed with 005's key.
+        /// (each an id and 24 parameter bytes, given as 16-bit words), signed with the Utilities' key.
         /// </summary>
         private static byte[] ProtocolFile(ushort version, string name, params (ushort Id, ushort[] Words)[] commands)
         {

@@ -22,7 +22,7 @@ namespace Lordevan.Tests.Export
 
         public ExportTests()
         {
-            // As 003's Bootstrapper registers the service; the patient list service and the upload
+            // As the Bootstrapper registers the service; the patient list service and the upload
             // provider play no part in writing the file, and tests not stored yet are not marked in the store.
             exportService = new ExportService(new ExportSettingsService(new StaticValueProvider<ExportSettingsService.Data>(new ExportSettingsService.Data { AreIncompleteTestsExcluded = true })),
                 new TestListService(null, null, new TestDataParserService(new IDataParser[0])), null, null, List(new Screener { Id = "Anna", Code = "S7" }), List(new Facility { Code = "N1", Text = "North" }), List<PatientDetailField>(),

@@ -21,7 +21,7 @@ namespace Lordevan.Tests.Import
 
         public FileImportTests()
         {
-            // As 003's Bootstrapper registers the readers and the file store; 004 builds the service.
+            // As the Bootstrapper registers the readers and the file store; the Patients module builds the service.
             var readers = new IImportFileReader[] { new XmlImportFileReader(), new HiTrackImportFileReader(new FileHelperAsyncEngine<HiTrackImportFilePatient>(Encoding.UTF8)) };
             importService = new ImportService(Store, new ImportFilePatientDataStore(readers));
         }

@@ -27,7 +27,7 @@ using Xunit;
 namespace Lordevan.Tests.Main
 {
     /// <summary>
-    /// The main program's start (003) over the host platform stand-in, each test on its own store file.
+    /// The main program's start over the host platform stand-in, each test on its own store file.
     /// </summary>
     public class MainProgramTests : StoreTests
     {
@@ -148,7 +148,7 @@ namespace Lordevan.Tests.Main
         }
 
         /// <summary>
-        /// 003's settings hold the window state, a WPF type that does not run here: the settings class
+        /// The main module's settings hold the window state, a WPF type that does not run here: the settings class
         /// reads every setting's type, so an enum of that name stands in for WPF's.
         /// </summary>
         private static class WindowStateType

@@ -22,7 +22,7 @@ using FileAccess = Seldavex.Lordevan.Utilities.FileAccess;
 namespace Lordevan.Tests.Migration
 {
     /// <summary>
-    /// 013's migration services, built as its Bootstrapper registers them, move a legacy folder the
+    /// The migration tool's services, built as its Bootstrapper registers them, move a legacy folder the
     /// test writes into the host platform stand-in, where the main program reads them back.
     /// </summary>
     public class MigrationTests : StoreTests

@@ -37,7 +37,7 @@ namespace Lordevan.Tests.Patients
 {
     /// <summary>
     /// The Patients segment's jobs through its view models, which the container builds over the
-    /// services as 003's Bootstrapper and 004's Module register them. The dialogs are answered
+    /// services as the Bootstrapper and the Patients Module register them. The dialogs are answered
     /// here the way the dialog presenter hands them to their view models.
     /// </summary>
     public class PatientsModuleTests : StoreTests
@@ -254,7 +254,7 @@ namespace Lordevan.Tests.Patients
             GdtService.LoadInformation(file);
             Assert.Equal(GdtInformationType.None, GdtService.InformationType);
 
-            // As 012's App reads the file it was started with.
+            // As the main program's App reads the file it was started with.
             System.IO.File.WriteAllText(file, Line("8000", "6302") + Line("8100", "00051") + Line("3000", "P-2") + Line("3101", "Doe"));
             GdtService.LoadInformation(file);
             var list = Resolve<PatientListViewModel>();

@@ -7,7 +7,7 @@ namespace Lordevan.Tests.Print
     public class ReportConfigurationTests : StoreTests
     {
         /// <summary>
-        /// As 003's Bootstrapper registers it, but without the logo: the logo is a WPF bitmap.
+        /// As the Bootstrapper registers it, but without the logo: the logo is a WPF bitmap.
         /// </summary>
         private ReportConfigurationService Create() => new ReportConfigurationService(
             new SettingsRepository<ReportConfigurationService.Data>(Adapter, "ReportConfigurationServiceData"), null);

@@ -11,7 +11,7 @@ using Xunit;
 namespace Lordevan.Tests.Services
 {
     /// <summary>
-    /// The patient list over the host platform stand-in, built as 003's Bootstrapper registers it.
+    /// The patient list over the host platform stand-in, built as the Bootstrapper registers it.
     /// </summary>
     public class PatientListServiceTests : StoreTests
     {

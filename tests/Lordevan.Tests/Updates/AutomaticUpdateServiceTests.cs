@@ -14,7 +14,7 @@ namespace Lordevan.Tests.Updates
         [Fact]
         public async Task TheFirstCheckOfTheDayFindsNoUpdateAndIsRecorded()
         {
-            // As 003's Bootstrapper builds it, over its crypted update-info file.
+            // As the Bootstrapper builds it, over its crypted update-info file.
             var file = Path.Combine(Folder, "updateinfo.release.crypted");
             var persistent = new JsonSerializer<AutomaticUpdateService.Data>(new CryptedFile(file));
             var notifications = new NotificationService();

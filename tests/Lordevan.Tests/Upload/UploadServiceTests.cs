@@ -8,7 +8,7 @@ using Xunit;
 namespace Lordevan.Tests.Upload
 {
     /// <summary>
-    /// The upload services as 003's Bootstrapper registers them: settings in the host platform's
+    /// The upload services as the Bootstrapper registers them: settings in the host platform's
     /// encrypted settings, uploads logged in its database log.
     /// </summary>
     public class UploadServiceTests : StoreTests

@@ -12,7 +12,7 @@ namespace Lordevan.Tests.Utilities
         [Fact]
         public void LocalSettingsAreStoredOnChangeAndRestoredAtTheNextStart()
         {
-            // As 003's Bootstrapper registers the settings file.
+            // As the Bootstrapper registers the settings file.
             var first = new LocalSettingsService(Persistent<LocalSettings>("settings.xml"));
             Assert.True(first.Settings.AllowUsageStatistics);
 
