@@ -71,18 +71,18 @@ namespace Seldavex.Lordevan.Modules.Devices.ErisProtocols
         {
             // Single throws if either command is missing or appears more than once, so such a
             // protocol cannot be displayed.
-            var dspCommand1470 = dspCommands.Single(command => command.Id == 0x6C0);
-            var dspCommand1474 = dspCommands.Single(command => command.Id == 0x6C4);
+            var dspCommand6C0 = dspCommands.Single(command => command.Id == 0x6C0);
+            var dspCommand6C4 = dspCommands.Single(command => command.Id == 0x6C4);
             return new ProtocolData
             {
                 Items = new List<InformationItem>
                 {
-                    new InformationItem { Description = InformationDescription.Stimulus, Value = ConvertToTeoaeStimuliType(BitConverter.ToUInt16(dspCommand1470.Parameters, 2)), Unit = InformationUnit.None},
-                    new InformationItem { Description = InformationDescription.Duration, Value = (BitConverter.ToUInt16(dspCommand1470.Parameters, 6) / 10).ToString("N0"), Unit = InformationUnit.µs},
-                    new InformationItem { Description = InformationDescription.Repetitions, Value = BitConverter.ToUInt16(dspCommand1470.Parameters, 4).ToString("N0"), Unit = InformationUnit.Number},
-                    new InformationItem { Description = InformationDescription.ClickAmp, Value = (BitConverter.ToUInt16(dspCommand1470.Parameters, 22) / 10).ToString("N0"), Unit = InformationUnit.dB},
-                    new InformationItem { Description = InformationDescription.AnalysisWindow, Value = (BitConverter.ToInt16(dspCommand1474.Parameters, 8) / 10).ToString("N0"), Unit = InformationUnit.dB},
-                    new InformationItem { Description = InformationDescription.MaxSNRFrequencies, Value = $"{BitConverter.ToUInt16(dspCommand1470.Parameters, 18)}/{dspCommands.Count(command => command.Id == 0x6C1 && BitConverter.ToUInt16(command.Parameters, 0) > 0)}", Unit = InformationUnit.None},
+                    new InformationItem { Description = InformationDescription.Stimulus, Value = ConvertToTeoaeStimuliType(BitConverter.ToUInt16(dspCommand6C0.Parameters, 2)), Unit = InformationUnit.None},
+                    new InformationItem { Description = InformationDescription.Duration, Value = (BitConverter.ToUInt16(dspCommand6C0.Parameters, 6) / 10).ToString("N0"), Unit = InformationUnit.µs},
+                    new InformationItem { Description = InformationDescription.Repetitions, Value = BitConverter.ToUInt16(dspCommand6C0.Parameters, 4).ToString("N0"), Unit = InformationUnit.Number},
+                    new InformationItem { Description = InformationDescription.ClickAmp, Value = (BitConverter.ToUInt16(dspCommand6C0.Parameters, 22) / 10).ToString("N0"), Unit = InformationUnit.dB},
+                    new InformationItem { Description = InformationDescription.AnalysisWindow, Value = (BitConverter.ToInt16(dspCommand6C4.Parameters, 8) / 10).ToString("N0"), Unit = InformationUnit.dB},
+                    new InformationItem { Description = InformationDescription.MaxSNRFrequencies, Value = $"{BitConverter.ToUInt16(dspCommand6C0.Parameters, 18)}/{dspCommands.Count(command => command.Id == 0x6C1 && BitConverter.ToUInt16(command.Parameters, 0) > 0)}", Unit = InformationUnit.None},
                 },
                 Table = new InformationTable
                 {
@@ -94,15 +94,15 @@ namespace Seldavex.Lordevan.Modules.Devices.ErisProtocols
 
         private static ProtocolData ParseDpoaeDspCommands(this IList<Protocol.DspCommand> dspCommands)
         {
-            var dspCommand600 = dspCommands.Single(command => command.Id == 0x601);
+            var dspCommand601 = dspCommands.Single(command => command.Id == 0x601);
             return new ProtocolData
             {
                 Items = new List<InformationItem>
                 {
-                    new InformationItem { Description = InformationDescription.FrequencyF1F2, Value = $"{BitConverter.ToUInt16(dspCommand600.Parameters, 0):N0}/{BitConverter.ToUInt16(dspCommand600.Parameters, 0) - dspCommand600.Parameters[3]:N0}", Unit = InformationUnit.dB},
-                    new InformationItem { Description = InformationDescription.LevelRatio, Value = $"{dspCommand600.Parameters[4] / 100d:N2}", Unit = InformationUnit.None},
-                    new InformationItem { Description = InformationDescription.F1F2LevelAtControlFrequencyBand, Value = $"{dspCommand600.Parameters[9]}/{dspCommand600.Parameters[8]}", Unit = InformationUnit.None},
-                    new InformationItem { Description = InformationDescription.Repetitions, Value = $"{dspCommand600.Parameters[6]:N0}", Unit = InformationUnit.Number},
+                    new InformationItem { Description = InformationDescription.FrequencyF1F2, Value = $"{BitConverter.ToUInt16(dspCommand601.Parameters, 0):N0}/{BitConverter.ToUInt16(dspCommand601.Parameters, 0) - dspCommand601.Parameters[3]:N0}", Unit = InformationUnit.dB},
+                    new InformationItem { Description = InformationDescription.LevelRatio, Value = $"{dspCommand601.Parameters[4] / 100d:N2}", Unit = InformationUnit.None},
+                    new InformationItem { Description = InformationDescription.F1F2LevelAtControlFrequencyBand, Value = $"{dspCommand601.Parameters[9]}/{dspCommand601.Parameters[8]}", Unit = InformationUnit.None},
+                    new InformationItem { Description = InformationDescription.Repetitions, Value = $"{dspCommand601.Parameters[6]:N0}", Unit = InformationUnit.Number},
                 },
                 Table = new InformationTable
                 {
@@ -114,15 +114,15 @@ namespace Seldavex.Lordevan.Modules.Devices.ErisProtocols
 
         private static ProtocolData ParseAbrDspCommands(this IList<Protocol.DspCommand> dspCommands)
         {
-            var dspCommand682 = dspCommands.Single(command => command.Id == 0x681);
+            var dspCommand681 = dspCommands.Single(command => command.Id == 0x681);
             return new ProtocolData
             {
                 Items = new List<InformationItem>
                 {
-                    new InformationItem { Description = InformationDescription.Stimulus, Value = ConvertToAbrStimuliType(dspCommand682.Parameters[3]), Unit = InformationUnit.None},
-                    new InformationItem { Description = InformationDescription.Duration, Value = $"{dspCommand682.Parameters[6]}", Unit = InformationUnit.peSPL},
-                    new InformationItem { Description = InformationDescription.Repetitions, Value = $"{BitConverter.ToUInt16(dspCommand682.Parameters, 16):N0}", Unit = InformationUnit.Number},
-                    new InformationItem { Description = InformationDescription.StimDurationForTubePhantomTest, Value = $"{BitConverter.ToInt16(dspCommand682.Parameters,0)/10d:N0}", Unit = InformationUnit.us},
+                    new InformationItem { Description = InformationDescription.Stimulus, Value = ConvertToAbrStimuliType(dspCommand681.Parameters[3]), Unit = InformationUnit.None},
+                    new InformationItem { Description = InformationDescription.Duration, Value = $"{dspCommand681.Parameters[6]}", Unit = InformationUnit.peSPL},
+                    new InformationItem { Description = InformationDescription.Repetitions, Value = $"{BitConverter.ToUInt16(dspCommand681.Parameters, 16):N0}", Unit = InformationUnit.Number},
+                    new InformationItem { Description = InformationDescription.StimDurationForTubePhantomTest, Value = $"{BitConverter.ToInt16(dspCommand681.Parameters,0)/10d:N0}", Unit = InformationUnit.us},
                 }
             };
         }
