@@ -276,7 +276,7 @@ namespace Seldavex.Lordevan.Modules.Main
 			Container.RegisterType<IPersistent<List<FileFormatOption>>, SettingsRepository<List<FileFormatOption>>>(new ContainerControlledLifetimeManager(),
 				new InjectionConstructor(typeof(IAtlasAdapter), "FileFormatOptionList"));
 			Container.RegisterType<FileFormatProvider>(new ContainerControlledLifetimeManager(),
-				new InjectionFactory((container, type, arg3) =>
+				new InjectionFactory((container, type, name) =>
 					new FileFormatProvider(container.Resolve<IPersistent<List<FileFormatOption>>>())
 				));
 
@@ -388,17 +388,17 @@ namespace Seldavex.Lordevan.Modules.Main
 			Container.RegisterType<ListService<Facility>>(new ContainerControlledLifetimeManager());
 			Container.RegisterType<ListService<Protocol>>(new ContainerControlledLifetimeManager());
 			Container.RegisterType<IntroducedRiskFactorListService>(new ContainerControlledLifetimeManager(),
-				new InjectionFactory((container, type, arg3) =>
+				new InjectionFactory((container, type, name) =>
 					new IntroducedRiskFactorListService(container.Resolve<IPersistent<List<CodeTextBase>>>("IntroducedRiskFactors"))));
 			// Defaults are built from the risk factor text only. The visual/oral language list
 			// above keeps the key as Code, but here the key is dropped.
 			Container.RegisterType<RiskFactorDefaultingListService>(new ContainerControlledLifetimeManager(),
-				new InjectionFactory((container, type, arg3) =>
+				new InjectionFactory((container, type, name) =>
 					new RiskFactorDefaultingListService(container.Resolve<IPersistent<List<RiskFactorDescription>>>(),
 						HiTrackRiskFactor.RiskFactors.Select(s => new RiskFactorDescription { Text = s.Value }).ToList(),
 						container.Resolve<IntroducedRiskFactorListService>())));
 			Container.RegisterType<ListService<EthnicityDescription>>(new ContainerControlledLifetimeManager(),
-				new InjectionFactory((container, type, arg3) =>
+				new InjectionFactory((container, type, name) =>
 					new DefaultingListService<EthnicityDescription>(container.Resolve<IPersistent<List<EthnicityDescription>>>(),
 						HiTrackEthnicity.Ethnicities.Values.Select(s => new EthnicityDescription { Text = s }).ToList())
 				));
@@ -406,7 +406,7 @@ namespace Seldavex.Lordevan.Modules.Main
 			// compares them by text. It is resolved lazily by the education level list service
 			// below.
 			Container.RegisterType<ListMigrationService<EducationLevelDescription>>(new ContainerControlledLifetimeManager(),
-				new InjectionFactory((container, type, arg3)
+				new InjectionFactory((container, type, name)
 					=> new ListMigrationService<EducationLevelDescription>(
 						container.Resolve<IPersistent<MigrationInformation<EducationLevelDescription>>>(),
 						HiTrackEducationLevel.EducationLevels.Values.Select(s => new EducationLevelDescription { Text = s }).ToList(),
@@ -414,51 +414,51 @@ namespace Seldavex.Lordevan.Modules.Main
 						CompareStrategy.OrderByText
 					)));
 			Container.RegisterType<ListService<EducationLevelDescription>>(new ContainerControlledLifetimeManager(),
-				new InjectionFactory((container, type, arg3) =>
+				new InjectionFactory((container, type, name) =>
 					new DefaultingListService<EducationLevelDescription>(
 						container.Resolve<IPersistent<List<EducationLevelDescription>>>(),
 						HiTrackEducationLevel.EducationLevels.Values.Select(s => new EducationLevelDescription { Text = s }).ToList(),
 						container.Resolve<ListMigrationService<EducationLevelDescription>>())));
 			Container.RegisterType<ListService<InsuranceDescription>>(new ContainerControlledLifetimeManager(),
-				new InjectionFactory((container, type, arg3) => new DefaultingListService<InsuranceDescription>(
+				new InjectionFactory((container, type, name) => new DefaultingListService<InsuranceDescription>(
 					container.Resolve<IPersistent<List<InsuranceDescription>>>(),
 					HiTrackInsurance.Insurances.Values.Select(s => new InsuranceDescription { Text = s }).ToList()
 				)));
 			Container.RegisterType<ListService<LanguageDescription>>(new ContainerControlledLifetimeManager(),
-				new InjectionFactory((container, type, arg3) => new DefaultingListService<LanguageDescription>(
+				new InjectionFactory((container, type, name) => new DefaultingListService<LanguageDescription>(
 					container.Resolve<IPersistent<List<LanguageDescription>>>(),
 					HiTrackLanguage.Languages.Values.Select(s => new LanguageDescription { Text = s }).ToList()
 				)));
 			Container.RegisterType<ListService<NurseryTypeDescription>>(new ContainerControlledLifetimeManager(),
-				new InjectionFactory((container, type, arg3) => new DefaultingListService<NurseryTypeDescription>(
+				new InjectionFactory((container, type, name) => new DefaultingListService<NurseryTypeDescription>(
 					container.Resolve<IPersistent<List<NurseryTypeDescription>>>(),
 					HiTrackNurseryType.NurseryTypes.Values.Select(s => new NurseryTypeDescription { Text = s }).ToList()
 				)));
 			Container.RegisterType<ListService<RaceDescription>>(new ContainerControlledLifetimeManager(),
-				new InjectionFactory((container, type, arg3) => new DefaultingListService<RaceDescription>(
+				new InjectionFactory((container, type, name) => new DefaultingListService<RaceDescription>(
 					container.Resolve<IPersistent<List<RaceDescription>>>(),
 					HiTrackRace.Races.Values.Select(s => new RaceDescription { Text = s }).ToList()
 				)));
 			// Relationships is a sequence of tuples; the second item is used as the text.
 			Container.RegisterType<ListService<RelationshipDescription>>(new ContainerControlledLifetimeManager(),
-				new InjectionFactory((container, type, arg3) => new DefaultingListService<RelationshipDescription>(
+				new InjectionFactory((container, type, name) => new DefaultingListService<RelationshipDescription>(
 					container.Resolve<IPersistent<List<RelationshipDescription>>>(),
 					HiTrackRelationship.Relationships.Select(s => new RelationshipDescription { Text = s.Item2 }).ToList()
 				)));
 			// The physician defaults are queried once, when this singleton is first resolved.
 			// Physicians added after that are not part of the defaults until the next start.
 			Container.RegisterType<ListService<PhysicianDescription>>(new ContainerControlledLifetimeManager(),
-				new InjectionFactory((container, type, arg3) => new DefaultingListService<PhysicianDescription>(
+				new InjectionFactory((container, type, name) => new DefaultingListService<PhysicianDescription>(
 					container.Resolve<IPersistent<List<PhysicianDescription>>>(),
 					container.Resolve<IPatientDataStore>().QueryPhysicians().Select(s => new PhysicianDescription { Text = s }).ToList()
 				)));
 			Container.RegisterType<PatientFieldListService>(new ContainerControlledLifetimeManager(),
-				new InjectionFactory((container, type, arg3) => new PatientFieldListService(
+				new InjectionFactory((container, type, name) => new PatientFieldListService(
 					container.Resolve<IPersistent<List<PatientField>>>(),
 					container.Resolve<PatientFieldsService>()
 				)));
 			Container.RegisterType<PatientDetailFieldListService>(new ContainerControlledLifetimeManager(),
-				new InjectionFactory((container, type, arg3) => new PatientDetailFieldListService(
+				new InjectionFactory((container, type, name) => new PatientDetailFieldListService(
 					container.Resolve<IPersistent<List<PatientDetailField>>>(),
 					container.Resolve<PatientFieldListService>()
 				)));
