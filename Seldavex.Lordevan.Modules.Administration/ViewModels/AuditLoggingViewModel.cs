@@ -375,12 +375,12 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
             }
 
             // The filter offers only CSV, so the index returned through ref is not used.
-            var fileFormat = 0;
+            var filterIndex = 0;
             var fileName = dialogPresenter.ShowSaveFileDialog(
                 ".csv",
                 Strings.AuditLoggingView_Export_DefaultFileName,
                 FileFormatProvider.GetFileFormatFilter(FileFormat.Csv),
-                ref fileFormat,
+                ref filterIndex,
                 false,
                 true,
                 Environment.GetFolderPath(Environment.SpecialFolder.Personal));
