@@ -99,10 +99,10 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
 
             // The extension and filter depend on the encryption flag, so the dialog proposes the
             // encrypted or plain variant of the selected format.
-            var filter = $".{FileFormatProvider.GetExtension(AutomaticExportService.SelectedExportFormat, AutomaticExportService.EncryptExportFile)}";
+            var defaultExtension = $".{FileFormatProvider.GetExtension(AutomaticExportService.SelectedExportFormat, AutomaticExportService.EncryptExportFile)}";
             var fileFormatFilter = FileFormatProvider.GetFileFormatFilter(AutomaticExportService.SelectedExportFormat, AutomaticExportService.EncryptExportFile);
             var filterIndex = 0;
-            var fileName = dialogPresenter.ShowSaveFileDialog(filter, initialFilename, fileFormatFilter, ref filterIndex, initialDirectory: initialDirectory);
+            var fileName = dialogPresenter.ShowSaveFileDialog(defaultExtension, initialFilename, fileFormatFilter, ref filterIndex, initialDirectory: initialDirectory);
 
             // Cancelling keeps the existing export file name.
             if (string.IsNullOrEmpty(fileName))
