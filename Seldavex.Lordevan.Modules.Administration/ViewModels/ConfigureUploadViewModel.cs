@@ -419,11 +419,9 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
 
             try
             {
-                var date = DateTime.Now;
                 // An unknown custom pattern throws here and is reported as invalid; the default
                 // pattern gives 14 digits, year down to second.
-                var formatted = date.ToString(DateTimeFormat, CultureInfo.CurrentCulture);
-                return formatted;
+                return DateTime.Now.ToString(DateTimeFormat, CultureInfo.CurrentCulture);
             }
             catch
             {
@@ -480,11 +478,10 @@ namespace Seldavex.Lordevan.Modules.Administration.ViewModels
                 return null;
             }
 
-            var list = new List<string>
+            return new List<string>
             {
                 propertyError
             };
-            return list;
         }
 
         private void PostValidationError(string propertyName, string message = null)
