@@ -283,10 +283,10 @@ namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
 
                     // The token only stops the read from starting; a read already running is not
                     // interrupted.
-                    var p = await Task.Run(() => this.patientStore.Read(selectedOverview.Id),
+                    var patientRecord = await Task.Run(() => this.patientStore.Read(selectedOverview.Id),
                         this.cancellationTokenSource.Token);
 
-                    await this.DeviceService.UploadPatientsAsync(new[] {p});
+                    await this.DeviceService.UploadPatientsAsync(new[] {patientRecord});
                 }
 
                 DRATELIO.Common.Tracking.Wpf.Tracker.Instance.TrackEvent(
