@@ -423,7 +423,7 @@ namespace Seldavex.Lordevan.Modules.DeviceCommunication.ViewModels
             }
         }
 
-        private void DeviceServiceOnSoftDisconnected(object e, EventArgs __)
+        private void DeviceServiceOnSoftDisconnected(object sender, EventArgs eventArgs)
         {
             this.navigationService.RefreshDeviceView();
         }
