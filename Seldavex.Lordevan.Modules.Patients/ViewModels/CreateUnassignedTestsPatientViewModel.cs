@@ -142,12 +142,12 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
 
 		private async Task CreateAndSelect()
 		{
-			int? num = await Create();
+			int? patientId = await Create();
 			// Null means validation failed; the dialog stays open showing the error.
-			if (num.HasValue)
+			if (patientId.HasValue)
 			{
 				NavigationParameters navigationParameters = new NavigationParameters();
-				navigationParameters.Add("PatientId", num);
+				navigationParameters.Add("PatientId", patientId);
 				Result = navigationParameters;
 				RequestClose();
 			}
