@@ -84,32 +84,32 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
             BirthFacilities = null;
             Facilities = null;
 
-            var facilities = new List<string>(facilityListService.Items.Select(facility => facility.Name));
+            var birthFacilities = new List<string>(facilityListService.Items.Select(facility => facility.Name));
             // Two separate copies, so the birth facility appears only in BirthFacilities and the
             // reason-not-screened facility only in Facilities.
-            var tempFacilities = new List<string>(facilities);
+            var facilities = new List<string>(birthFacilities);
 
             // set birth facility
             if (patientRecordService.SelectedPatientRecord.AdditionalInformation.BirthFacility != null)
             {
-                if (!facilities.Contains(patientRecordService.SelectedPatientRecord.AdditionalInformation.BirthFacility))
-                    facilities.Add(patientRecordService.SelectedPatientRecord.AdditionalInformation.BirthFacility);
+                if (!birthFacilities.Contains(patientRecordService.SelectedPatientRecord.AdditionalInformation.BirthFacility))
+                    birthFacilities.Add(patientRecordService.SelectedPatientRecord.AdditionalInformation.BirthFacility);
             }
 
             // set reason not screened facility
             if (patientRecordService.SelectedPatientRecord.AdditionalInformation.ReasonNotScreenedFacility != null)
             {
-                if (!tempFacilities.Contains(patientRecordService.SelectedPatientRecord.AdditionalInformation.ReasonNotScreenedFacility))
-                    tempFacilities.Add(patientRecordService.SelectedPatientRecord.AdditionalInformation.ReasonNotScreenedFacility);
+                if (!facilities.Contains(patientRecordService.SelectedPatientRecord.AdditionalInformation.ReasonNotScreenedFacility))
+                    facilities.Add(patientRecordService.SelectedPatientRecord.AdditionalInformation.ReasonNotScreenedFacility);
             }
 
+            birthFacilities.EnsureEmptyValue();
             facilities.EnsureEmptyValue();
-            tempFacilities.EnsureEmptyValue();
+            birthFacilities.Sort(string.CompareOrdinal);
             facilities.Sort(string.CompareOrdinal);
-            tempFacilities.Sort(string.CompareOrdinal);
 
-            BirthFacilities = facilities;
-            Facilities = tempFacilities;
+            BirthFacilities = birthFacilities;
+            Facilities = facilities;
         }
 
         private PropertyObserver<TestService> testObserver;
