@@ -1311,7 +1311,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
         /// screen; with no patient selected the comparison is false and nothing reloads.
         /// args.Patient must not be null.
         /// </summary>
-        private async void HandlePatientUpdates(object e, PatientUpdatedEventArgs args)
+        private async void HandlePatientUpdates(object sender, PatientUpdatedEventArgs args)
         {
             if (PatientRecordService.SelectedPatientRecord?.Id == args.Patient.Id)
             {
