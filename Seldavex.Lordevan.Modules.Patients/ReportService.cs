@@ -102,7 +102,7 @@ namespace Seldavex.Lordevan.Modules.Patients
         {
             // Block order is title heading, then the column header row, then one block per patient
             // in enumeration order.
-            var content = new FlowDocument()
+            return new FlowDocument()
                 .Initialize(FontDictionary["MaterialDesignFont"] as FontFamily)
                 .AddBlock(
                     PrintTemplates["HeadingTemplate"] as DataTemplate,
@@ -112,8 +112,6 @@ namespace Seldavex.Lordevan.Modules.Patients
                 .AddBlocks(
                     PrintTemplates["PatientListItemTemplate"] as DataTemplate,
                     patients);
-
-            return content;
         }
 
         /// <summary>
@@ -179,7 +177,7 @@ namespace Seldavex.Lordevan.Modules.Patients
         {
             // Each test is paired with details parsed by testDataParserService. ToList runs that
             // parsing once, here, while the document is built.
-            FlowDocument blocks = this.PrepareContent(patient)
+            return this.PrepareContent(patient)
                 .AddBlocks(
                     PrintTemplates["TestDetailedTemplate"] as DataTemplate,
                     selectedTests
@@ -189,19 +187,15 @@ namespace Seldavex.Lordevan.Modules.Patients
                             Details = test.ToTestDetails(this.testDataParserService)
                         })
                         .ToList());
-
-            return blocks;
         }
 
         private FlowDocument CreateBasicContent(PatientRecord patient, IEnumerable<Test> selectedTests)
         {
             // The basic layout binds the Test objects directly, without parsed details.
-            var blocks = this.PrepareContent(patient)
+            return this.PrepareContent(patient)
                 .AddBlocks(
                     PrintTemplates["TestBasicTemplate"] as DataTemplate,
                     selectedTests);
-
-            return blocks;
         }
 
         /// <summary>
@@ -210,23 +204,20 @@ namespace Seldavex.Lordevan.Modules.Patients
         /// </summary>
         private FlowDocument PrepareContent(PatientRecord patient)
         {
-            var document =
-                new FlowDocument()
-                    .Initialize(FontDictionary["MaterialDesignFont"] as FontFamily)
-                    .AddBlock(
-                        PrintTemplates["HeadingTemplate"] as DataTemplate,
-                        Strings.Patients_Print_ReportTitle)
-                    .AddBlock(
-                        PrintTemplates["SubHeadingTemplate"] as DataTemplate,
-                        Strings.Patients_Print_PatientInformationHeading)
-                    .AddBlock(
-                        PrintTemplates["PatientInformationTemplate"] as DataTemplate,
-                        patient)
-                    .AddBlock(
-                        PrintTemplates["SubHeadingTemplate"] as DataTemplate,
-                        Strings.Patients_Print_ScreeningResultsHeading);
-
-            return document;
+            return new FlowDocument()
+                .Initialize(FontDictionary["MaterialDesignFont"] as FontFamily)
+                .AddBlock(
+                    PrintTemplates["HeadingTemplate"] as DataTemplate,
+                    Strings.Patients_Print_ReportTitle)
+                .AddBlock(
+                    PrintTemplates["SubHeadingTemplate"] as DataTemplate,
+                    Strings.Patients_Print_PatientInformationHeading)
+                .AddBlock(
+                    PrintTemplates["PatientInformationTemplate"] as DataTemplate,
+                    patient)
+                .AddBlock(
+                    PrintTemplates["SubHeadingTemplate"] as DataTemplate,
+                    Strings.Patients_Print_ScreeningResultsHeading);
         }
 
         private Renderable CreateFooter(IPatientOverview patient = null)

@@ -623,11 +623,9 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
 
     private bool ValidateMandatoryFields()
     {
-      bool valid = true;
       // Bitwise & on purpose: each validator must run to post or clear its own error, so a
       // short-circuit would hide errors on later fields.
-      return valid &
-             ValidateLastName() &
+      return ValidateLastName() &
              ValidateFirstName() &
              ValidateGender() &
              ValidateBirthDate() &

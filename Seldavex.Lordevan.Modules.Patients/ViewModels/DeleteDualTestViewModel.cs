@@ -70,13 +70,11 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
 
         private void Delete()
         {
-            var result = new NavigationParameters
+            Result = new NavigationParameters
             {
                 { "DeleteLeft", DeleteLeft },
                 { "DeleteRight", DeleteRight }
             };
-
-            Result = result;
             RequestClose();
         }
 

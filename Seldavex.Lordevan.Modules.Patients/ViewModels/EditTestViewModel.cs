@@ -103,12 +103,10 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
             {
                 // A failed save (the test no longer stored, or the store not written) goes back
                 // to the caller in Result under "Exception".
-                var result = new NavigationParameters
+                Result = new NavigationParameters
                 {
                     { "Exception", ex }
                 };
-
-                Result = result;
             }
 
             // The dialog closes after the save, whether it succeeded or failed.
@@ -123,8 +121,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
             originalTest = TestService.SelectedTest;
             if (originalTest is SingleTestWrapper singleTest)
             {
-                var test = singleTest.Test;
-                EditingTest = new SingleTestWrapper(test.DeepCopy());
+                EditingTest = new SingleTestWrapper(singleTest.Test.DeepCopy());
                 return;
             }
 
@@ -132,10 +129,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
             if (!(originalTest is DualTestWrapper dualTest))
                 return;
 
-            var leftTest = dualTest.LeftTest;
-            var rightTest = dualTest.RightTest;
-
-            EditingTest = new DualTestWrapper(leftTest.DeepCopy(), rightTest.DeepCopy());
+            EditingTest = new DualTestWrapper(dualTest.LeftTest.DeepCopy(), dualTest.RightTest.DeepCopy());
 
             IsBusy = false;
         }

@@ -233,10 +233,7 @@ namespace Seldavex.Lordevan.Modules.Patients.ViewModels
             var result = await dialogPresenter.ShowDialog(ViewNames.MergePatientsView, parameters);
             var resolution = result[MergeDialogResult.Key] as MergeDialogResult;
 
-            var resolutionData =
-                resolution?.MergeConflictResolutionData ?? new MergeConflictResolutionData { Resolution = ConflictResolution.KeepBoth};
-
-            return resolutionData;
+            return resolution?.MergeConflictResolutionData ?? new MergeConflictResolutionData { Resolution = ConflictResolution.KeepBoth};
         }
 
         #endregion
