@@ -99,13 +99,13 @@ namespace MigrationTool.Services
 
                         var patientRecord = oldPatientDataStore.Read(patientOverview.Id);
 
-                        var index = await FindExistingPatientOverviewAsync(patientRecord);
+                        var existingPatientOverviews = await FindExistingPatientOverviewAsync(patientRecord);
 
                         ImportResult importResult;
 
                         // No match creates a new patient, one match is merged, and several matches
                         // also create a new patient rather than picking one.
-                        if (index == null || index.Count == 0)
+                        if (existingPatientOverviews == null || existingPatientOverviews.Count == 0)
                         {
                             importResult = await SaveAsNew(patientRecord, patientRecord.PatientId);
 
@@ -119,12 +119,12 @@ namespace MigrationTool.Services
 
                             Log.Info("    " + importResult.Status.ToString() + ", Patient pid - " + patientRecord.PatientId);
                         }
-                        else if (index.Count == 1)
+                        else if (existingPatientOverviews.Count == 1)
                         {
                             Log.Warn("    Conflict with existing patient. AutoResolveConflicts started.");
 
                             importResult = await AutoResolveConflicts(patientRecord,
-                                index.FirstOrDefault());
+                                existingPatientOverviews.FirstOrDefault());
 
                             if (importResult.Status == PatientImportStatus.Error)
                             {
@@ -191,9 +191,9 @@ namespace MigrationTool.Services
         /// </summary>
         private async Task<int> MergeAsync(PatientRecord patientRecord, MergedProperties mergedProperties, int targetId)
         {
-            var result = await ReadAsync(targetId);
+            var existingPatient = await ReadAsync(targetId);
 
-            var mergedPatient = patientRecord.Merge(result, mergedProperties);
+            var mergedPatient = patientRecord.Merge(existingPatient, mergedProperties);
 
             mergedPatient.IsJustTransferred = true;
 
