@@ -255,7 +255,7 @@ namespace MigrationTool.Services
 
             // MergeAsync runs inside the initializer. An exception from it propagates before
             // Status is set.
-            var importResult = new ImportResult
+            return new ImportResult
             {
                 NewPatientOverview = patientRecord,
                 MergedProperties = mergedProperties,
@@ -263,8 +263,6 @@ namespace MigrationTool.Services
                 Status = PatientImportStatus.Updated,
                 ExistingPatientOverview = existingOverview
             };
-
-            return importResult;
         }
 
         /// <summary>
