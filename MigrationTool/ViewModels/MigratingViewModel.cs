@@ -85,23 +85,23 @@ namespace MigrationTool.ViewModels
             // Deleting source data counts as one extra step. Example: 3 services plus delete give
             // 4 steps, so progress goes 25, 50, 75, then 100.
             var nrOfServices = migrationServices.Length + (userChoice.IsDeleteSourceFilesSelected ? 1 : 0);
-            var exception = string.Empty;
+            var errorMessage = string.Empty;
 
-            foreach (var s in migrationServices)
+            foreach (var migrationService in migrationServices)
             {
                 // A non-empty string means failure; the loop stops and the remaining services are
                 // skipped.
-                exception = await s.MigrateAsync(MultiProgress, cancellationTokenSource.Token);
-                if (!string.IsNullOrEmpty(exception))
+                errorMessage = await migrationService.MigrateAsync(MultiProgress, cancellationTokenSource.Token);
+                if (!string.IsNullOrEmpty(errorMessage))
                 {
                     Result = new NavigationParameters
                     {
                             {
                             "Exception",
-                            exception
+                            errorMessage
                         }
                     };
-                    Log.Error("Migration failed. Exception: " + exception);
+                    Log.Error("Migration failed. Exception: " + errorMessage);
                     break;
                 }
 
@@ -111,28 +111,28 @@ namespace MigrationTool.ViewModels
             }
 
             // Source data is deleted only when every service finished without an error string.
-            if (userChoice.IsDeleteSourceFilesSelected && string.IsNullOrEmpty(exception))
+            if (userChoice.IsDeleteSourceFilesSelected && string.IsNullOrEmpty(errorMessage))
             {
                 try
                 {
-                    foreach (var ms in migrationServices)
+                    foreach (var migrationService in migrationServices)
                     {
-                        await ms.Clear();
+                        await migrationService.Clear();
                     }
                 }
                 catch (Exception e)
                 {
                     // A failed deletion is reported like a failed service.
-                    exception = e.Message;
-                    Result = new NavigationParameters { { "Exception", exception } };
-                    Log.Error("Migration failed. Exception: " + exception);
+                    errorMessage = e.Message;
+                    Result = new NavigationParameters { { "Exception", errorMessage } };
+                    Log.Error("Migration failed. Exception: " + errorMessage);
                 }
 
                 // The delete step is the last one, so main progress is set straight to 100.
                 MultiProgress.MainProgressValue = 100;
             }
 
-            if (string.IsNullOrEmpty(exception))
+            if (string.IsNullOrEmpty(errorMessage))
             {
                 MultiProgress.ReportMainProgress("Success");
             }
