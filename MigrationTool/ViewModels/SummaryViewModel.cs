@@ -48,14 +48,14 @@ namespace MigrationTool.ViewModels
 	        // migration.
 	        OpenLogFileCommand.RaiseCanExecuteChanged();
 
-			var arg = navigationContext.Parameters["Summary"] as NavigationParameters;
+			var summary = navigationContext.Parameters["Summary"] as NavigationParameters;
 
             // No summary parameters means no service failed, so ErrorMessage stays unset.
-            if (arg == null) return;
+            if (summary == null) return;
 
             // When parameters exist they must contain "Exception"; MigratingViewModel only sets
             // Result with that key.
-            ErrorMessage = arg["Exception"].ToString();
+            ErrorMessage = summary["Exception"].ToString();
         }
 
         public bool IsNavigationTarget(NavigationContext navigationContext)
