@@ -142,19 +142,19 @@ namespace Seldavex.Lordevan.Utilities
         private static void EncryptExportFile(string filename, FileFormat exportFormat, Action<Stream> writeAction)
         {
             var dateTime = DateTime.UtcNow;
-            using (var s = new ZipOutputStream(System.IO.File.Create(filename)))
+            using (var zipOutputStream = new ZipOutputStream(System.IO.File.Create(filename)))
             {
-                s.SetLevel(9);
-                s.Password = GetPassword(dateTime);
+                zipOutputStream.SetLevel(9);
+                zipOutputStream.Password = GetPassword(dateTime);
                 var fileEntry = new ZipEntry(GetInternalFilename(exportFormat))
                 {
                     DateTime = dateTime
                 };
 
-                s.PutNextEntry(fileEntry);
-                writeAction.Invoke(s);
-                s.Finish();
-                s.Close();
+                zipOutputStream.PutNextEntry(fileEntry);
+                writeAction.Invoke(zipOutputStream);
+                zipOutputStream.Finish();
+                zipOutputStream.Close();
             }
         }
 
