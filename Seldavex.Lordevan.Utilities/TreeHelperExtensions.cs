@@ -107,13 +107,13 @@ namespace Seldavex.Lordevan.Utilities {
             return element.GetVisualParents().Any(parent.Equals);
         }
 
-        public static DependencyObject GetVisualRoot(this DependencyObject obj) {
-            var parent = VisualTreeHelper.GetParent(obj);
+        public static DependencyObject GetVisualRoot(this DependencyObject element) {
+            var parent = VisualTreeHelper.GetParent(element);
             if (parent != null) {
                 return parent.GetVisualRoot();
             }
             else {
-                return obj;
+                return element;
             }
         }
 
