@@ -102,21 +102,21 @@ namespace Seldavex.Lordevan.Utilities {
             var onRemoveCount = information.RemovedItems.Count;
             var preRemoveArray = information.RemovedItems.Distinct().ToArray();
 
-            bool infoPresisted = false;
+            bool infoChanged = false;
 
             if (onAddCount != preAddArray.Length) {
                 information.AddedItems.Clear();
                 information.AddedItems.AddRange(preAddArray);
-                infoPresisted = true;
+                infoChanged = true;
             }
 
             if (onRemoveCount != preRemoveArray.Length) {
                 information.RemovedItems.Clear();
                 information.RemovedItems.AddRange(preRemoveArray);
-                infoPresisted = true;
+                infoChanged = true;
             }
 
-            if (infoPresisted)
+            if (infoChanged)
                 PersistInformation();
         }
     }
