@@ -36,8 +36,8 @@ namespace Seldavex.Lordevan.Utilities
         private static CountryRepresentation[] InitializeCountries()
         {
             var countries = new List<CountryRepresentation>();
-            var cultureTypes = CultureInfo.GetCultures(CultureTypes.SpecificCultures);
-            foreach (var cultureInfo in cultureTypes)
+            var cultures = CultureInfo.GetCultures(CultureTypes.SpecificCultures);
+            foreach (var cultureInfo in cultures)
             {
                 RegionInfo regionInfo = null;
                 try
