@@ -31,7 +31,7 @@ namespace Seldavex.Lordevan.Utilities
                 }
 
                 text = value;
-                ClearText();
+                CleanText();
                 OnPropertyChanged("Text");
             }
         }
@@ -40,7 +40,7 @@ namespace Seldavex.Lordevan.Utilities
 
         public int MaxLength { get; }
 
-        private void ClearText()
+        private void CleanText()
         {
             if (!string.IsNullOrEmpty(text) && text.Length > MaxLength)
             {
