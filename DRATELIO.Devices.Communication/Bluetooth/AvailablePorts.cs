@@ -44,9 +44,7 @@ namespace DRATELIO.Devices.Communication.Bluetooth
         {
             var openBracket = name.IndexOf('(');
             var closingBracket = name.IndexOf(')');
-            var portNr = name.Substring(openBracket + 1, closingBracket - openBracket - 1);
-
-            return portNr;
+            return name.Substring(openBracket + 1, closingBracket - openBracket - 1);
         }
 
         /// <summary>
@@ -84,8 +82,7 @@ namespace DRATELIO.Devices.Communication.Bluetooth
         {
             foreach (ManagementObject bluetoothComPort in bluetoothComPorts)
             {
-                var bluetoothPort = bluetoothComPort;
-                var pnpDeviceId = bluetoothPort["PNPDeviceID"].ToString();
+                var pnpDeviceId = bluetoothComPort["PNPDeviceID"].ToString();
                 var pnpDeviceIdBt = bluetoothDevice["PNPDeviceID"].ToString();
                 // deviceID is the address text, matched as a substring of the device's
                 // PNPDeviceID.
@@ -96,7 +93,7 @@ namespace DRATELIO.Devices.Communication.Bluetooth
                 // A port is taken only when its segment equals the device's trailing code.
                 if (streamCode != check)
                     continue;
-                var comPortName = bluetoothPort["Name"].ToString();
+                var comPortName = bluetoothComPort["Name"].ToString();
                 var portNr = ExtractComPortFromName(comPortName);
                 var deviceName = bluetoothDevice["Name"].ToString();
                 return new ComPortInfo(portNr, deviceName);

@@ -65,9 +65,8 @@ namespace DRATELIO.Devices.Communication.Bluetooth
         /// </summary>
         private BluetoothDeviceInfo FindPairedDevice(string pairedDeviceName)
         {
-            var device = PairedDevicesList.FirstOrDefault(deviceInfo =>
+            return PairedDevicesList.FirstOrDefault(deviceInfo =>
                 deviceInfo.DeviceName.ToLower().Contains(pairedDeviceName.ToLower()));
-            return device;
         }
 
         #endregion // Private Methods

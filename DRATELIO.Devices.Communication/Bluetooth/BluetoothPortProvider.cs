@@ -20,9 +20,8 @@ namespace DRATELIO.Devices.Communication.Bluetooth
 
         public async System.Threading.Tasks.Task<ComPortInfo> GetComPortInfoAsync()
         {
-            var info = await BluetoothDeviceManager.SearchPairedDevicePort(m_deviceName);
             // Caches the latest result, including null when no port was found.
-            return ComPortInfo = info;
+            return ComPortInfo = await BluetoothDeviceManager.SearchPairedDevicePort(m_deviceName);
         }
         public void Dispose()
         {

@@ -91,9 +91,8 @@ namespace DRATELIO.Devices.Communication.Usb
                     if (caption == null)
                         continue;
 
-                    var captionStr = caption.ToString();
                     // Only entries whose caption names a COM port are considered.
-                    if (!captionStr.Contains("(COM"))
+                    if (!caption.Contains("(COM"))
                     {
                         continue;
                     }
@@ -112,12 +111,10 @@ namespace DRATELIO.Devices.Communication.Usb
 
                     // The last "(COM" is used, so "USB Serial Port (COM3)" yields "COM3". The full
                     // caption is kept as the description.
-                    var name = captionStr.Substring(captionStr.LastIndexOf("(COM", System.StringComparison.Ordinal))
+                    var name = caption.Substring(caption.LastIndexOf("(COM", System.StringComparison.Ordinal))
                         .Replace("(", string.Empty)
                         .Replace(")", string.Empty);
-                    var description = captionStr;
-
-                    return new ComPortInfo(name, description);
+                    return new ComPortInfo(name, caption);
                 }
             }
             // Both values are null when no entry matches, which the retry loop treats as a miss.
@@ -125,13 +122,12 @@ namespace DRATELIO.Devices.Communication.Usb
         }
         private static ConnectionOptions ProcessConnectionOptions()
         {
-            var options = new ConnectionOptions
+            return new ConnectionOptions
             {
                 Impersonation = ImpersonationLevel.Impersonate,
                 Authentication = AuthenticationLevel.Default,
                 EnablePrivileges = true
             };
-            return options;
         }
 
         private static ManagementScope ConnectionScope(string machineName, ConnectionOptions options, string path)
