@@ -88,10 +88,10 @@ namespace DRATELIO.Devices.Communication.Bluetooth
                 // PNPDeviceID.
                 if (!pnpDeviceIdBt.Contains(deviceID))
                     continue;
-                var streamCode = ExtractBluetoothDevice(pnpDeviceIdBt);
-                var check = ExtractDevice(pnpDeviceId);
+                var deviceCode = ExtractBluetoothDevice(pnpDeviceIdBt);
+                var portDeviceCode = ExtractDevice(pnpDeviceId);
                 // A port is taken only when its segment equals the device's trailing code.
-                if (streamCode != check)
+                if (deviceCode != portDeviceCode)
                     continue;
                 var comPortName = bluetoothComPort["Name"].ToString();
                 var portNr = ExtractComPortFromName(comPortName);

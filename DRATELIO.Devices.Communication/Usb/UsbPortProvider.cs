@@ -80,10 +80,10 @@ namespace DRATELIO.Devices.Communication.Usb
             var connectionOptions = ProcessConnectionOptions();
             var connectionScope = ConnectionScope(Environment.MachineName, connectionOptions, @"\root\CIMV2");
 
-            using (System.Management.ManagementObjectSearcher searcher2 = new System.Management.ManagementObjectSearcher(connectionScope, query))
+            using (System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(connectionScope, query))
             {
 
-                using var queryResults = searcher2.Get();
+                using var queryResults = searcher.Get();
                 foreach (var queryObj in queryResults)
                 {
                     var caption = (string)((ManagementObject)queryObj)?.GetPropertyValue("Caption");
