@@ -128,8 +128,7 @@ namespace Seldavex.Lordevan.Main
             {
                 // Only data-service and SQL errors end the program here; other exceptions return
                 // after being logged and tracked.
-                var message = Strings.UnhandledConnectionException_Title;
-                MessageBox.Show(Strings.UnhandledConnectionException_Message, message, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(Strings.UnhandledConnectionException_Message, Strings.UnhandledConnectionException_Title, MessageBoxButton.OK, MessageBoxImage.Error);
                 Environment.Exit(0);
             }
         }
